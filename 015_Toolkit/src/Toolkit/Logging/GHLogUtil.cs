@@ -1,0 +1,28 @@
+using System;
+using System.IO;
+
+namespace Toolkit.Logging
+{
+   public static class GHLogUtil
+   {
+      private static string LogPath = null;
+      /// <summary>
+      /// The timestamp is UTC. The file name takes the time of the first call, so one file is used
+      /// per process.
+      /// </summary>
+      public static void WriteLog(string msg)
+      {
+         DateTime mydate = DateTime.Now;
+         mydate = mydate.ToUniversalTime();
+         var format = mydate.ToString("yyyy_MM_dd HHmmss");
+         var logs = new string[] { format + " : " + msg };
+         if (LogPath == null)
+         {
+            LogPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Brightfield", "BrightfieldRevitPlugin_log_" + format + ".txt");
+         }
+         // AppendAllLines does not create the folder, so the Brightfield folder under Personal has
+         // to exist already.
+         File.AppendAllLines(LogPath, logs);
+      }
+   }
+}
