@@ -20,8 +20,7 @@ namespace Toolkit.Logging
          {
             LogPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Brightfield", "BrightfieldRevitPlugin_log_" + format + ".txt");
          }
-         // AppendAllLines does not create the folder, so the Brightfield folder under Personal has
-         // to exist already.
+         Directory.CreateDirectory(Path.GetDirectoryName(LogPath));
          File.AppendAllLines(LogPath, logs);
       }
    }

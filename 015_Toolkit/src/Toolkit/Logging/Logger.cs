@@ -138,9 +138,7 @@ namespace Toolkit.Logging
             string _configFilePath = loggerConfigFilePath;
             if (string.IsNullOrWhiteSpace(loggerConfigFilePath))
             {
-                //Note: When debug, need remove "file:///"
-                var codeBase = "file:///";
-                var logFilePath = Assembly.GetCallingAssembly().CodeBase.Remove(0, codeBase.Length);
+                var logFilePath = new Uri(Assembly.GetCallingAssembly().CodeBase).LocalPath;
                 var directory = Path.GetDirectoryName(logFilePath);
                 _configFilePath = Path.Combine(directory, "Logger.config");
             }

@@ -1,3 +1,4 @@
+using System;
 using Toolkit.Logging;
 using System.Security.Cryptography;
 
