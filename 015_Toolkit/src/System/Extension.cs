@@ -118,7 +118,7 @@ namespace System
                 }
                 else
                 {
-                    stringBuilder.AppendLine(ObjectUtils.GetObjectHeader(first.GetType()));
+                    stringBuilder.AppendLine(ObjectUtils.GetObjectHeader(first.GetType(), seperator));
                 }
                 
             }
