@@ -1,0 +1,44 @@
+// Stand-in for Revit, the program that hosts the add-ins (README): its command line.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+
+namespace RevitHost
+{
+    static class Program
+    {
+        const string Usage = "usage: mono RevitHost.exe MANIFEST.addin... [--open MODEL.rvt|FAMILY.rfa] [--run BUTTON-NAME|CLASS-NAME [--select ID,ID...]]";
+
+        [STAThread]
+        static int Main(string[] args)
+        {
+            if (args.Length == 0) { Console.WriteLine(Usage); return 2; }
+            var host = new Host();
+            string open = null, command = null;
+            List<ElementId> selection = null;
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--open" && i + 1 < args.Length) open = args[++i];
+                else if (args[i] == "--run" && i + 1 < args.Length) command = args[++i];
+                else if (args[i] == "--select" && i + 1 < args.Length) selection = args[++i].Split(',').Select(id => new ElementId(long.Parse(id))).ToList();
+                else if (args[i].StartsWith("--")) { Console.WriteLine(Usage); return 2; }
+                else host.Load(args[i]);
+            }
+            host.PrintRibbon();
+            Result result = Result.Succeeded;
+            if (open != null) Console.WriteLine("Opened " + host.Open(open).PathName);
+            if (command != null)
+            {
+                string message;
+                try { result = host.Run(command, selection, out message); }
+                catch (Exception e) { result = Result.Failed; message = e.ToString(); }
+                Console.WriteLine(command + ": " + result + (message == "" ? "" : ": " + message));
+            }
+            host.RunEvents();
+            host.Shutdown();
+            return result == Result.Succeeded ? 0 : 1;
+        }
+    }
+}
