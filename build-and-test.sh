@@ -24,5 +24,9 @@ ftproot=$(mktemp -d)
 mkdir -p "$ftproot/docs/sub" && echo "ftp file" > "$ftproot/docs/readme.txt" && echo "nested" > "$ftproot/docs/sub/inner.txt"
 /usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p 2121 -d "$ftproot" -u tester -P secret >/dev/null 2>&1 & pids+=($!)
 export TOOLKIT_TEST_FTP="127.0.0.1:2121"
+# The cloud service stand-in (HTTPS 443, HTTP 80) for localhost and the code's fixed host names.
+bash stubs/setup-hosts.sh
+dotnet stubs/WebService/bin/Debug/WebService.dll >/dev/null & pids+=($!)
+for i in $(seq 60); do (exec 3<>/dev/tcp/127.0.0.1/443) 2>/dev/null && break; sleep 1; done
 
 xvfb-run -a dotnet test RevitSuite.slnx --no-build

@@ -300,12 +300,12 @@ namespace FamilyExporter
             if (_bNewModel)
             {
                 var fileparams = new System.Collections.Generic.List<GlassHouseClient.ModelFormParam>();
-                fileparams.Add(new GlassHouseClient.ModelFormParam() { Type = GlassHouseClient.ModelFormType.Name, Value = _modelName });
-                fileparams.Add(new GlassHouseClient.ModelFormParam() { Type = GlassHouseClient.ModelFormType.Comment, Value = _modelDesc });
-                fileparams.Add(new GlassHouseClient.ModelFormParam() { Type = GlassHouseClient.ModelFormType.File, Value = _xmlFilePath });
+                fileparams.Add(new GlassHouseClient.ModelFormParam() { Type = GlassHouseClient.ModelFormType.name, Value = _modelName });
+                fileparams.Add(new GlassHouseClient.ModelFormParam() { Type = GlassHouseClient.ModelFormType.description, Value = _modelDesc });
+                fileparams.Add(new GlassHouseClient.ModelFormParam() { Type = GlassHouseClient.ModelFormType.file, Value = _xmlFilePath });
                 if (_disciplineId != null)
                 {
-                    fileparams.Add(new GlassHouseClient.ModelFormParam() { Type = GlassHouseClient.ModelFormType.Discipline, Value = _disciplineId });
+                    fileparams.Add(new GlassHouseClient.ModelFormParam() { Type = GlassHouseClient.ModelFormType.discipline_ids, Value = _disciplineId });
                 }
                 GlassHouseClient.Token.ProjectToken newProjectToken = new GlassHouseClient.Token.ProjectToken()
                 {
@@ -335,15 +335,15 @@ namespace FamilyExporter
                 string comment = string.Format("{0}\r\n Updated by {1} on {2} at {3}", _model?.name??"", CALVIRA.GHSettings.Instance.GetDecodedUserName(),
                     System.Environment.MachineName, System.DateTime.Now);
                 var fileparams = new System.Collections.Generic.List<GlassHouseClient.ModelFormParam>();
-                fileparams.Add(new GlassHouseClient.ModelFormParam() { Type = GlassHouseClient.ModelFormType.Name, Value = _model?.name ?? "" });
-                fileparams.Add(new GlassHouseClient.ModelFormParam() { Type = GlassHouseClient.ModelFormType.Comment, Value = comment });
-                fileparams.Add(new GlassHouseClient.ModelFormParam() { Type = GlassHouseClient.ModelFormType.File, Value = _xmlFilePath });
+                fileparams.Add(new GlassHouseClient.ModelFormParam() { Type = GlassHouseClient.ModelFormType.name, Value = _model?.name ?? "" });
+                fileparams.Add(new GlassHouseClient.ModelFormParam() { Type = GlassHouseClient.ModelFormType.description, Value = comment });
+                fileparams.Add(new GlassHouseClient.ModelFormParam() { Type = GlassHouseClient.ModelFormType.file, Value = _xmlFilePath });
 
                 if (_disciplineIdsList != null)
                 {
                     foreach (var id in _disciplineIdsList)
                     {
-                        fileparams.Add(new GlassHouseClient.ModelFormParam() { Type = GlassHouseClient.ModelFormType.Discipline, Value = id });
+                        fileparams.Add(new GlassHouseClient.ModelFormParam() { Type = GlassHouseClient.ModelFormType.discipline_ids, Value = id });
 
                     }
                 }

@@ -700,7 +700,7 @@ namespace GlassHouseClient
                 csv_url = csv_url.Substring(0, csv_url.Length - 1);
                 webClient.Encoding = System.Text.Encoding.UTF8;
                 string csv = webClient.DownloadString(csv_url);
-                string csvName = String.Format(@"{0}\{1}---{2}_{3}{4}", folderName, baseFileName, ct.id, appendix, ".csv");
+                string csvName = Path.Combine(folderName, String.Format("{0}---{1}_{2}{3}", baseFileName, ct.id, appendix, ".csv"));
                 // The text is first saved as UTF-16, then DownloadFile requests the URL again and
                 // overwrites the same path with the raw server bytes, so the file on disk ends up
                 // as the second download.
@@ -781,7 +781,7 @@ namespace GlassHouseClient
                     tmpUrl = tmpUrl.Substring(0, tmpUrl.Length - 1);
                     webClient.Encoding = System.Text.Encoding.UTF8;
                     string spFileContent = webClient.DownloadString(tmpUrl);
-                    string spFilePath = String.Format(@"{0}\{1}_{2}_{3}", folderName, ct.id, appendix, spFileName);
+                    string spFilePath = Path.Combine(folderName, String.Format("{0}_{1}_{2}", ct.id, appendix, spFileName));
                     File.WriteAllText(spFilePath, spFileContent, Encoding.Unicode);
                     spFiles.Add(spFilePath);
                 }
@@ -809,7 +809,7 @@ namespace GlassHouseClient
                 webClient.Headers.Add("access-token", projToken.Token);
                 webClient.Encoding = System.Text.Encoding.UTF8;
                 string spFileContent = webClient.DownloadString(urlString);
-                string spFileName2 = string.Format(@"{0}\{1}", path, 
+                string spFileName2 = Path.Combine(path,
                     string.IsNullOrEmpty(spFileName) ? _spFileName : spFileName);
                 File.WriteAllText(spFileName2, spFileContent, Encoding.Unicode);
 
@@ -1165,34 +1165,34 @@ namespace GlassHouseClient
                     // Each form field is framed as boundary, Content-Disposition, a blank line,
                     // then the value; field order follows the NameValueCollection, and the file
                     // part is written after all fields.
-                    byte[] part1 = Encoding.ASCII.GetBytes(boundary + Environment.NewLine);
+                    byte[] part1 = Encoding.ASCII.GetBytes(boundary + "\r\n");
                     bodyStream.Write(part1, 0, part1.Length);
 
                     byte[] part2 = Encoding.ASCII.GetBytes(
-                        string.Format("Content-Disposition: form-data; name=\"{0}\"" + Environment.NewLine + Environment.NewLine, key));
+                        string.Format("Content-Disposition: form-data; name=\"{0}\"\r\n\r\n", key));
                     bodyStream.Write(part2, 0, part2.Length);
 
-                    byte[] part3 = Encoding.UTF8.GetBytes(values[key.ToString()] + Environment.NewLine);
+                    byte[] part3 = Encoding.UTF8.GetBytes(values[key.ToString()] + "\r\n");
                     bodyStream.Write(part3, 0, part3.Length);
                 }
 
                 // write file
-                byte[] dataBoundaryBuffer = Encoding.ASCII.GetBytes(boundary + Environment.NewLine);
+                byte[] dataBoundaryBuffer = Encoding.ASCII.GetBytes(boundary + "\r\n");
                 bodyStream.Write(dataBoundaryBuffer, 0, dataBoundaryBuffer.Length);
 
                 byte[] dataTypeBuffer =
                     Encoding.UTF8.GetBytes(
-                        "Content-Disposition: form-data; name=\"file\"; filename=\"file\"" + Environment.NewLine);
+                        "Content-Disposition: form-data; name=\"file\"; filename=\"file\"\r\n");
                 bodyStream.Write(dataTypeBuffer, 0, dataTypeBuffer.Length);
 
                 byte[] dataPartBuffer = Encoding.ASCII.GetBytes(
-                    string.Format("Content-Type: {0}" + Environment.NewLine + Environment.NewLine, "application/octet-stream"));
+                    string.Format("Content-Type: {0}\r\n\r\n", "application/octet-stream"));
                 bodyStream.Write(dataPartBuffer, 0, dataPartBuffer.Length);
 
                 copyStream.CopyTo(bodyStream);
 
                 //end
-                byte[] trailer = Encoding.ASCII.GetBytes(Environment.NewLine);
+                byte[] trailer = Encoding.ASCII.GetBytes("\r\n");
                 bodyStream.Write(trailer, 0, trailer.Length);
 
                 // The closing boundary is written with "--" appended and no trailing line break.

@@ -71,10 +71,10 @@ namespace RestClient
         /// </summary>
         /// <param name="strRelativeUri">REST API URI</param>
         /// <param name="method">REST API method</param>
-        /// <param name="headerDict">REST API header parameters</param>
-        /// <param name="requestBody">REST API request body content</param>
+        /// <param name="headers">REST API header parameters</param>
+        /// <param name="body">REST API request body content</param>
         /// <returns></returns>
-        protected string GetResponse(string strRelativeUri, out HttpStatusCode statusCode, int timeout = 6000, string method = "GET", Dictionary<string, string> headerDict = null, string requestBody = null, string contentType = "application/json", byte[] streamContent = null)
+        protected string GetResponse(string strRelativeUri, out HttpStatusCode statusCode, int timeout = 6000, string method = "GET", Dictionary<string, string> headers = null, string body = null, string contentType = "application/json", byte[] postArray = null)
         {
             HttpWebRequest request = WebRequest.Create(string.Format(mBaseUri, strRelativeUri)) as HttpWebRequest;
 
@@ -83,9 +83,9 @@ namespace RestClient
             // The timeout is in milliseconds, so 6000 means six seconds. It covers both
             // GetRequestStream and GetResponse.
             request.Timeout = timeout;
-            if (headerDict != null && headerDict.Any())
+            if (headers != null && headers.Any())
             {
-                foreach (var pair in headerDict)
+                foreach (var pair in headers)
                 {
                     request.Headers.Add(pair.Key, pair.Value);
                 }
@@ -95,12 +95,12 @@ namespace RestClient
             int contentlength = 0;
             int cstart = 0;
             byte[] data;
-            // A non-empty requestBody takes precedence over streamContent, so the two are never
+            // A non-empty body takes precedence over postArray, so the two are never
             // sent together.
-            if (!string.IsNullOrEmpty(requestBody))
-                data = Encoding.UTF8.GetBytes(requestBody);
+            if (!string.IsNullOrEmpty(body))
+                data = Encoding.UTF8.GetBytes(body);
             else
-                data = streamContent;
+                data = postArray;
 
             // A null or empty body skips the request stream entirely, and no upload progress
             // events are raised.
@@ -187,8 +187,8 @@ namespace RestClient
                 }
             }
             statusCode = response == null ? HttpStatusCode.NotFound : ((HttpWebResponse)response).StatusCode;
-            EventHandler<CustomEventArgs> _progressChanged = RequestProgressChanged;
-            EventHandler<CustomEventArgs> _progressInit = RequestProgressInit;
+            EventHandler<CustomEventArgs> _progressChanged = ResponseProgressChanged;
+            EventHandler<CustomEventArgs> _progressInit = ResponseProgressInit;
             Stream webStream = response.GetResponseStream();
             // ContentLength is -1 when the server sends no length. In that case webTotal is
             // ceil(-1/4096) = 0 and the whole body is read with ReadToEnd.
@@ -233,15 +233,15 @@ namespace RestClient
         /// This overload does not report the status code. It sets a 6000 ms timeout only when a
         /// body is sent; otherwise the HttpWebRequest default of 100 seconds applies.
         /// </summary>
-        protected string GetResponse(string strRelativeUri, string method = "GET", Dictionary<string, string> headerDict = null, string requestBody = null, string contentType = "application/json", byte[] streamContent = null)
+        protected string GetResponse(string strRelativeUri, string method = "GET", Dictionary<string, string> headers = null, string body = null, string contentType = "application/json", byte[] postArray = null)
         {
             HttpWebRequest request = WebRequest.Create(string.Format(mBaseUri, strRelativeUri)) as HttpWebRequest;
 
             string newConversationId = Guid.NewGuid().ToString();
             request.Method = method;
-            if (headerDict != null && headerDict.Any())
+            if (headers != null && headers.Any())
             {
-                foreach (var pair in headerDict)
+                foreach (var pair in headers)
                 {
                     request.Headers.Add(pair.Key, pair.Value);
                 }
@@ -251,10 +251,10 @@ namespace RestClient
             int contentlength = 0;
             int cstart = 0;
             byte[] data;
-            if (!string.IsNullOrEmpty(requestBody))
-                data = Encoding.UTF8.GetBytes(requestBody);
+            if (!string.IsNullOrEmpty(body))
+                data = Encoding.UTF8.GetBytes(body);
             else
-                data = streamContent;
+                data = postArray;
 
             if (data != null && data.Length != 0)
             {
@@ -313,8 +313,8 @@ namespace RestClient
                     }
                 }
             }
-            EventHandler<CustomEventArgs> _progressChanged = RequestProgressChanged;
-            EventHandler<CustomEventArgs> _progressInit = RequestProgressInit;
+            EventHandler<CustomEventArgs> _progressChanged = ResponseProgressChanged;
+            EventHandler<CustomEventArgs> _progressInit = ResponseProgressInit;
             Stream webStream = response.GetResponseStream();
             long webContentLength = response.ContentLength;
             double ceilingDoubled = (Convert.ToDouble(webContentLength) / buffer);

@@ -66,9 +66,9 @@ namespace FamilyExporter.Views
             if (_bNewModel)
             {
                 List<ModelFormParam> postData = new List<ModelFormParam>();
-                postData.Add(new ModelFormParam { Type = ModelFormType.NAME, Value = _modelName });
-                postData.Add(new ModelFormParam { Type = ModelFormType.DESCRIPTION, Value = _modelDesc });
-                postData.Add(new ModelFormParam { Type = ModelFormType.FILE, Value = _xmlFilePath });
+                postData.Add(new ModelFormParam { Type = ModelFormType.name, Value = _modelName });
+                postData.Add(new ModelFormParam { Type = ModelFormType.description, Value = _modelDesc });
+                postData.Add(new ModelFormParam { Type = ModelFormType.file, Value = _xmlFilePath });
                 // A discipline is sent only when the selected item's Tag is a DisciplineInfo;
                 // otherwise the model is created without one.
                 if (_selectedDisc != null)
@@ -77,7 +77,7 @@ namespace FamilyExporter.Views
                     if (disc != null)
                     {
                         string discId = disc.id;
-                        postData.Add(new ModelFormParam { Type = ModelFormType.DISCIPLINE_ID, Value = discId });
+                        postData.Add(new ModelFormParam { Type = ModelFormType.discipline_ids, Value = discId });
                     }
                 }
 
@@ -106,15 +106,15 @@ namespace FamilyExporter.Views
                 // of the update.
                 string strDesc = String.Format("{0}\r\n Updated by {1} on {2} at {3}", _model.name, GHSettings.Instance.GetDecodedUserName(), Environment.MachineName, DateTime.Now);
                 List<ModelFormParam> inputData = new List<ModelFormParam>();
-                inputData.Add(new ModelFormParam { Type = ModelFormType.NAME, Value = _model.name });
-                inputData.Add(new ModelFormParam { Type = ModelFormType.DESCRIPTION, Value = strDesc });
-                inputData.Add(new ModelFormParam { Type = ModelFormType.FILE, Value = _xmlFilePath });
+                inputData.Add(new ModelFormParam { Type = ModelFormType.name, Value = _model.name });
+                inputData.Add(new ModelFormParam { Type = ModelFormType.description, Value = strDesc });
+                inputData.Add(new ModelFormParam { Type = ModelFormType.file, Value = _xmlFilePath });
 
-                // Each discipline goes as a separate DISCIPLINE_ID entry, and an empty list sends
+                // Each discipline goes as a separate discipline_ids entry, and an empty list sends
                 // none.
                 foreach (string discId in _disciplineIdsList)
                 {
-                    inputData.Add(new ModelFormParam { Type = ModelFormType.DISCIPLINE_ID, Value = discId });
+                    inputData.Add(new ModelFormParam { Type = ModelFormType.discipline_ids, Value = discId });
                 }
 
                 ModelToken modelInput = new ModelToken

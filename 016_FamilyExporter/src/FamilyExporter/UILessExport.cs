@@ -291,15 +291,13 @@ namespace UILessExporter
 
             // Upload xml file
             var modelFormParams = new List<ModelFormParam>();
-            // The form fields are positional: model name, a text value, the file, then the hidden
-            // discipline id.
-            modelFormParams.Add(new ModelFormParam { Type = ModelFormType.Text, Value = modelName });
-            modelFormParams.Add(new ModelFormParam { Type = ModelFormType.Text, Value = "test" });
-            modelFormParams.Add(new ModelFormParam { Type = ModelFormType.File, Value = filePath });
+            modelFormParams.Add(new ModelFormParam { Type = ModelFormType.name, Value = modelName });
+            modelFormParams.Add(new ModelFormParam { Type = ModelFormType.description, Value = "test" });
+            modelFormParams.Add(new ModelFormParam { Type = ModelFormType.file, Value = filePath });
 
             var discipline = new DisciplineInfo { created_at = "", id = "test", name = "test", is_all = true };
             var disciplineId = discipline.id;
-            modelFormParams.Add(new ModelFormParam { Type = ModelFormType.Hidden, Value = disciplineId });
+            modelFormParams.Add(new ModelFormParam { Type = ModelFormType.discipline_ids, Value = disciplineId });
 
             // Create a new model
             CreateModelResponse response = client.CreateModel_S3(GetProjectToken(project), modelFormParams);

@@ -60,12 +60,12 @@ namespace UploadProcess
             if (parameters.isNewModel)
             {
                 System.Collections.Generic.List<GlassHouseClient.ModelFormParam> formParams = new System.Collections.Generic.List<GlassHouseClient.ModelFormParam>();
-                formParams.Add(new GlassHouseClient.ModelFormParam { Type = GlassHouseClient.ModelFormType.Name, Value = parameters.modelName });
-                formParams.Add(new GlassHouseClient.ModelFormParam { Type = GlassHouseClient.ModelFormType.Description, Value = parameters.modelDesc });
-                formParams.Add(new GlassHouseClient.ModelFormParam { Type = GlassHouseClient.ModelFormType.File, Value = parameters.xmlFilePath });
+                formParams.Add(new GlassHouseClient.ModelFormParam { Type = GlassHouseClient.ModelFormType.name, Value = parameters.modelName });
+                formParams.Add(new GlassHouseClient.ModelFormParam { Type = GlassHouseClient.ModelFormType.description, Value = parameters.modelDesc });
+                formParams.Add(new GlassHouseClient.ModelFormParam { Type = GlassHouseClient.ModelFormType.file, Value = parameters.xmlFilePath });
                 if (!string.IsNullOrEmpty(parameters.disciplineId))
                 {
-                    formParams.Add(new GlassHouseClient.ModelFormParam { Type = GlassHouseClient.ModelFormType.Discipline, Value = parameters.disciplineId });
+                    formParams.Add(new GlassHouseClient.ModelFormParam { Type = GlassHouseClient.ModelFormType.discipline_ids, Value = parameters.disciplineId });
                 }
 
                 GlassHouseClient.Token.ProjectToken projectToken = new GlassHouseClient.Token.ProjectToken();
@@ -86,14 +86,14 @@ namespace UploadProcess
             else
             {
                 System.Collections.Generic.List<GlassHouseClient.ModelFormParam> formParams = new System.Collections.Generic.List<GlassHouseClient.ModelFormParam>();
-                formParams.Add(new GlassHouseClient.ModelFormParam { Type = GlassHouseClient.ModelFormType.Name, Value = parameters.modelName });
-                formParams.Add(new GlassHouseClient.ModelFormParam { Type = GlassHouseClient.ModelFormType.Description, Value = parameters.modelDesc });
-                formParams.Add(new GlassHouseClient.ModelFormParam { Type = GlassHouseClient.ModelFormType.File, Value = parameters.xmlFilePath });
+                formParams.Add(new GlassHouseClient.ModelFormParam { Type = GlassHouseClient.ModelFormType.name, Value = parameters.modelName });
+                formParams.Add(new GlassHouseClient.ModelFormParam { Type = GlassHouseClient.ModelFormType.description, Value = parameters.modelDesc });
+                formParams.Add(new GlassHouseClient.ModelFormParam { Type = GlassHouseClient.ModelFormType.file, Value = parameters.xmlFilePath });
                 if (disciplineIds != null)
                 {
                     foreach (string disciplineId in disciplineIds)
                     {
-                        formParams.Add(new GlassHouseClient.ModelFormParam { Type = GlassHouseClient.ModelFormType.Discipline, Value = disciplineId });
+                        formParams.Add(new GlassHouseClient.ModelFormParam { Type = GlassHouseClient.ModelFormType.discipline_ids, Value = disciplineId });
                     }
                 }
 
