@@ -83,6 +83,7 @@ namespace FamilyExporter
         public static void CheckAndDownloadConfigFiles()
         {
             string gh_path = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Glasshouse");
+            Directory.CreateDirectory(gh_path);
             foreach (string name in RequiredFiles)
             {
                 // Each file is tried on its own, so one failed download neither stops the others
@@ -288,7 +289,7 @@ namespace FamilyExporter
                 }
                 else
                 {
-                    System.Windows.MessageBox.Show(
+                    System.Windows.Forms.MessageBox.Show(
                         "Please make sure a 3D view is selected via Settings",
                         "Error"
                     );
@@ -310,7 +311,7 @@ namespace FamilyExporter
             S_CategoryFileInfoTable.Clear();
             if (selectedCategories == null || selectedCategories.Count == 0)
             {
-                System.Windows.MessageBox.Show(
+                System.Windows.Forms.MessageBox.Show(
                     "Please make sure at least 1 category is selected via Settings",
                     "Error"
                 );

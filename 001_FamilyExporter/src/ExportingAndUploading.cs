@@ -57,7 +57,7 @@ namespace FamilyExporter
                                 List<string> disciplineIdsList = null,
                                 GlassHouseClient.GlassHouseClientServiceClient client = null,
                                 bool newModel = false, GlassHouseClient.ModelInfo model = null,
-                                string modelName = null, string modelDesc = null)
+                                string modelName = null, string modelDesc = null, string disciplineId = null)
         {
             _util = util;
             _viewId = viewId;
@@ -98,6 +98,7 @@ namespace FamilyExporter
             _model = model;
             _modelName = modelName;
             _modelDesc = modelDesc;
+            _disciplineId = disciplineId;
         }
 
         private void exportXMLForm_Load(object sender, EventArgs e)
@@ -148,8 +149,10 @@ namespace FamilyExporter
                     System.Windows.MessageBox.Show(message, "Export");
                 }
 
-                if(!CommandUtility.IsCanceled)
-                  UploadProcess();
+                if (!CommandUtility.IsCanceled && _uploadInProcess)
+                    UploadInAnotherProcess();
+                else if (!CommandUtility.IsCanceled)
+                    UploadProcess();
 
             }
             catch (Exception ex)
@@ -206,6 +209,7 @@ namespace FamilyExporter
             // Shared by both phases: an export that is still running sees IsCanceled, and so does
             // WaitForFile.
             CommandUtility.IsCanceled = true;
+            IsStop = true;
             Close();
         }
 
@@ -332,8 +336,7 @@ namespace FamilyExporter
             {                                                               
                 // For example, "Tower A\r\n Updated by jdoe on PC01 at <now>". The name part is
                 // empty when no model was given.
-                string comment = string.Format("{0}\r\n Updated by {1} on {2} at {3}", _model?.name??"", CALVIRA.GHSettings.Instance.GetDecodedUserName(),
-                    System.Environment.MachineName, System.DateTime.Now);
+                string comment = UpdateComment();
                 var fileparams = new System.Collections.Generic.List<GlassHouseClient.ModelFormParam>();
                 fileparams.Add(new GlassHouseClient.ModelFormParam() { Type = GlassHouseClient.ModelFormType.name, Value = _model?.name ?? "" });
                 fileparams.Add(new GlassHouseClient.ModelFormParam() { Type = GlassHouseClient.ModelFormType.description, Value = comment });
@@ -376,6 +379,36 @@ namespace FamilyExporter
 
             return errorInfo;     
         }
+        private string UpdateComment() => string.Format("{0}\r\n Updated by {1} on {2} at {3}", _model?.name ?? "", CALVIRA.GHSettings.Instance.GetDecodedUserName(),
+            System.Environment.MachineName, System.DateTime.Now);
+
+        /// <summary>
+        /// Hands the exported file to the uploader program (017, UploadProcess.exe beside this
+        /// assembly) with a JSON file of UploadParameters, and has the settings saved.
+        /// </summary>
+        private void UploadInAnotherProcess()
+        {
+            var parameters = new CALVIRA.UploadParameters
+            {
+                sServer = CALVIRA.GHSettings.Instance.Server,
+                sApiVersion = CALVIRA.GHSettings.Instance.ApiVersion,
+                isNewModel = _bNewModel,
+                modelName = _bNewModel ? _modelName : _model?.name ?? "",
+                modelDesc = _bNewModel ? _modelDesc : UpdateComment(),
+                xmlFilePath = _xmlFilePath,
+                disciplineId = _disciplineId,
+                projId = CALVIRA.GHSettings.Instance.CurrentDocSetting?.ProjectInfo.id,
+                accessToken = CALVIRA.GHSettings.Instance.GetDecodedApiKey(),
+                modelId = _model?.id,
+                strdisciplineIds = _disciplineIdsList == null ? null : string.Join(",", _disciplineIdsList)
+            };
+            string parametersFile = _xmlFilePath + ".json";
+            using (FileStream stream = File.Create(parametersFile))
+                new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(CALVIRA.UploadParameters)).WriteObject(stream, parameters);
+            System.Diagnostics.Process.Start(Path.Combine(Path.GetDirectoryName(typeof(ExportingAndUploading).Assembly.Location), "UploadProcess.exe"), "\"" + parametersFile + "\"");
+            FamilyExporter.Command.CommandSynchronize.s_exEvent4UpdateSettings?.Raise();
+        }
+
         private void client_ProgressInit(object sender, RestClient.RestServiceClient.CustomEventArgs e)
         {
             var fileName = Path.GetFileName(_xmlFilePath);

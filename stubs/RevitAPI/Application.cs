@@ -19,7 +19,7 @@ namespace Autodesk.Revit.ApplicationServices
     }
 
     /// <summary>One application per session; it is also the controlled application of the start-ups.</summary>
-    public class Application : ControlledApplication
+    public partial class Application : ControlledApplication
     {
         internal Application() { }
 

@@ -5,7 +5,7 @@ using System;
 namespace Autodesk.Revit.Attributes
 {
     public enum TransactionMode { Manual }
-    public enum RegenerationOption { Manual }
+    public enum RegenerationOption { Manual, Automatic }
     public enum JournalingMode { UsingCommandData }
 
     [AttributeUsage(AttributeTargets.Class)]

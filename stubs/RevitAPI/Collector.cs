@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public class FilteredElementCollector : IEnumerable<Element>
+    public partial class FilteredElementCollector : IEnumerable<Element>
     {
         IEnumerable<Element> elements;
 
@@ -38,16 +38,24 @@ namespace Autodesk.Revit.DB
     public class ElementClassFilter : ElementFilter
     {
         readonly Type type;
+        readonly bool inverted;
 
-        public ElementClassFilter(Type type) { this.type = type; }
-        public override bool PassesElement(Element element) => type.IsInstanceOfType(element);
+        public ElementClassFilter(Type type, bool inverted = false)
+        {
+            this.type = type;
+            this.inverted = inverted;
+        }
+
+        public override bool PassesElement(Element element) => type.IsInstanceOfType(element) != inverted;
     }
 
     public class ElementCategoryFilter : ElementFilter
     {
         readonly ElementId categoryId;
+        readonly bool inverted;
 
-        public ElementCategoryFilter(BuiltInCategory category) { categoryId = new ElementId((long)category); }
-        public override bool PassesElement(Element element) => element.Category?.Id == categoryId;
+        public ElementCategoryFilter(BuiltInCategory category, bool inverted = false) : this(new ElementId((long)category)) { this.inverted = inverted; }
+        public ElementCategoryFilter(ElementId categoryId) { this.categoryId = categoryId; }
+        public override bool PassesElement(Element element) => (element.Category?.Id == categoryId) != inverted;
     }
 }

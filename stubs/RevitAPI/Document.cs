@@ -19,9 +19,9 @@ using Newtonsoft.Json.Serialization;
 namespace Autodesk.Revit.DB
 {
     [JsonObject(MemberSerialization.OptIn)]
-    public class Document
+    public partial class Document
     {
-        static readonly JsonSerializerSettings format = new JsonSerializerSettings
+        internal static readonly JsonSerializerSettings format = new JsonSerializerSettings
         {
             TypeNameHandling = TypeNameHandling.Auto,
             SerializationBinder = new ClassNames(),
@@ -102,6 +102,7 @@ namespace Autodesk.Revit.DB
         TransactionStatus status;
 
         public Transaction(Document document, string name) { this.document = document; }
+        public Transaction(Document document) : this(document, null) { }
 
         public TransactionStatus Start()
         {
@@ -110,6 +111,8 @@ namespace Autodesk.Revit.DB
             document.transaction = this;
             return status = TransactionStatus.Started;
         }
+
+        public TransactionStatus Start(string name) => Start();
 
         public TransactionStatus Commit()
         {

@@ -15,6 +15,7 @@ namespace Autodesk.Revit.DB
 
         public static ElementId InvalidElementId { get; } = new ElementId(-1);
         public long Value { get; }
+        public int IntegerValue => (int)Value;
 
         public bool Equals(ElementId other) => other is object && other.Value == Value;
         public override bool Equals(object obj) => Equals(obj as ElementId);
@@ -41,10 +42,12 @@ namespace Autodesk.Revit.DB
 
         public ElementId Id { get; }
         public string Name { get; }
+        /// <summary>A category of the stand-in's files has no material of its own.</summary>
+        public Material Material => null;
     }
 
     [JsonObject(MemberSerialization.OptIn)]
-    public class Element
+    public partial class Element
     {
         [JsonProperty("Id")] long id;
         [JsonProperty("Name")] string name;
@@ -78,14 +81,14 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class ElementType : Element
+    public partial class ElementType : Element
     {
         [JsonProperty("FamilyName")] string familyName;
 
         public virtual string FamilyName => familyName;
     }
 
-    public class Family : Element
+    public partial class Family : Element
     {
         public ISet<ElementId> GetFamilySymbolIds() =>
             new HashSet<ElementId>(Document.elements.OfType<FamilySymbol>().Where(s => s.Family == this).Select(s => s.Id));
@@ -93,27 +96,27 @@ namespace Autodesk.Revit.DB
 
     public class FamilySymbol : ElementType
     {
-        [JsonProperty("FamilyId")] long familyId;
+        [JsonProperty("FamilyId")] internal long familyId;
 
         public Family Family => (Family)Document.GetElement(new ElementId(familyId));
         public override string FamilyName => Family.Name;
     }
 
-    public class FamilyInstance : Element
+    public partial class FamilyInstance : Element
     {
         public FamilySymbol Symbol => (FamilySymbol)Document.GetElement(GetTypeId());
     }
 
     public enum StorageType { None, Integer, Double, String, ElementId }
 
-    public class Definition
+    public partial class Definition
     {
         internal Definition(string name) { Name = name; }
         public string Name { get; }
     }
 
     [JsonObject(MemberSerialization.OptIn)]
-    public class Parameter
+    public partial class Parameter
     {
         [JsonProperty("Name")] string name;
         [JsonProperty("Storage")] StorageType storageType;
@@ -121,7 +124,7 @@ namespace Autodesk.Revit.DB
         [JsonProperty("ReadOnly", DefaultValueHandling = DefaultValueHandling.Ignore)] bool readOnly;
         internal Element Element;
 
-        public Definition Definition => new Definition(name);
+        public Definition Definition => new Definition(name, dataType);
         public StorageType StorageType => storageType;
         public bool IsReadOnly => readOnly;
 
@@ -150,5 +153,5 @@ namespace Autodesk.Revit.DB
     public class ElementSet { }
 
     /// <summary>The selected categories handed to an availability check.</summary>
-    public class CategorySet { }
+    public partial class CategorySet { }
 }

@@ -25,6 +25,9 @@ namespace Autodesk.Revit.UI
             Items.Add(item);
             return item;
         }
+
+        public IList<RibbonItem> AddStackedItems(RibbonItemData item1, RibbonItemData item2) => new List<RibbonItem> { AddItem(item1), AddItem(item2) };
+        public IList<RibbonItem> GetItems() => new List<RibbonItem>(Items);
     }
 
     public abstract class RibbonItemData
@@ -33,6 +36,7 @@ namespace Autodesk.Revit.UI
 
         public string Name { get; set; }
         public string ToolTip { get; set; }
+        public string LongDescription { get; set; }
 
         internal abstract RibbonItem CreateItem();
     }

@@ -46,7 +46,11 @@ namespace Autodesk.Revit.UI
         /// <summary>The ribbon built so far, tab by tab in the order created; RevitHost prints it.</summary>
         internal readonly Dictionary<string, List<RibbonPanel>> Tabs = new Dictionary<string, List<RibbonPanel>>();
 
-        internal UIControlledApplication(Application application) { ControlledApplication = application; }
+        internal UIControlledApplication(Application application)
+        {
+            ControlledApplication = application;
+            Autodesk.Windows.ComponentManager.Ribbon = new Autodesk.Windows.RibbonControl();
+        }
 
         public ControlledApplication ControlledApplication { get; }
         public event EventHandler<ViewActivatedEventArgs> ViewActivated;
@@ -57,6 +61,7 @@ namespace Autodesk.Revit.UI
         {
             if (Tabs.ContainsKey(tabName)) throw new ArgumentException("The tab " + tabName + " already exists.");
             Tabs.Add(tabName, new List<RibbonPanel>());
+            Autodesk.Windows.ComponentManager.Ribbon.Tabs.Add(new Autodesk.Windows.RibbonTab { Name = tabName });
         }
 
         public RibbonPanel CreateRibbonPanel(string tabName, string panelName)
@@ -65,6 +70,7 @@ namespace Autodesk.Revit.UI
             if (panels.Any(p => p.Name == panelName)) throw new ArgumentException("The panel " + panelName + " already exists.");
             var panel = new RibbonPanel(panelName);
             panels.Add(panel);
+            Autodesk.Windows.ComponentManager.Ribbon.Tabs.First(t => t.Name == tabName).Panels.Add(new Autodesk.Windows.RibbonPanel { Source = new Autodesk.Windows.RibbonPanelSource { Title = panelName } });
             return panel;
         }
 
@@ -168,6 +174,8 @@ namespace Autodesk.Revit.UI.Selection
 
 namespace Autodesk.Revit.UI.Events
 {
+    public class TextBoxEnterPressedEventArgs : EventArgs { }
+
     public class ViewActivatedEventArgs : EventArgs
     {
         internal ViewActivatedEventArgs(Document document) { Document = document; }

@@ -29,9 +29,15 @@ namespace RevitHost
         }
 
         /// <summary>Reads an .addin manifest: loads each add-in's assembly (its path relative to the
-        /// manifest) and starts its applications, printing their result or error.</summary>
+        /// manifest) and starts its applications, printing their result or error. An assembly (.dll)
+        /// given instead is only loaded, so that its commands can be run by class name.</summary>
         public void Load(string manifest)
         {
+            if (manifest.EndsWith(".dll"))
+            {
+                assemblies.Add(Assembly.LoadFrom(manifest));
+                return;
+            }
             foreach (XElement addIn in XDocument.Load(manifest).Root.Elements("AddIn"))
             {
                 string name = (string)addIn.Element("Name");

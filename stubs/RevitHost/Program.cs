@@ -9,7 +9,7 @@ namespace RevitHost
 {
     static class Program
     {
-        const string Usage = "usage: mono RevitHost.exe MANIFEST.addin... [--open MODEL.rvt|FAMILY.rfa] [--run BUTTON-NAME|CLASS-NAME [--select ID,ID...]]";
+        const string Usage = "usage: mono RevitHost.exe MANIFEST.addin|ASSEMBLY.dll... [--open MODEL.rvt|FAMILY.rfa] [--run BUTTON-NAME|CLASS-NAME [--select ID,ID...]]";
 
         [STAThread]
         static int Main(string[] args)

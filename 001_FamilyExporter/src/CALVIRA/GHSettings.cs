@@ -12,6 +12,7 @@ using Autodesk.Revit.DB.Events;
 using Toolkit.Utility;
 using GlassHouseClient.Token;
 using GlassHouseClient;
+using ProjectInfo = GlassHouseClient.ProjectInfo;
 using FamilyExporter;
 
 
@@ -140,9 +141,7 @@ namespace CALVIRA
 
         private string m_password = String.Empty;
         /// <summary>
-        /// Unlike ApiKey and UserName, every assignment here runs the value through Encrypt,
-        /// including an assignment made during deserialization. The getter returns the stored
-        /// encrypted text.
+        /// This holds the encrypted password, and the setter stores what it is given unchanged.
         /// </summary>
         public string PassWord
         {
@@ -152,8 +151,7 @@ namespace CALVIRA
             }
             set
             {
-                m_password = CharEncrypt.Encrypt(value);
-                
+                m_password = value;
             }
         }
         public bool rememberLogin { get; set; }
@@ -318,7 +316,7 @@ namespace CALVIRA
         /// <summary>
         /// Returns false only when the file is missing or the read gives null. An exception from
         /// reading or from loading document settings is traced and still returns true. If the read
-        /// throws, Instance keeps its previous value.
+        /// fails, Instance keeps its previous value.
         /// </summary>
         public static bool LoadSettings(ExternalCommandData commandData = null, Autodesk.Revit.DB.Document doc = null, LoadingType ldType = LoadingType.ByCommandData)
         {
@@ -327,11 +325,12 @@ namespace CALVIRA
             {
                 try
                 {
-                    Instance = XmlFile.Read<GHSettings>(settingsFilePath);
-                    if (Instance == null)
+                    GHSettings read = XmlFile.Read<GHSettings>(settingsFilePath);
+                    if (read == null)
                     {
                         return false;
                     }
+                    Instance = read;
                     // ByCommandData without commandData skips the document lookup, so
                     // CurrentDocSetting keeps whatever the file held.
                     if (ldType == LoadingType.ByCommandData && commandData != null)

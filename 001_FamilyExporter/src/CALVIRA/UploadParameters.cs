@@ -26,10 +26,7 @@ namespace CALVIRA
         [DataMember]
         public string xmlFilePath { get; set; }
 
-        /// <summary>
-        /// This property has no [DataMember], so data-contract serialization skips it and it comes
-        /// back null after a round trip.
-        /// </summary>
+        [DataMember]
         public string disciplineId { get; set; }
 
         [DataMember]

@@ -27,14 +27,13 @@ using FolderBrowserDialog = System.Windows.Forms.FolderBrowserDialog;
 
 
 
-using AtrComs = Autodesk.Revit.DB.ElementModificationEventArgs;
-using ATrDel = Autodesk.Revit.DB.ElementDeletedEventArgs;
 using OpenFileDialog = System.Windows.Forms.OpenFileDialog;
 using SaveFileDialog = System.Windows.Forms.SaveFileDialog;
 using DialogResult = System.Windows.Forms.DialogResult;
 using System.ComponentModel.Design;
 
 using GlassHouseClient;
+using ProjectInfo = GlassHouseClient.ProjectInfo;
 using System.IO.Compression;
 using System.Text;
 
@@ -816,15 +815,13 @@ namespace FamilyExporter.Views
                     using (StreamReader sr = new StreamReader(fileCate))
                     {
                         string str_allCates = sr.ReadToEnd();
-                        // Splitting only on '\n' keeps any '\r' on each line. A third column of
-                        // "1\r" then fails the "1" test unless it is not the last column.
                         string[] allLines = str_allCates.Split('\n');
                         if (allLines.Length >= 2)
                         {
                             var headers = allLines[0].Split(',');
                             for (int i = 1; i < allLines.Length; i++)
                             {
-                                var D = allLines[i].Replace("\"", "").Split(',');
+                                var D = allLines[i].Replace("\"", "").Trim().Split(',');
 
                                 if (D.Count() > 2 && D[2] == "1")
                                 {
@@ -973,6 +970,7 @@ namespace FamilyExporter.Views
             string modelName = GetModelName();
             string modelDesc = TextBoxModelDescription.Text;
             bool bNewModel = IsNewModel(modelName);
+            string disciplineId = ((ComboBoxDiscipline.SelectedItem as ComboBoxItem)?.Tag as DisciplineInfo)?.id;
 
             // The opening table is cleared each run so that values from an earlier export are not
             // reused. It is refilled only when gross areas are exported.
@@ -992,7 +990,7 @@ namespace FamilyExporter.Views
             _exportXmlThread = new Thread(() =>
             {
                 _xmlExportForm = new ExportingAndUploading(ref util, viewId, xmlFilePath, selectedCategories, null, null, exportMethodType, bUploadInProcess, _DocSettings, disciplineIdsList,
-                        _client, bNewModel, modelInfo, modelName, modelDesc);
+                        _client, bNewModel, modelInfo, modelName, modelDesc, disciplineId);
                 System.Windows.Forms.Application.Run(_xmlExportForm);
             });
             _exportXmlThread.SetApartmentState(ApartmentState.STA);

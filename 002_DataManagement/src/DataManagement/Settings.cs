@@ -107,7 +107,9 @@ namespace DataManagement
             {
                 // Anything stored in this instance but not in the XML file is lost when the
                 // instance is replaced here.
-                Settings.Instance = XmlFile.Read<Settings>(settingsFilePath);
+                Settings settings = XmlFile.Read<Settings>(settingsFilePath);
+                if (settings == null) return false;
+                Settings.Instance = settings;
                 Settings.Instance.Upgrade();
             }
             else

@@ -133,6 +133,7 @@ namespace DataManagement
             // download.
             string defaultTempDirPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "FamilyUpdater");
             string defaultFilePath = Path.Combine(defaultTempDirPath, "downloadedCSV.csv");
+            Directory.CreateDirectory(defaultTempDirPath);
 
             //If the file can't be dowenloaded for some reason then try to download it and save it to my documents
             using (WebClient webClient = new WebClient())

@@ -2,7 +2,7 @@ namespace System {
   /// <summary>
   /// Tolerance defaults to 0.000001 throughout.
   /// </summary>
-  public static class Extension {
+  internal static class Extension {
     /// <summary>
     /// Returns the string comprised of the double formatted with the given format.
     /// </summary>

@@ -907,11 +907,11 @@ namespace SystemFamilyGeneratorArranger
                     startobject.ChangeTypeId(newsystype.Id);
                     tx.Commit();
 
-                    // Every save writes the same document, so filePaths ends up holding OutputPath
-                    // once per type.
-                    doc.Save();
+                    // Each type is saved to a file of its own, named after the type, beside OutputPath.
+                    string typePath = Path.Combine(Path.GetDirectoryName(OutputPath), newsystype.Name + Path.GetExtension(OutputPath));
+                    doc.SaveAs(typePath);
 
-                    filePaths.Add(OutputPath);
+                    filePaths.Add(typePath);
                     iii2 = iii2 + 1;
                 }
                 res = string.Format("{0} files added", iii2);

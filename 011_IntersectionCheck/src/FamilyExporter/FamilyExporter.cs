@@ -288,6 +288,31 @@ namespace FamilyExporter
         }
 
         /// <summary>
+        /// Checks the elements of a workshared document out to the current user; returns those now
+        /// editable by them, or null when the checkout failed.
+        /// </summary>
+        public static ICollection<ElementId> CheckoutElements(Document doc, ICollection<ElementId> elementIds)
+        {
+            try
+            {
+                return WorksharingUtils.CheckoutElements(doc, elementIds);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The family of an element's type, e.g. "Basic Wall" for a wall; empty for an element
+        /// without a type.
+        /// </summary>
+        public static string GetFamilyName(Element element)
+        {
+            return (element.Document.GetElement(element.GetTypeId()) as ElementType)?.FamilyName ?? string.Empty;
+        }
+
+        /// <summary>
         /// Each underscore is doubled, e.g. "a_b" becomes "a__b".
         /// </summary>
         public static string ProcessUnderscoreChar(string originalStr)

@@ -349,10 +349,10 @@ namespace DataManagement.FamilyUpdater
 
                 // Setup locations and file names for print to file operation.
                 string currentPrintFileName = Path.GetFileNameWithoutExtension(doc.PathName);
-                // The PDF path is the Documents folder under USERPROFILE plus the project name,
-                // for example C:\Users\x\Documents\Tower.pdf for Tower.rvt.
-                string userPrintFolder = System.Environment.GetEnvironmentVariable("USERPROFILE") + "\\" + "Documents";
-                string currentPrintFileNameFullPath = userPrintFolder + "\\" + currentPrintFileName + ".pdf";
+                // The PDF path is the user's Documents folder plus the project name, for example
+                // C:\Users\x\Documents\Tower.pdf for Tower.rvt.
+                string userPrintFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
+                string currentPrintFileNameFullPath = Path.Combine(userPrintFolder, currentPrintFileName + ".pdf");
                 printManager.PrintToFileName = currentPrintFileNameFullPath;
 
                 // Delete print file if existed.
@@ -414,8 +414,6 @@ namespace DataManagement.FamilyUpdater
         {
             bool needConvert = false;
             DataTable dtConvert = new DataTable();
-            string familyCategoryStr = string.Empty;
-            string familyTypeStr = string.Empty;
 
             var fileSearchPatten = "*.rfa";
             DirectoryInfo dirInfo = new DirectoryInfo(m_rfaLocation);
@@ -446,6 +444,8 @@ namespace DataManagement.FamilyUpdater
                 {
                     try
                     {
+                        string familyCategoryStr = string.Empty;
+                        string familyTypeStr = string.Empty;
                         string originFamilyName = recordOrigin[index].ToString();
                         if (needConvert)
                         {

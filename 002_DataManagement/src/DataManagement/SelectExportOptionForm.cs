@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace DataManagement
+{
+    /// <summary>
+    /// Picks the DWG export setup among the predefined ones; OK makes it ConfigueData.SelectedSetupName.
+    /// </summary>
+    public class SelectExportOptionForm : Form
+    {
+        public SelectExportOptionForm(IList<string> predefinedSetupNames)
+        {
+            Text = "Select the DWG export setup";
+            var setups = new ListBox { Dock = DockStyle.Fill };
+            setups.Items.AddRange(predefinedSetupNames.Cast<object>().ToArray());
+            var ok = new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
+            ok.Click += (sender, e) => ConfigueData.SelectedSetupName = setups.SelectedItem as string ?? ConfigueData.SelectedSetupName;
+            Controls.Add(setups);
+            Controls.Add(ok);
+            AcceptButton = ok;
+        }
+    }
+}
