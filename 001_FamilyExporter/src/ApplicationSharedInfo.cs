@@ -11,7 +11,8 @@ namespace FamilyExporter
     public static class ApplicationSharedInfo
     {
         public static ExternalEvent s_exEvent;
-        public static ActionType actiontype;
+        /// <summary>MarkObjects between requests (ApplicationSharedInfoHandler).</summary>
+        public static ActionType actiontype = ActionType.MarkObjects;
         /// <summary>The parameter that identifies the elements, e.g. GlassHouseJournalGUID.</summary>
         public static string parameterName;
         public static string parameterValue;
@@ -24,6 +25,16 @@ namespace FamilyExporter
         public static Dictionary<int, string> IndexVersionInfo;
         /// <summary>The outcome of the last request, shown by the journal dialog.</summary>
         public static string message;
+
+        /// <summary>
+        /// Creates s_exEvent with ApplicationSharedInfoHandler, once; the commands that open the
+        /// journal and the live link call it, in Revit's API context.
+        /// </summary>
+        public static void CreateEvent()
+        {
+            if (s_exEvent == null)
+                s_exEvent = ExternalEvent.Create(new ApplicationSharedInfoHandler());
+        }
     }
 
     public enum ActionType

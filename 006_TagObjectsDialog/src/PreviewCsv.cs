@@ -752,7 +752,7 @@ namespace TagObjectsDialog
                 {
                     comboBox_journalViewList.Items.Add(view.human_name);
                 }
-                if (-1 == s_selectedViewIndex)
+                if (-1 == s_selectedViewIndex || s_selectedViewIndex >= comboBox_journalViewList.Items.Count)
                 {
                     comboBox_journalViewList.Text = "Select a view...";
                 }
@@ -1192,7 +1192,7 @@ namespace TagObjectsDialog
                 {
                     FamilyExporter.ApplicationSharedInfo.parameterValueList.Add(myRow.Cells[FamilyExporter.ApplicationSharedInfo.targetedColIndex].Value.ToString());
                 }
-                FamilyExporter.ApplicationSharedInfo.actiontype = FamilyExporter.ActionType.isolateObjects;
+                FamilyExporter.ApplicationSharedInfo.actiontype = FamilyExporter.ActionType.IsolateObjects;
                 FamilyExporter.ApplicationSharedInfo.s_exEvent.Raise();
             }
         }

@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using FamilyExporter;
@@ -186,7 +187,7 @@ namespace RevitDBApp
                 string sInfor = string.Empty;
                 ElementSet set = new ElementSet();
 
-                Result result = Command.CommandSynchronize_QuickSync.Execute_App(_app, ref sInfor, set, rvtPath, ghPrjoect);
+                Result result = FamilyExporter.Command.CommandSynchronize_QuickSync.Execute_App(_app, ref sInfor, set, rvtPath, ghPrjoect);
                 if (result != Result.Succeeded)
                 {
                     exportInfo = "FamilyExporter did not run successful.";

@@ -1193,6 +1193,7 @@ namespace TagObjectsDialog
         }
         private void button_importKeynotes_Click(object sender, EventArgs e)
         {
+            SaveKeynoteFileAndImport();
             Close();
         }
     }

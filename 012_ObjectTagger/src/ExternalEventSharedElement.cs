@@ -27,7 +27,7 @@ namespace ObjectTagger
                 // Each action branch resets the action to GetParameterValue when done, even after
                 // an error, so the next raise of this event reads a parameter unless the dialog
                 // sets a new action.
-                if (ApplicationSharedInfo.actiontype == TagObjectsDialog.ActionType.GetVersionInfoNoneProject)
+                if (ApplicationSharedInfo.actiontype == TagObjectsDialog.ActionType.LoadFamily)
                 {
                     try
                     {
@@ -39,7 +39,7 @@ namespace ObjectTagger
                     }
                     ApplicationSharedInfo.actiontype = TagObjectsDialog.ActionType.GetParameterValue;
                 }
-                else if (ApplicationSharedInfo.actiontype == TagObjectsDialog.ActionType.CheckVersion)
+                else if (ApplicationSharedInfo.actiontype == TagObjectsDialog.ActionType.CheckFamilyVersion)
                 {
                     try
                     {
@@ -83,9 +83,9 @@ namespace ObjectTagger
                         if (LuParameter != null)
                         {
                             // AsString gives null for non-string parameters, which is then stored
-                            // as the value to apply.
+                            // as the value to highlight.
                             ApplicationSharedInfo.parameterValue = LuParameter.AsString();
-                            ApplicationSharedInfo.actiontype = TagObjectsDialog.ActionType.ApplyTag;
+                            ApplicationSharedInfo.actiontype = TagObjectsDialog.ActionType.HighlightEntry;
                         }
                     }
                 }
@@ -554,6 +554,7 @@ namespace ObjectTagger
                         // Opened per folder and rolled back when the type is still absent after
                         // loading, so a family that loads without the requested type leaves no
                         // trace in the model.
+                        hasbeenLoaded = false;
                         Transaction loadTran = new Transaction(uiDoc.Document, "familyLoad");
                         loadTran.Start();
 
@@ -613,9 +614,7 @@ namespace ObjectTagger
                         }
                         if (hasbeenLoaded)
                         {
-                            // Rolling back undoes any family loaded from this folder;
-                            // hasbeenLoaded is not reset, so every later folder is rolled back as
-                            // well.
+                            // Rolling back undoes any family loaded from this folder.
                             loadTran.RollBack();
                         }
                         else
@@ -842,7 +841,8 @@ namespace ObjectTagger
                 DirectoryInfo dirinfo = new DirectoryInfo(directory);
 
                 // Only .rfa files in folders are consulted for the library version; .rvt entries
-                // in the list are treated as folders here.
+                // in the list are skipped.
+                if (0 == string.Compare(".rvt", Path.GetExtension(directory), true)) continue;
                 foreach (FileInfo file in dirinfo.GetFiles("*.rfa"))
                 {
                     string filepath = file.FullName;
@@ -901,10 +901,8 @@ namespace ObjectTagger
                 {
                     ApplicationSharedInfo.IndexVersionInfo = new Hashtable();
                 }
-                // Hashtable.Add throws when the same row index is already present, so checking the
-                // same row twice in one session with an outdated result raises here; the outer
-                // catch in Execute then shows the message.
-                ApplicationSharedInfo.IndexVersionInfo.Add(ApplicationSharedInfo.rowIndex, versionCmp2);
+                // A row checked again keeps its latest comparison.
+                ApplicationSharedInfo.IndexVersionInfo[ApplicationSharedInfo.rowIndex] = versionCmp2;
             }
             MessageBox.Show(versionCmp2 + VerAf,
                     "Plugin", MessageBoxButtons.OK);

@@ -133,6 +133,9 @@ namespace ObjectTagger
             // model change.
             UpdaterRegistry.RegisterUpdater(dimUpdater);
 
+            // The keynote dialog (KeynoteImport.dll) sends its requests to the model through this event.
+            TagObjectsDialog.ApplicationSharedInfo.s_exEvent = ExternalEvent.Create(new ExternalEventSharedElement());
+
             return Result.Succeeded;
         }
 

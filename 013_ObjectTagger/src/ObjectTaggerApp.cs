@@ -108,7 +108,7 @@ namespace ObjectTagger
 
             if (null == ribbonPanelZero) // Could also be if the panel already exsit then we dont need to recreate it
             {
-                ribbonPanelZero = application.CreateRibbonPanel("GLASSHOUSE", "Glasshouse Features");
+                ribbonPanelZero = application.CreateRibbonPanel("GLASSHOUSE", "Journal");
             }
 
             if (null == ribbonpanelTwo) // Could also be if the panel already exsit then we dont need to recreate it

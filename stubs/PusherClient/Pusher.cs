@@ -1,8 +1,8 @@
 // Stand-in for the PusherClient library (README): the members PusherControll (001_FamilyExporter)
 // calls. A subscribed channel receives the events published to it on the live-link relay of
-// stubs/WebService on this machine: GET https://{Host}/channels/{channel}?after=N waits for the
-// events after sequence number N and answers [{"seq","channel","event","data"}]. Written from the
-// callers.
+// stubs/WebService on this machine: GET https://{Host}/channels/{channel}?after=N&since=T waits for
+// the events after sequence number N published since T (UTC ticks of the subscription) and answers
+// [{"seq","channel","event","data"}]. Written from the callers.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -77,11 +77,12 @@ namespace PusherClient
         {
             CancellationToken stop = channel.Start();
             int after = 0;
+            long since = DateTime.UtcNow.Ticks;
             while (!stop.IsCancellationRequested)
             {
                 try
                 {
-                    HttpResponseMessage reply = await http.GetAsync($"https://{options.Host}/channels/{Uri.EscapeDataString(channel.Name)}?after={after}", stop);
+                    HttpResponseMessage reply = await http.GetAsync($"https://{options.Host}/channels/{Uri.EscapeDataString(channel.Name)}?after={after}&since={since}", stop);
                     foreach (JObject published in JArray.Parse(await reply.EnsureSuccessStatusCode().Content.ReadAsStringAsync()))
                     {
                         after = (int)published["seq"];

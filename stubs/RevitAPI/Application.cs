@@ -14,8 +14,10 @@ namespace Autodesk.Revit.ApplicationServices
     {
         public event EventHandler<DocumentOpenedEventArgs> DocumentOpened;
         public event EventHandler<DocumentCreatedEventArgs> DocumentCreated;
+        public event EventHandler<ApplicationInitializedEventArgs> ApplicationInitialized;
 
         internal void OnDocumentOpened(Document document) => DocumentOpened?.Invoke(this, new DocumentOpenedEventArgs(document));
+        internal void OnApplicationInitialized() => ApplicationInitialized?.Invoke(this, new ApplicationInitializedEventArgs());
     }
 
     /// <summary>One application per session; it is also the controlled application of the start-ups.</summary>
@@ -40,6 +42,9 @@ namespace Autodesk.Revit.DB.Events
         internal DocumentOpenedEventArgs(Document document) { Document = document; }
         public Document Document { get; }
     }
+
+    /// <summary>RevitHost raises it once the add-ins have started.</summary>
+    public class ApplicationInitializedEventArgs : EventArgs { }
 
     /// <summary>Nothing in the suite or RevitHost creates a document, so this is never raised.</summary>
     public class DocumentCreatedEventArgs : EventArgs

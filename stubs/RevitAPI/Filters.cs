@@ -17,11 +17,11 @@ namespace Autodesk.Revit.DB
 
     public partial class FilteredElementCollector
     {
-        /// <summary>The elements that the view shows: model elements of the categories it does not hide.</summary>
+        /// <summary>The elements that the view shows: model elements of the categories it does not hide (of those isolated, if any).</summary>
         public FilteredElementCollector(Document document, ElementId viewId)
         {
             var view = (View)document.GetElement(viewId);
-            elements = document.elements.Where(e => !(e is ElementType) && e.Category != null && !view.HiddenCategories.Contains(e.Category.Name)).ToList();
+            elements = document.elements.Where(e => !(e is ElementType) && e.Category != null && !view.HiddenCategories.Contains(e.Category.Name) && (view.Isolated?.Contains(e.Id) ?? true)).ToList();
         }
 
         public FilteredElementCollector(Document document, ICollection<ElementId> elementIds)
@@ -55,6 +55,10 @@ namespace Autodesk.Revit.DB
     public class View : Element
     {
         [JsonProperty("HiddenCategories")] internal List<string> HiddenCategories { get; private set; } = new List<string>();
+        /// <summary>The elements the view shows alone for now (not saved); null when it shows all.</summary>
+        internal List<ElementId> Isolated { get; private set; }
+
+        public void IsolateElementsTemporary(ICollection<ElementId> elementIds) { Isolated = elementIds.ToList(); }
     }
 
     public class View3D : View { }

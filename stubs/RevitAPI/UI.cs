@@ -53,6 +53,8 @@ namespace Autodesk.Revit.UI
         }
 
         public ControlledApplication ControlledApplication { get; }
+        /// <summary>The add-in being started (its manifest's ClientId), set by RevitHost.</summary>
+        public AddInId ActiveAddInId { get; internal set; }
         public event EventHandler<ViewActivatedEventArgs> ViewActivated;
 
         internal void OnViewActivated(UIApplication sender, Document document) => ViewActivated?.Invoke(sender, new ViewActivatedEventArgs(document));
@@ -93,16 +95,17 @@ namespace Autodesk.Revit.UI
         /// <summary>Opens a file (DocumentOpened), makes it the active document and raises ViewActivated.</summary>
         public UIDocument OpenAndActivateDocument(string fileName)
         {
-            ActiveUIDocument = new UIDocument(Application.OpenDocumentFile(fileName));
+            ActiveUIDocument = new UIDocument(Application.OpenDocumentFile(fileName)) { Application = this };
             controlled.OnViewActivated(this, ActiveUIDocument.Document);
             return ActiveUIDocument;
         }
     }
 
-    public class UIDocument
+    public partial class UIDocument
     {
         internal UIDocument(Document document) { Document = document; }
         public Document Document { get; }
+        public UIApplication Application { get; internal set; }
         public Selection.Selection Selection { get; } = new Selection.Selection();
     }
 
@@ -156,9 +159,26 @@ namespace Autodesk.Revit.UI
             Console.WriteLine("[" + title + "] " + mainInstruction);
             return TaskDialogResult.Close;
         }
+
+        readonly string title;
+        readonly List<string> commandLinks = new List<string>();
+
+        public TaskDialog(string title) { this.title = title; }
+        public string MainContent { get; set; }
+        public TaskDialogCommonButtons CommonButtons { get; set; }
+        public void AddCommandLink(TaskDialogCommandLinkId id, string mainInstruction) => commandLinks.Add(id + ": " + mainInstruction);
+
+        /// <summary>Printed with its command links; no one answers, so it closes, as with Cancel where it has that button.</summary>
+        public TaskDialogResult Show()
+        {
+            Console.WriteLine("[" + title + "] " + MainContent + string.Concat(commandLinks.Select(link => "\n  " + link)));
+            return CommonButtons == TaskDialogCommonButtons.Cancel ? TaskDialogResult.Cancel : TaskDialogResult.Close;
+        }
     }
 
-    public enum TaskDialogResult { Close }
+    public enum TaskDialogResult { Close, Cancel, CommandLink1, CommandLink2 }
+    public enum TaskDialogCommandLinkId { CommandLink1, CommandLink2 }
+    public enum TaskDialogCommonButtons { None, Cancel }
 }
 
 namespace Autodesk.Revit.UI.Selection

@@ -57,6 +57,7 @@ namespace Autodesk.Revit.DB
     public static class ModelPathUtils
     {
         public static string ConvertModelPathToUserVisiblePath(ModelPath path) => path.Path;
+        public static ModelPath ConvertUserVisiblePathToModelPath(string path) => new ModelPath(path);
     }
 
     /// <summary>Groups transactions; assimilating keeps what they changed.</summary>

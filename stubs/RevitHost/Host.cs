@@ -1,6 +1,7 @@
 // Stand-in for Revit, the program that hosts the add-ins (README): it does Revit's part and no more.
 // Program.cs drives it from the command line; tests call it the same way.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -21,6 +22,7 @@ namespace RevitHost
         readonly UIApplication uiApplication;
         readonly List<Assembly> assemblies = new List<Assembly>();
         readonly List<(string Name, object AddIn)> started = new List<(string, object)>();
+        readonly HostContext context = new HostContext();
 
         public Host()
         {
@@ -47,6 +49,7 @@ namespace RevitHost
                     assemblies.Add(assembly);
                     if ((string)addIn.Attribute("Type") == "Command") continue;
                     object app = Activator.CreateInstance(assembly.GetType((string)addIn.Element("FullClassName"), true));
+                    controlled.ActiveAddInId = new AddInId(new Guid((string)addIn.Element("ClientId")));
                     object result = app is IExternalDBApplication db ? db.OnStartup(application) : (object)((IExternalApplication)app).OnStartup(controlled);
                     started.Add((name, app));
                     Console.WriteLine(name + " started: " + result);
@@ -79,6 +82,13 @@ namespace RevitHost
         /// <summary>Opens a model or family file as the active document (raising the opened and view-activated events).</summary>
         public Document Open(string path) => uiApplication.OpenAndActivateDocument(Path.GetFullPath(path)).Document;
 
+        /// <summary>The selection in the active document, as the user makes it.</summary>
+        public ICollection<ElementId> Selection
+        {
+            get => uiApplication.ActiveUIDocument.Selection.GetElementIds();
+            set => uiApplication.ActiveUIDocument.Selection.SetElementIds(value);
+        }
+
         /// <summary>Runs a command named by its ribbon button, or by its class in a loaded add-in assembly,
         /// with the given selection; then runs the external events raised.</summary>
         public Result Run(string command, ICollection<ElementId> selection, out string message)
@@ -107,6 +117,29 @@ namespace RevitHost
             }
         }
 
+        /// <summary>Raises ApplicationInitialized, as Revit does once the add-ins have started.</summary>
+        public void Initialized() => OnContext(application.OnApplicationInitialized);
+
+        /// <summary>Runs the external events raised (also from other threads) and the continuations of the
+        /// asynchronous work that add-ins started at initialization, until that work has ended.</summary>
+        public void Serve() => OnContext(() =>
+        {
+            while (context.Pending > 0)
+            {
+                context.RunPosted();
+                RunEvents();
+                Thread.Sleep(10);
+            }
+        });
+
+        void OnContext(Action action)
+        {
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(context);
+            try { action(); }
+            finally { SynchronizationContext.SetSynchronizationContext(previous); }
+        }
+
         public void Shutdown()
         {
             foreach (var (name, addIn) in started)
@@ -114,6 +147,23 @@ namespace RevitHost
                 try { Console.WriteLine(name + " shut down: " + (addIn is IExternalDBApplication db ? (object)db.OnShutdown(application) : ((IExternalApplication)addIn).OnShutdown(controlled))); }
                 catch (Exception e) { Console.WriteLine(name + " failed to shut down: " + e); }
             }
+        }
+    }
+
+    /// <summary>The host's thread as asynchronous add-in code sees it, like Revit's user-interface thread:
+    /// continuations posted to it run in Host.Serve; Pending counts the async void methods still running.</summary>
+    class HostContext : SynchronizationContext
+    {
+        readonly ConcurrentQueue<(SendOrPostCallback Callback, object State)> posted = new ConcurrentQueue<(SendOrPostCallback, object)>();
+        internal int Pending;
+
+        public override void OperationStarted() => Interlocked.Increment(ref Pending);
+        public override void OperationCompleted() => Interlocked.Decrement(ref Pending);
+        public override void Post(SendOrPostCallback callback, object state) => posted.Enqueue((callback, state));
+
+        internal void RunPosted()
+        {
+            while (posted.TryDequeue(out var next)) next.Callback(next.State);
         }
     }
 }

@@ -9,7 +9,7 @@ namespace RevitHost
 {
     static class Program
     {
-        const string Usage = "usage: mono RevitHost.exe MANIFEST.addin|ASSEMBLY.dll... [--open MODEL.rvt|FAMILY.rfa] [--run BUTTON-NAME|CLASS-NAME [--select ID,ID...]]";
+        const string Usage = "usage: mono RevitHost.exe MANIFEST.addin|ASSEMBLY.dll... [--open MODEL.rvt|FAMILY.rfa] [--run BUTTON-NAME|CLASS-NAME [--select ID,ID...]] [--serve]";
 
         [STAThread]
         static int Main(string[] args)
@@ -17,15 +17,18 @@ namespace RevitHost
             if (args.Length == 0) { Console.WriteLine(Usage); return 2; }
             var host = new Host();
             string open = null, command = null;
+            bool serve = false;
             List<ElementId> selection = null;
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--open" && i + 1 < args.Length) open = args[++i];
                 else if (args[i] == "--run" && i + 1 < args.Length) command = args[++i];
                 else if (args[i] == "--select" && i + 1 < args.Length) selection = args[++i].Split(',').Select(id => new ElementId(long.Parse(id))).ToList();
+                else if (args[i] == "--serve") serve = true;
                 else if (args[i].StartsWith("--")) { Console.WriteLine(Usage); return 2; }
                 else host.Load(args[i]);
             }
+            host.Initialized();
             host.PrintRibbon();
             Result result = Result.Succeeded;
             if (open != null) Console.WriteLine("Opened " + host.Open(open).PathName);
@@ -37,6 +40,7 @@ namespace RevitHost
                 Console.WriteLine(command + ": " + result + (message == "" ? "" : ": " + message));
             }
             host.RunEvents();
+            if (serve) host.Serve();
             host.Shutdown();
             return result == Result.Succeeded ? 0 : 1;
         }

@@ -198,20 +198,21 @@ project.MapGet("/metadata/revit_shared_parameters.txt", (HttpContext ctx, string
 });
 
 // Live-link channels: POST publishes an event (body = its data); GET waits up to 25 s for events
-// after sequence number `after` and answers [{"seq","channel","event","data"}].
+// after sequence number `after`, published since `since` (UTC ticks: a subscriber gets no events
+// from before it subscribed), and answers [{"seq","channel","event","data"}].
 app.MapPost("/channels/{channel}/events/{name}", async (HttpContext ctx, string channel, string name) =>
 {
     var body = await new StreamReader(ctx.Request.Body).ReadToEndAsync();
     lock (events)
     {
-        events.Add(new JsonObject { ["seq"] = events.Count + 1, ["channel"] = channel, ["event"] = name, ["data"] = body });
+        events.Add(new JsonObject { ["seq"] = events.Count + 1, ["channel"] = channel, ["event"] = name, ["data"] = body, ["time"] = DateTime.UtcNow.Ticks });
         var done = published;
         published = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
         done.SetResult();
     }
     return Results.Accepted();
 });
-app.MapGet("/channels/{channel}", async (HttpContext ctx, string channel, int after = 0) =>
+app.MapGet("/channels/{channel}", async (HttpContext ctx, string channel, int after = 0, long since = 0) =>
 {
     var until = DateTime.UtcNow.AddSeconds(25);
     while (true)
@@ -220,7 +221,7 @@ app.MapGet("/channels/{channel}", async (HttpContext ctx, string channel, int af
         Task next;
         lock (events)
         {
-            found = Copy(events.Where(e => (string)e["channel"] == channel && (int)e["seq"] > after));
+            found = Copy(events.Where(e => (string)e["channel"] == channel && (int)e["seq"] > after && (long)e["time"] >= since));
             next = published.Task;
         }
         var left = until - DateTime.UtcNow;

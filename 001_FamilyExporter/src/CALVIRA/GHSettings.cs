@@ -335,7 +335,7 @@ namespace CALVIRA
                     // CurrentDocSetting keeps whatever the file held.
                     if (ldType == LoadingType.ByCommandData && commandData != null)
                         Instance.LoadDocSettingsFromEntity(commandData);
-                    else if (ldType == LoadingType.ByDocument)
+                    else if (ldType == LoadingType.ByDocument || ldType == LoadingType.Silent)
                         Instance.LoadDocSettingsFromDocument(doc);
                 }
                 catch (Exception ex)
@@ -601,7 +601,7 @@ namespace CALVIRA
         public int PropertiesFilterOption { get; set; }
 
         public int ItemIndexToMatch { get; set; }
-        public List<int> ItemIndeiceToTag { get; set; }
+        public List<int> ItemIndeiceToTag { get; set; } = new List<int>();
 
         public string familyNameHeader = "Family name";
         public string familyTypeHeader = "Type name";

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 namespace CALVIRA
 {
-    /// <summary>Where GHSettings.LoadSettings takes the document whose settings it loads; Silent loads the settings XML alone.</summary>
+    /// <summary>Where GHSettings.LoadSettings takes the document whose settings it loads; Silent, for runs without a window, takes the given document as ByDocument does.</summary>
     public enum LoadingType
     {
         ByCommandData,

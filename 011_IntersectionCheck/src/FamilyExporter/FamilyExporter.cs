@@ -313,6 +313,15 @@ namespace FamilyExporter
         }
 
         /// <summary>
+        /// Whether a user is logged in, in this session or by a remembered login of the settings, as
+        /// the account panel shows it.
+        /// </summary>
+        public static bool CheckIsLoggedIn()
+        {
+            return SettingForm.S_LoggedIn || CALVIRA.GHSettings.Instance.rememberLogin;
+        }
+
+        /// <summary>
         /// Each underscore is doubled, e.g. "a_b" becomes "a__b".
         /// </summary>
         public static string ProcessUnderscoreChar(string originalStr)

@@ -17,7 +17,6 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using Autodesk.Revit.UI.Events;
 
-using GH = GlassHouse_Plugin.Commands;
 using GlassHouseClient;
 using GlassHouseClient.Token;
 using RestClient;
@@ -55,11 +54,16 @@ namespace FamilyExporter
 
 namespace UILessExporter
 {
+    using GH = CALVIRA;
+
     [DataContract]
     internal class ExportResult
     {
+        [DataMember]
         public int reqId { get; set; }
+        [DataMember]
         public int resultVal { get; set; }
+        [DataMember]
         public string resultStr { get; set; }
 
         public ExportResult()
@@ -278,7 +282,7 @@ namespace UILessExporter
 
             // The XML is written into the upload folder under the model name, and the same path is
             // sent as the file field of the upload form.
-            filePath = uploadPath + "\\" + String.Format("{0}.xml", modelName);
+            filePath = uploadPath + Path.DirectorySeparatorChar + String.Format("{0}.xml", modelName);
             // do the export
             Export(filePath, selection);
             _progressIndicatorAdapter?.m_progressIndicator.UpdateStage("Export Data", 100);
@@ -353,7 +357,7 @@ namespace UILessExporter
         {
             // -1 means no view filter; only ExportCateViewType 1 limits the export to the current
             // view.
-            var viewId = -1;
+            long viewId = -1;
             if (_DocSettings.ExportCateViewType == 1)
                 viewId = _DocSettings.CurrentViewId;
             // Exceptions from the XML writer are only printed, so the upload step still runs and
@@ -391,7 +395,7 @@ namespace UILessExporter
         {
             // The result file is always written to the user's Documents folder and overwritten on
             // each run, so a caller reads only the latest outcome.
-            filePath = baseDir + "\\" + filePath;
+            filePath = baseDir + Path.DirectorySeparatorChar + filePath;
             using (System.IO.StreamWriter file = System.IO.File.CreateText(filePath))
             {
                 string json_res = RestServiceClient.GetJSONFromObject(res);

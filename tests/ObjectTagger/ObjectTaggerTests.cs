@@ -1,0 +1,100 @@
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using System.Windows.Forms;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using CALVIRA;
+using FamilyExporter;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using RevitHost;
+using Tests.FamilyExporter;
+
+namespace Tests.ObjectTagger
+{
+    /// <summary>The journal's select and isolate requests, and the website and live link buttons, on stubs/WebService.</summary>
+    [TestClass]
+    public class ObjectTaggerTests
+    {
+        const string Entry = "5411EF73-611D-488F-B682-8D0F1EEB97D0";
+        Host host;
+        Document doc;
+
+        static string Wall(int id, string entry) => "{'Id':" + id + ",'Name':'Wall','Category':'Walls','Parameters':[{'Name':'GlassHouseJournalGUID','Storage':'String','Value':'" + entry + "'}]}";
+
+        /// <summary>Opens, with the add-in, a model of a view, a wall (21) tagged with Entry and an untagged one (22).</summary>
+        void Start(string test)
+        {
+            string model = Path.Combine(Models.Dir(test), "model.rvt");
+            File.WriteAllText(model, "{'Elements':[{'$type':'View3D','Id':9,'Name':'{3D}'}," + Wall(21, Entry) + "," + Wall(22, "") + "]}");
+            host = new Host();
+            host.Load(Path.Combine(Path.GetDirectoryName(typeof(ObjectTaggerTests).Assembly.Location), "ObjectTagger.addin"));
+            doc = host.Open(model);
+        }
+
+        /// <summary>Raises the journal's request for the rows of these GUIDs, as the Journal button and the dialog's Select and Isolate buttons do.</summary>
+        void Request(ActionType action, params string[] rows)
+        {
+            ApplicationSharedInfo.CreateEvent();
+            ApplicationSharedInfo.parameterName = "GlassHouseJournalGUID";
+            ApplicationSharedInfo.parameterValueList.Clear();
+            ApplicationSharedInfo.parameterValueList.AddRange(rows);
+            ApplicationSharedInfo.actiontype = action;
+            ApplicationSharedInfo.s_exEvent.Raise();
+            host.RunEvents();
+        }
+
+        ElementId[] Shown() => new FilteredElementCollector(doc, doc.ActiveView.Id).ToElementIds().ToArray();
+
+        [TestMethod]
+        public void JournalSelectsTheObjectsOfTheChosenRowsButNoneForTheNotLinkedRow()
+        {
+            Start("journalselect");
+            Request(ActionType.SelectObjects, Entry.ToLower(), "");
+            CollectionAssert.AreEqual(new[] { new ElementId(21) }, host.Selection.ToList());
+        }
+
+        [TestMethod]
+        public void JournalIsolatesTheObjectsOfTheChosenRowsInTheActiveView()
+        {
+            Start("journalisolate");
+            Request(ActionType.IsolateObjects, Entry);
+            CollectionAssert.AreEqual(new[] { new ElementId(21) }, Shown());
+        }
+
+        [TestMethod]
+        public void WebsiteOpensBrightvale()
+        {
+            Start("website");
+            // This machine has no browser, so the command reports the page it could not open.
+            Assert.AreEqual(Result.Failed, host.Run("ObjectTagger.CommandWebsite", null, out string message));
+            StringAssert.Contains(message, "https://brightvale.example/");
+        }
+
+        [TestMethod, Timeout(60000)]
+        public void LiveLinkIsolatesTheObjectsOfAnEntryPushedFromTheWebAppUntilClosed()
+        {
+            Start("livelink");
+            GHSettings.Instance = new GHSettings { Server = "localhost", ApiVersion = "v1", PassWord = CharEncrypt.Encrypt("<plus-password>") };
+            GHSettings.Instance.SetEncryptedUserName("user+1@mail.example");
+            GHSettings.Instance.CurrentDocSetting = new DocumentSettings { ProjectInfo = new GlassHouseClient.ProjectInfo { id = "55dfcfdb33373000110b0000" } };
+            Assert.AreEqual(Result.Succeeded, host.Run("ObjectTagger.CommandWebView", null, out _));
+            using (var http = new HttpClient())
+                http.PostAsync("https://localhost/channels/5a1c0e7d9b3f2a0011aa0002/events/IsolateEntries", new StringContent("{\"entry_guids\":[\"" + Entry + "\"]}")).Result.EnsureSuccessStatusCode();
+            while (Shown().Length != 1)
+            {
+                host.RunEvents();
+                Thread.Sleep(100);
+            }
+            Assert.AreEqual(new ElementId(21), Shown()[0]);
+            // Closing confirms in a message box, which a timer closes.
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (sender, e) => Application.OpenForms.Cast<Form>().ToList().ForEach(f => f.Close());
+            timer.Start();
+            Assert.AreEqual(Result.Succeeded, host.Run("ObjectTagger.CommandDisconnect", null, out _));
+            timer.Dispose();
+            Assert.AreEqual(0, PusherControll.pusher.GetAllChannels().Count);
+        }
+    }
+}
