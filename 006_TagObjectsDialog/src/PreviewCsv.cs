@@ -212,7 +212,7 @@ namespace TagObjectsDialog
                     }
                 }
 
-                csvDataTable.DefaultView.RowFilter = string.Format("'{0}' LIKE '*{1}*'", label2_columnName.Text, textBox1_filter.Text.Replace("'", "''"));
+                textBox1_filter_TextChanged(this, EventArgs.Empty);
                 if (gvCsvPreview.ScrollBars == ScrollBars.Vertical || gvCsvPreview.ScrollBars == ScrollBars.None)
                     gvCsvPreview.Columns[gvCsvPreview.ColumnCount - 1].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
                 if (isServerData)

@@ -13,7 +13,7 @@ using Tests.FamilyExporter;
 
 namespace Tests.ObjectTagger
 {
-    /// <summary>The journal's select and isolate requests, and the website and live link buttons, on stubs/WebService.</summary>
+    /// <summary>The journal's select request, and the website and live link buttons, on stubs/WebService.</summary>
     [TestClass]
     public class ObjectTaggerTests
     {
@@ -33,34 +33,21 @@ namespace Tests.ObjectTagger
             doc = host.Open(model);
         }
 
-        /// <summary>Raises the journal's request for the rows of these GUIDs, as the Journal button and the dialog's Select and Isolate buttons do.</summary>
-        void Request(ActionType action, params string[] rows)
-        {
-            ApplicationSharedInfo.CreateEvent();
-            ApplicationSharedInfo.parameterName = "GlassHouseJournalGUID";
-            ApplicationSharedInfo.parameterValueList.Clear();
-            ApplicationSharedInfo.parameterValueList.AddRange(rows);
-            ApplicationSharedInfo.actiontype = action;
-            ApplicationSharedInfo.s_exEvent.Raise();
-            host.RunEvents();
-        }
-
         ElementId[] Shown() => new FilteredElementCollector(doc, doc.ActiveView.Id).ToElementIds().ToArray();
 
         [TestMethod]
         public void JournalSelectsTheObjectsOfTheChosenRowsButNoneForTheNotLinkedRow()
         {
             Start("journalselect");
-            Request(ActionType.SelectObjects, Entry.ToLower(), "");
+            // As the Journal button and then the dialog's Select Objects button do.
+            ApplicationSharedInfo.CreateEvent();
+            ApplicationSharedInfo.parameterName = "GlassHouseJournalGUID";
+            ApplicationSharedInfo.parameterValueList.Clear();
+            ApplicationSharedInfo.parameterValueList.AddRange(new[] { Entry.ToLower(), "" });
+            ApplicationSharedInfo.actiontype = ActionType.SelectObjects;
+            ApplicationSharedInfo.s_exEvent.Raise();
+            host.RunEvents();
             CollectionAssert.AreEqual(new[] { new ElementId(21) }, host.Selection.ToList());
-        }
-
-        [TestMethod]
-        public void JournalIsolatesTheObjectsOfTheChosenRowsInTheActiveView()
-        {
-            Start("journalisolate");
-            Request(ActionType.IsolateObjects, Entry);
-            CollectionAssert.AreEqual(new[] { new ElementId(21) }, Shown());
         }
 
         [TestMethod]

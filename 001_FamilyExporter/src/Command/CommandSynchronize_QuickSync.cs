@@ -27,7 +27,7 @@ namespace FamilyExporter.Command
             {
                 if (!GHSettings.LoadSettings(null, doc, LoadingType.Silent) || !GHSettings.Instance.IsValid() || !Utils.CheckIsLoggedIn())
                 {
-                    message = "No Glasshouse settings or login: set them with Settings and Login." + GHSettings.LoadSettings(null, doc, LoadingType.Silent) + GHSettings.Instance.IsValid() + Utils.CheckIsLoggedIn() + GHSettings.settingsFilePath + File.Exists(GHSettings.settingsFilePath);
+                    message = "No Glasshouse settings or login: set them with Settings and Login.";
                     return Result.Failed;
                 }
                 DocumentSettings settings = GHSettings.Instance.CurrentDocSetting;
