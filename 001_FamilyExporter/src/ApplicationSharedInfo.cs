@@ -47,7 +47,6 @@ namespace FamilyExporter
         SelectObjects,
         LoadFamily,
         CheckFamilyVersion,
-        isolateObjects,
         tagTransfer
     }
 }

@@ -337,7 +337,7 @@ namespace GlassHouseServiceClient_Test
 
             var view_name = "building_elements";
             var result1 = _serviceClient.GetEntryInfos_ByView(GetProjectToken(), view_name, true, params_list);
-            StringAssert.StartsWith(result1, "GUID,Name,Type name,Family name,Category,Short description,Level\n");
+            StringAssert.StartsWith(result1, "GlassHouseJournalGUID,Name,Type name,Family name,Category,Short description,Level\n");
 
         }
 

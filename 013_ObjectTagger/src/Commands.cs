@@ -1,5 +1,3 @@
-using System.ComponentModel;
-using System.Diagnostics;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
@@ -29,17 +27,7 @@ namespace ObjectTagger
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            string url = "https://brightvale.example/";
-            try
-            {
-                Process.Start(url);
-            }
-            catch (Win32Exception ex)
-            {
-                message = ex.Message + ": " + url;
-                return Result.Failed;
-            }
-            return Result.Succeeded;
+            return FamilyExporter.Command.CommandWebAppsite.OpenInBrowser("https://brightvale.example/", ref message);
         }
     }
 

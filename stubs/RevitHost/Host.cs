@@ -28,6 +28,10 @@ namespace RevitHost
         {
             controlled = new UIControlledApplication(application);
             uiApplication = new UIApplication(controlled);
+            // As Revit does, an add-in's own dependencies are found beside the add-in.
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) => assemblies
+                .Select(a => Path.Combine(Path.GetDirectoryName(a.Location), new AssemblyName(e.Name).Name + ".dll"))
+                .Where(File.Exists).Select(Assembly.LoadFrom).FirstOrDefault();
         }
 
         /// <summary>Reads an .addin manifest: loads each add-in's assembly (its path relative to the
@@ -122,15 +126,15 @@ namespace RevitHost
 
         /// <summary>Runs the external events raised (also from other threads) and the continuations of the
         /// asynchronous work that add-ins started at initialization, until that work has ended.</summary>
-        public void Serve() => OnContext(() =>
+        public void Serve()
         {
             while (context.Pending > 0)
             {
-                context.RunPosted();
+                OnContext(context.RunPosted);
                 RunEvents();
                 Thread.Sleep(10);
             }
-        });
+        }
 
         void OnContext(Action action)
         {

@@ -107,7 +107,7 @@ project.MapGet("/{journal}/entries.csv", (HttpContext ctx, string pid, string vi
 {
     var entries = Rows("entries", pid).Where(e => view == null || (string)e["view"] == view).ToList();
     var wanted = ctx.Request.Query["include_properties[]"];
-    var columns = wanted.Count > 0 ? new[] { "GUID", "Name" }.Concat(wanted.Select(p => char.ToUpper(p[0]) + p[1..].Replace('_', ' ')))
+    var columns = wanted.Count > 0 ? new[] { "GlassHouseJournalGUID", "Name" }.Concat(wanted.Select(p => char.ToUpper(p[0]) + p[1..].Replace('_', ' ')))
         : entries.SelectMany(e => e.Select(p => p.Key)).Where(k => k != "project_id" && k != "view").Distinct();
     return Reply(ctx, Csv(columns.ToList(), entries), "text/csv");
 });
@@ -118,7 +118,7 @@ project.MapPost("/new_journal/entries/csv_import", async (HttpContext ctx, strin
     var header = lines[0].Split(',');
     foreach (var line in lines.Skip(1))
     {
-        var entry = new JsonObject { ["project_id"] = pid, ["view"] = "building_elements", ["GUID"] = Guid.NewGuid().ToString().ToUpperInvariant() };
+        var entry = new JsonObject { ["project_id"] = pid, ["view"] = "building_elements", ["GlassHouseJournalGUID"] = Guid.NewGuid().ToString().ToUpperInvariant() };
         var cells = line.Split(',');
         for (int i = 0; i < header.Length && i < cells.Length; i++) entry[header[i]] = cells[i];
         Table("entries").Add(entry);
@@ -148,8 +148,8 @@ project.MapGet("/new_journal/entries/connected_bimobjects", (HttpContext ctx, st
 {
     string model = ctx.Request.Query["model-containing"];
     var exclude = ctx.Request.Query["exclude_entries_without_objects"] == "true";
-    var entries = Rows("entries", pid).Select(e => new XElement("entry", new XAttribute("guid", (string)e["GUID"]),
-            Rows("links", pid).Where(l => (string)l["entry_guid"] == (string)e["GUID"] && (string.IsNullOrEmpty(model) || (string)l["model_id"] == model))
+    var entries = Rows("entries", pid).Select(e => new XElement("entry", new XAttribute("guid", (string)e["GlassHouseJournalGUID"]),
+            Rows("links", pid).Where(l => (string)l["entry_guid"] == (string)e["GlassHouseJournalGUID"] && (string.IsNullOrEmpty(model) || (string)l["model_id"] == model))
                 .Select(l => new XElement("model", new XAttribute("id", (string)l["model_id"] ?? ""),
                     l["object_ids"].AsArray().Select(o => new XElement("object", new XAttribute("id", (string)o)))))))
         .Where(e => !exclude || e.Descendants("object").Any());

@@ -42,7 +42,7 @@ namespace Tests.RevitDBApp
             {
                 $"Request for '{empty}' processed, result is No .rvt file exists in folder.\n ",
                 $"Request for '{dir}' processed, result is FamilyExporter ran successful. ",
-                "Request for 'quit' processed, result is exit socket loop "
+                "Request for 'quit' processed, result is exit socket loop  "
             }, replies.Result);
             foreach (string model in models)
                 Assert.IsTrue(Listed(EntityDocSettingsUtils.Load(new Host().Open(model)).Model.id), model);

@@ -20,7 +20,12 @@ namespace FamilyExporter.Command
                 message = "This document is linked to no Glasshouse project: choose one with Change Project.";
                 return Result.Failed;
             }
-            string url = "https://projectportal.example/projects/" + project.id;
+            return OpenInBrowser("https://projectportal.example/projects/" + project.id, ref message);
+        }
+
+        /// <summary>Opens the URL with the shell's default browser; when none starts, fails with the URL in the message.</summary>
+        public static Result OpenInBrowser(string url, ref string message)
+        {
             try
             {
                 Process.Start(url);
