@@ -23,7 +23,6 @@ namespace FamilyExporter
     [Flags]
     public enum ListViewGroupMask
     {
-        Header = 1,
         Footer = 2,
         State = 4
     }
