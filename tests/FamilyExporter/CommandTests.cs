@@ -39,14 +39,7 @@ namespace Tests.FamilyExporter
             dir = Models.Dir(test);
             string model = Path.Combine(dir, "model.rvt");
             File.WriteAllText(model, "{'Elements':[{'$type':'View3D','Id':9,'Name':'{3D}'}," + Wall(21, Entry) + "," + Wall(22, "") + elements + "]}");
-            doc = new Host().Open(model);
-            using (var transaction = new Transaction(doc, "DocSettings Refresh"))
-            {
-                transaction.Start();
-                EntityDocSettingsUtils.Update(doc, new DocumentSettings { ProjectInfo = new GlassHouseClient.ProjectInfo { id = Project, NumberName = "P001 - Tower" }, Model = new GlassHouseClient.ModelInfo { id = "m1" } });
-                transaction.Commit();
-            }
-            doc.Save();
+            Models.Link(model, new DocumentSettings { ProjectInfo = new GlassHouseClient.ProjectInfo { id = Project, NumberName = "P001 - Tower" }, Model = new GlassHouseClient.ModelInfo { id = "m1" } });
             host = new Host();
             host.Load(Path.Combine(Path.GetDirectoryName(typeof(CommandTests).Assembly.Location), "FamilyExporter.addin"));
             doc = host.Open(model);
@@ -59,7 +52,7 @@ namespace Tests.FamilyExporter
         }
 
         /// <summary>Answers the next dialog with that control, from a timer that runs while the dialog is modal.</summary>
-        static void Answer(string control, Action<Control> answer)
+        internal static void Answer(string control, Action<Control> answer)
         {
             var timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += (sender, e) =>
@@ -89,6 +82,7 @@ namespace Tests.FamilyExporter
             Answer("checkBoxRememberLogin", remember => ((CheckBox)remember).Checked = true);
             Assert.AreEqual(Result.Succeeded, Run("LoginCommand"));
             Assert.IsTrue(SettingForm.S_LoggedIn && GHSettings.Instance.rememberLogin);
+            Assert.IsFalse(File.ReadAllText(GHSettings.settingsFilePath).Contains("password"));
             Assert.AreEqual(Result.Succeeded, Run("LogoutCommand"));
             GHSettings.LoadSettings();
             Assert.IsFalse(SettingForm.S_LoggedIn || GHSettings.Instance.rememberLogin);

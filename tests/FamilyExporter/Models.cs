@@ -2,7 +2,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
+using CALVIRA;
 using FamilyExporter;
+using RevitHost;
 
 namespace Tests.FamilyExporter
 {
@@ -33,6 +35,19 @@ namespace Tests.FamilyExporter
             string model = Path.Combine(dir, "model.rvt");
             File.WriteAllText(model, "{'Elements':[" + string.Join(",", elements) + "]}");
             return model;
+        }
+
+        /// <summary>Stores the document settings in the model file, as linking it to a project does.</summary>
+        internal static void Link(string model, DocumentSettings settings)
+        {
+            Document doc = new Host().Open(model);
+            using (var transaction = new Transaction(doc, "DocSettings Refresh"))
+            {
+                transaction.Start();
+                EntityDocSettingsUtils.Update(doc, settings);
+                transaction.Commit();
+            }
+            doc.Save();
         }
 
         /// <summary>The document's categories of those names, as the Synchronize window picks them.</summary>

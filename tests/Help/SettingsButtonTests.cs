@@ -1,10 +1,8 @@
 using System.IO;
-using System.Linq;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using CALVIRA;
-using FamilyExporter;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using RevitHost;
 using Tests.FamilyExporter;
@@ -24,17 +22,12 @@ namespace Tests.Help
             host.Load(Path.Combine(Path.GetDirectoryName(typeof(SettingsButtonTests).Assembly.Location), "FamilyExporter.dll"));
             Document doc = host.Open(Models.Write(Models.Dir("settingsbutton"), 0));
             string shown = null;
-            var timer = new Timer { Interval = 50 };
-            timer.Tick += (sender, e) =>
+            CommandTests.Answer("textBoxAPIversion", version =>
             {
-                Form form = Application.OpenForms.OfType<SettingForm>().FirstOrDefault();
-                if (form == null) return;
-                timer.Stop();
+                Form form = version.FindForm();
                 shown = form.Text + ", " + form.Controls.Find("textBoxServer", true)[0].Text;
-                form.Controls.Find("textBoxAPIversion", true)[0].Text = "v2";
-                ((Button)form.Controls.Find("buttonOk", true)[0]).PerformClick();
-            };
-            timer.Start();
+                version.Text = "v2";
+            });
             Assert.AreEqual(Result.Succeeded, host.Run("FamilyExporter.Command.CommandSetting", null, out _));
             Assert.AreEqual("Glasshouse settings - " + doc.Title + ", localhost", shown);
             GHSettings.LoadSettings();

@@ -2,10 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using CALVIRA;
-using FamilyExporter;
 using GlassHouseClient;
 using GlassHouseClient.Token;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
@@ -27,14 +25,7 @@ namespace Tests.UILessExporter
         {
             string model = Path.Combine(dir, name);
             File.Move(Models.Write(dir, 1), model);
-            Document doc = new Host().Open(model);
-            using (var transaction = new Transaction(doc, "DocSettings Refresh"))
-            {
-                transaction.Start();
-                EntityDocSettingsUtils.Update(doc, new DocumentSettings { ProjectInfo = new GlassHouseClient.ProjectInfo { id = Tower }, CategoriesList = { "Walls", "Doors" } });
-                transaction.Commit();
-            }
-            doc.Save();
+            Models.Link(model, new DocumentSettings { ProjectInfo = new GlassHouseClient.ProjectInfo { id = Tower }, CategoriesList = { "Walls", "Doors" } });
             GHSettings.Instance = new GHSettings { Server = "localhost", ApiVersion = "v1", rememberLogin = true };
             GHSettings.Instance.SetEncryptedApiKey("<access-token>");
             GHSettings.Instance.Categories[Tower] = new GHCategories();
