@@ -137,7 +137,7 @@ namespace Autodesk.Revit.DB
     {
         internal Transform(XYZ origin) { Origin = origin; }
         public XYZ Origin { get; }
-        public Transform Inverse => new Transform(new XYZ(-Origin.X, -Origin.Y, -Origin.Z));
+        public Transform Inverse => new Transform(-Origin);
         public XYZ OfPoint(XYZ point) => new XYZ(point.X + Origin.X, point.Y + Origin.Y, point.Z + Origin.Z);
     }
 
