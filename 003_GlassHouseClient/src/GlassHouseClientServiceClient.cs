@@ -1223,10 +1223,10 @@ namespace GlassHouseClient
                 // fields, so the final progressChanged reports sendLength equal to totalLength.
                 while ((bytesRead = bodyStream.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    // Checked before each 64 KB chunk is written; returning null here leaves the
-                    // request unsent, and UploadFile2S3 then fails on decoding null and returns a
-                    // null key, which callers report as a failed upload.
-                    if (this.Canceled) return null;
+                    // Checked before each 64 KB chunk is written; a cancel aborts the request, so
+                    // its connection is freed, and UploadFile2S3 then fails on decoding null and
+                    // returns a null key, which callers report as a failed upload.
+                    if (this.Canceled) { request.Abort(); return null; }
                     //将文件不断的写入请求流中
                     requestStream.Write(buffer, 0, bytesRead);
 

@@ -210,13 +210,14 @@ namespace RestClient
                     // that is smaller.
                     contentlength = Convert.ToInt32(((webContentLength - cstart) > buffer ? buffer : (webContentLength - cstart)));
                     char[] chArr = new char[contentlength];
-                    while (reader.Read(chArr, 0, contentlength) > 0)
+                    int read;
+                    // Only the chars read are appended, and the offset advances by them; the loop
+                    // ends when the stream is done or the length is reached.
+                    while ((read = reader.Read(chArr, 0, contentlength)) > 0)
                     {
                         webCounter++;
-                        sb.Append(chArr);
-                        // The offset here advances by a full buffer each time, as in the upload
-                        // loop.
-                        cstart += buffer;
+                        sb.Append(chArr, 0, read);
+                        cstart += read;
                         contentlength = Convert.ToInt32(((webContentLength - cstart) > buffer ? buffer : (webContentLength - cstart)));
                         if (contentlength <= 0) break;
                         chArr = new char[contentlength];
@@ -330,19 +331,19 @@ namespace RestClient
             {
                 if (webContentLength > -1)
                 {
-                    // In this overload the offset advances by the amount requested. For
-                    // ContentLength 5000 the reads ask for 4096 and then 904, after which the
-                    // length is 0 and the loop stops.
+                    // The offset advances by the chars read; the loop ends when the stream is done
+                    // or the length is reached.
                     contentlength = Convert.ToInt32((webContentLength < cstart) ? webContentLength : (webContentLength - cstart) > buffer ? buffer : (webContentLength - cstart));
                     // A zero ContentLength skips the chunked loop and returns whatever the stream
                     // holds.
                     if (contentlength <= 0) return reader.ReadToEnd();
                     char[] chArr = new char[contentlength];
-                    while (reader.Read(chArr, 0, contentlength) > 0)
+                    int read;
+                    while ((read = reader.Read(chArr, 0, contentlength)) > 0)
                     {
                         webCounter++;
-                        sb.Append(chArr);
-                        cstart += contentlength;
+                        sb.Append(chArr, 0, read);
+                        cstart += read;
                         contentlength = Convert.ToInt32((webContentLength < cstart) ? webContentLength : (webContentLength - cstart) > buffer ? buffer : (webContentLength - cstart));
                         if (contentlength <= 0) break;
                         chArr = new char[contentlength];

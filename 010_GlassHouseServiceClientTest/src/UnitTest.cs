@@ -167,9 +167,14 @@ namespace GlassHouseServiceClient_Test
             mfp.Add(new ModelFormParam { Type = ModelFormType.name, Value = "canceled-model" });
             mfp.Add(new ModelFormParam { Type = ModelFormType.file, Value = Path.Combine(GetDataFolderPath(), "ToUpload.xml") });
 
-            var resp = _serviceClient.CreateModel_S3(GetProjectToken(), mfp);
-            StringAssert.Contains(resp.ErrorMessage, "s3 key is null");
+            for (int i = 0; i < 2; i++)
+                StringAssert.Contains(_serviceClient.CreateModel_S3(GetProjectToken(), mfp).ErrorMessage, "s3 key is null");
             Assert.IsFalse(_serviceClient.GetModelInfos(GetProjectToken()).Any(m => m.name == "canceled-model"));
+
+            // The cancelled requests free their connections, so the next upload goes through.
+            _serviceClient.Canceled = false;
+            mfp[0].Value = "uploaded-after-cancels";
+            Assert.IsNull(_serviceClient.CreateModel_S3(GetProjectToken(), mfp).ErrorMessage);
         }
 
         [TestMethod]
@@ -493,6 +498,21 @@ namespace GlassHouseServiceClient_Test
             StringAssert.Contains(result, "\"imported\":1");
             StringAssert.Contains(_serviceClient.GetEntryInfos(projInfo), "Imported door");
 
+        }
+
+        [TestMethod]
+        public void GetEntries_LongNonAsciiReply_Test()
+        {
+            var projInfo = new ProjectToken { Token = _AccessToken, ProjectId = "55dfcfdb33373000110b0000" };
+            string csvPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
+            File.WriteAllLines(csvPath, new[] { "Name,Family name" }.Concat(Enumerable.Range(0, 80).Select(i => $"Brücke Tür {i},Übergang Größe")));
+
+            GlassHouseClientServiceClient _serviceClient = new GlassHouseClientServiceClient(new ServiceParam(_Server, "v1"), true);
+            StringAssert.Contains(_serviceClient.CreateJournalEntries(csvPath, projInfo), "\"imported\":80");
+            var csv = _serviceClient.GetEntryInfos(projInfo);
+            Assert.IsTrue(csv.Length > 4096);
+            Assert.IsFalse(csv.Contains('\0'));
+            StringAssert.Contains(csv, "Brücke Tür 79,Übergang Größe");
         }
 
 

@@ -276,11 +276,13 @@ async Task SaveModel(HttpContext ctx, string pid, string mid)
     await Json(ctx, model.DeepClone());
 }
 
-// Replies carry no Content-Length (chunked), so RestServiceClient reads them whole.
+// Each reply carries its Content-Length (the UTF-8 byte count).
 Task Reply(HttpContext ctx, string text, string type)
 {
+    var bytes = Encoding.UTF8.GetBytes(text);
     ctx.Response.ContentType = type + "; charset=utf-8";
-    return ctx.Response.WriteAsync(text);
+    ctx.Response.ContentLength = bytes.Length;
+    return ctx.Response.Body.WriteAsync(bytes).AsTask();
 }
 Task Json(HttpContext ctx, JsonNode node) => Reply(ctx, node.ToJsonString(), "application/json");
 Task Fail(HttpContext ctx, int status, string error)
