@@ -150,9 +150,9 @@ namespace FamilyExporter
                 }
 
                 if (!CommandUtility.IsCanceled && _uploadInProcess)
-                    UploadInAnotherProcess();
-                else if (!CommandUtility.IsCanceled)
                     UploadProcess();
+                else if (!CommandUtility.IsCanceled)
+                    UploadInAnotherProcess();
 
             }
             catch (Exception ex)

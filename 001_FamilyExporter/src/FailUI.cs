@@ -13,5 +13,10 @@ namespace FamilyExporter
             data.DeleteAllWarnings();
             return FailureProcessingResult.Continue;
         }
+
+        /// <summary>No failures UI is ever pending, so there is nothing to dismiss.</summary>
+        public void Dismiss(Document document)
+        {
+        }
     }
 }

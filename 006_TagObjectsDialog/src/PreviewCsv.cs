@@ -591,8 +591,8 @@ namespace TagObjectsDialog
         }
 
         /// <summary>
-        /// Appends a copy of the first selected row to the bound table. newindex, the grid row
-        /// count before the add, is used as the table index to fill and the row to scroll to.
+        /// Appends a copy of the first selected row to the bound table. newindex, the table's row
+        /// count before the add, is the index of the new row, filled and scrolled to.
         /// csvDataTable then refers to a copy of that table, so later filtering and saving act on
         /// the copy.
         /// </summary>
@@ -602,7 +602,7 @@ namespace TagObjectsDialog
             dt = gvCsvPreview.DataSource as DataTable;
             int index = gvCsvPreview.Rows.GetFirstRow(DataGridViewElementStates.Selected);
             var selectedItem = (gvCsvPreview.Rows[index].DataBoundItem as DataRowView).Row;
-            int newindex = gvCsvPreview.RowCount;
+            int newindex = dt.Rows.Count;
             dt.Rows.Add();
             for (var i = 0; i < (selectedItem.ItemArray).Count(); i++)
             {

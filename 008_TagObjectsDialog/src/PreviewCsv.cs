@@ -631,9 +631,9 @@ namespace TagObjectsDialog
 
             DataRow src = (gvCsvPreview.Rows[selectedIndex].DataBoundItem as DataRowView).Row;
 
-            // AllowUserToAddRows is false, so RowCount has no placeholder row. Before the add it
-            // is the index the new row takes when all rows are shown.
-            int nrow = gvCsvPreview.RowCount;
+            // The table's row count before the add is the index the new row takes, also when a
+            // filter hides rows.
+            int nrow = table.Rows.Count;
             table.Rows.Add();
 
             for (int i = 0; i < src.ItemArray.Count(); i++)

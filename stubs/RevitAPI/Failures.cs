@@ -11,6 +11,7 @@ namespace Autodesk.Revit.DB
     public interface IFailuresProcessor
     {
         FailureProcessingResult ProcessFailures(FailuresAccessor data);
+        void Dismiss(Document document);
     }
 
     /// <summary>The warnings and errors of a transaction being committed.</summary>

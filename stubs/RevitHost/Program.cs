@@ -9,7 +9,7 @@ namespace RevitHost
 {
     static class Program
     {
-        const string Usage = "usage: mono RevitHost.exe MANIFEST.addin|ASSEMBLY.dll... [--open MODEL.rvt|FAMILY.rfa] [--run BUTTON-NAME|CLASS-NAME [--select ID,ID...]] [--serve]";
+        const string Usage = "usage: mono RevitHost.exe MANIFEST.addin|ASSEMBLY.dll... [--open MODEL.rvt|FAMILY.rfa] [--run BUTTON-NAME|CLASS-NAME [--select ID,ID...]] [--save] [--serve]";
 
         [STAThread]
         static int Main(string[] args)
@@ -17,7 +17,7 @@ namespace RevitHost
             if (args.Length == 0) { Console.WriteLine(Usage); return 2; }
             var host = new Host();
             string open = null, command = null;
-            bool serve = false;
+            bool serve = false, save = false;
             List<ElementId> selection = null;
             for (int i = 0; i < args.Length; i++)
             {
@@ -25,13 +25,15 @@ namespace RevitHost
                 else if (args[i] == "--run" && i + 1 < args.Length) command = args[++i];
                 else if (args[i] == "--select" && i + 1 < args.Length) selection = args[++i].Split(',').Select(id => new ElementId(long.Parse(id))).ToList();
                 else if (args[i] == "--serve") serve = true;
+                else if (args[i] == "--save") save = true;
                 else if (args[i].StartsWith("--")) { Console.WriteLine(Usage); return 2; }
                 else host.Load(args[i]);
             }
             host.Initialized();
             host.PrintRibbon();
             Result result = Result.Succeeded;
-            if (open != null) Console.WriteLine("Opened " + host.Open(open).PathName);
+            Document doc = open == null ? null : host.Open(open);
+            if (doc != null) Console.WriteLine("Opened " + doc.PathName);
             if (command != null)
             {
                 string message;
@@ -41,6 +43,8 @@ namespace RevitHost
             }
             host.RunEvents();
             if (serve) host.Serve();
+            // As the user's Save after the command.
+            if (save && doc != null) doc.Save();
             host.Shutdown();
             return result == Result.Succeeded ? 0 : 1;
         }

@@ -97,6 +97,9 @@ namespace Tests.FamilyExporter
             DocumentSettings linked = EntityDocSettingsUtils.Load(doc);
             Assert.AreEqual("5e188425d0afec00036aa9ea", linked.ProjectInfo.id);
             Assert.IsNull(linked.Model);
+            // The project list outlives a reload of the settings, as a document open or view change does.
+            GHSettings.LoadSettings(null, doc, LoadingType.ByDocument);
+            Assert.IsTrue(GHSettings.Instance.ProjectInfos.Any(p => p.id == linked.ProjectInfo.id));
             Assert.AreEqual(Result.Succeeded, Run("UnlinkCommand"));
             Assert.IsNull(EntityDocSettingsUtils.Load(doc).ProjectInfo);
         }

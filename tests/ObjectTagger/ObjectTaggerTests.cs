@@ -1,6 +1,8 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
@@ -82,6 +84,28 @@ namespace Tests.ObjectTagger
             Assert.AreEqual(Result.Succeeded, host.Run("ObjectTagger.CommandDisconnect", null, out _));
             timer.Dispose();
             Assert.AreEqual(0, PusherControll.pusher.GetAllChannels().Count);
+        }
+
+        [TestMethod]
+        public void JournalCopyRowUnderAFilterAppendsTheCopyAndKeepsTheOtherRows()
+        {
+            var table = new System.Data.DataTable();
+            table.Columns.Add("Name");
+            new[] { "Door", "Wall", "Window" }.ToList().ForEach(name => table.Rows.Add(name));
+            table.DefaultView.RowFilter = "[Name] LIKE '*Win*'";
+            // The journal's dialog (006; 008's has the same name).
+            Type type = Type.GetType("TagObjectsDialog.PreviewCsv, TagObjectsDialog", true);
+            const BindingFlags own = BindingFlags.NonPublic | BindingFlags.Instance;
+            using (var dialog = (Form)Activator.CreateInstance(type, ""))
+            {
+                type.GetField("csvDataTable", own).SetValue(dialog, table);
+                var grid = (DataGridView)type.GetField("gvCsvPreview", own).GetValue(dialog);
+                grid.DataSource = table;
+                grid.Rows[0].Selected = true;
+                // As the row's context menu Copy does.
+                type.GetMethod("CopyRow_Click", own).Invoke(dialog, new object[] { null, EventArgs.Empty });
+                CollectionAssert.AreEqual(new[] { "Door", "Wall", "Window", "Window" }, ((System.Data.DataTable)type.GetField("csvDataTable", own).GetValue(dialog)).Rows.Cast<System.Data.DataRow>().Select(r => r[0]).ToList());
+            }
         }
     }
 }
