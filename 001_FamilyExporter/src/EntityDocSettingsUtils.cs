@@ -42,7 +42,8 @@ namespace FamilyExporter
 
         /// <summary>
         /// Modifies the element, so it needs an open transaction. An existing entity is deleted and
-        /// rebuilt. With clearFlag set, an existing entity is only deleted. Always returns true.
+        /// rebuilt. With clearFlag set, an existing entity is only deleted and none is created. Always
+        /// returns true.
         /// </summary>
         public static bool Update(Document doc, CALVIRA.DocumentSettings settings, bool clearFlag = false)
         {
@@ -59,6 +60,8 @@ namespace FamilyExporter
             Entity entity = projectInformation.GetEntity(conduitmaterialSchema);
             if (entity == null || !entity.IsValid())
             {   // 如果不存在，新建一个
+                if (clearFlag)
+                    return true;
                 entity = new Entity(conduitmaterialSchema);
             }
             else

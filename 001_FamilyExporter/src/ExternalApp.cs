@@ -183,10 +183,11 @@ namespace FamilyExporter
 
         public static ImageSource ConvertToImageSource(Icon icon)
         {
-            // The icon is written into a memory stream that the converter reads. The stream is not
-            // rewound or disposed here.
+            // The icon is written into a memory stream that the converter reads from its start. The
+            // stream is not disposed here.
             MemoryStream ms1 = new MemoryStream();
             icon.Save(ms1);
+            ms1.Position = 0;
             ImageSourceConverter isc = new ImageSourceConverter();
             ImageSource src = (ImageSource)isc.ConvertFrom(ms1);
             return src;

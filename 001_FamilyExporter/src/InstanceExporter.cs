@@ -245,8 +245,8 @@ namespace FamilyExporter
             }
             else
             {
-                collector.WhereElementIsElementType();
-                systemEleCollector.WhereElementIsElementType();
+                collector.WhereElementIsNotElementType();
+                systemEleCollector.WhereElementIsNotElementType();
             }
 
             // We don't apply the PhaseFilter and ElementDesignOption Filters for 3D Exports
@@ -297,6 +297,10 @@ namespace FamilyExporter
                 var phase =
                     new FilteredElementCollector(m_doc).OfClass(typeof(Phase)).Where(p => p.Name == m_phaseName)
                         .FirstOrDefault();
+                // A phase filter or phase that this document does not hold is skipped like an
+                // empty name.
+                if (pf == null || phase == null)
+                    return;
 
                 ElementOnPhaseStatus[] allstatusses = new ElementOnPhaseStatus[]{ElementOnPhaseStatus.New,
                      ElementOnPhaseStatus.Existing,
@@ -1342,13 +1346,14 @@ namespace FamilyExporter
         {
             isNew = false;
             XmlElement result = null;
-            if (node.GetElementsByTagName(nameId).Count == 0)
+            // Only direct children are searched, so equal names deeper in the tree are not taken.
+            if (node[nameId] == null)
             {
                 isNew = true;
                 result = node.AppendChild(m_xmlDoc.CreateElement(nameId)) as XmlElement;
             }
             else
-                result = node.GetElementsByTagName(nameId)[0] as XmlElement;
+                result = node[nameId];
             return result;
         }
 

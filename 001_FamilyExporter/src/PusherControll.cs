@@ -33,18 +33,17 @@ namespace FamilyExporter
         public const string taggedColumnName = "GlassHouseJournalGUID";
         private string projectID;
         /// <summary>
-        /// As async void, this returns at the first await. Callers cannot wait for the subscription
-        /// or catch a failed connect, which happens outside the try.
+        /// As async void, this returns at the first await. Callers cannot wait for the subscription;
+        /// a failed connect or subscription is shown in a message.
         /// </summary>
         public async void Subscribe(string pusher_channel_name)
         {
             // Each call attaches ErrorHandler again.
             pusher.Error += ErrorHandler;
 
-            await pusher.ConnectAsync().ConfigureAwait(false);
-
             try
             {
+                await pusher.ConnectAsync().ConfigureAwait(false);
                 Channel my_channel = await pusher.SubscribeAsync(pusher_channel_name).ConfigureAwait(false);
                 // These event names must match the names the server publishes.
                 my_channel.Bind("SelectEntries", Select_ChannelListener);
@@ -155,19 +154,26 @@ namespace FamilyExporter
         /// </summary>
         public static async void DisconnectPusher()
         {
-            for (int i = 0; i < pusher.GetAllChannels().Count; i++)
+            try
             {
-                await pusher.GetAllChannels()[i].UnsubscribeAsync();
+                for (int i = 0; i < pusher.GetAllChannels().Count; i++)
+                {
+                    await pusher.GetAllChannels()[i].UnsubscribeAsync();
+                }
+
+                await pusher.UnsubscribeAllAsync().ConfigureAwait(false); // unsubscribe all channels
+
+                // Disconnect
+                await pusher.DisconnectAsync().ConfigureAwait(false);
+
+                pusher.GetAllChannels().Clear();
+
+                System.Windows.Forms.MessageBox.Show("Pusher is now Disconnected!");
             }
-
-            await pusher.UnsubscribeAllAsync().ConfigureAwait(false); // unsubscribe all channels
-
-            // Disconnect
-            await pusher.DisconnectAsync().ConfigureAwait(false);
-
-            pusher.GetAllChannels().Clear();
-
-            System.Windows.Forms.MessageBox.Show("Pusher is now Disconnected!");
+            catch (Exception ex)
+            {
+                MessageBox.Show("Error msg: " + ex?.ToString());
+            }
         }
 
         void ErrorHandler(object sender, PusherException error)

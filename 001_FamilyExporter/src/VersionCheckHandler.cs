@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Forms;
 using System.Xml;
@@ -115,6 +116,12 @@ namespace FamilyExporter
                             try
                             {
                                 webClient.DownloadFile(installerLink, installerPath);
+                                // The installer runs only when Windows trusts its Authenticode signature.
+                                if (!IsSignatureTrusted(installerPath))
+                                {
+                                    File.Delete(installerPath);
+                                    return -1; // Downloading error
+                                }
                                 // Execute the installer
                                 string fileToExecute = installerPath;
                                 using (System.Diagnostics.Process process = new System.Diagnostics.Process())
@@ -137,7 +144,7 @@ namespace FamilyExporter
                             }
                         }
                     }
-                    return 1; // Stop Revit
+                    return -1; // No installer to download
                 }
                 else if (res == System.Windows.Forms.DialogResult.No)
                 {
@@ -156,5 +163,52 @@ namespace FamilyExporter
         public VersionCheckHandler()
         {
         }
+
+        private static bool IsSignatureTrusted(string filePath)
+        {
+            var fileInfo = new WinTrustFileInfo { cbStruct = (uint)Marshal.SizeOf(typeof(WinTrustFileInfo)), pcwszFilePath = filePath };
+            IntPtr pFile = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WinTrustFileInfo)));
+            Marshal.StructureToPtr(fileInfo, pFile, false);
+            // No UI, no revocation check, a file to verify, no state kept.
+            var data = new WinTrustData { cbStruct = (uint)Marshal.SizeOf(typeof(WinTrustData)), dwUIChoice = 2, fdwRevocationChecks = 0, dwUnionChoice = 1, pFile = pFile };
+            try
+            {
+                return WinVerifyTrust(IntPtr.Zero, new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE"), ref data) == 0;
+            }
+            finally
+            {
+                Marshal.DestroyStructure(pFile, typeof(WinTrustFileInfo));
+                Marshal.FreeHGlobal(pFile);
+            }
+        }
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct WinTrustFileInfo
+        {
+            public uint cbStruct;
+            public string pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustData
+        {
+            public uint cbStruct;
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public uint dwUIChoice;
+            public uint fdwRevocationChecks;
+            public uint dwUnionChoice;
+            public IntPtr pFile;
+            public uint dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public uint dwProvFlags;
+            public uint dwUIContext;
+        }
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, ref WinTrustData pWVTData);
     }
 }

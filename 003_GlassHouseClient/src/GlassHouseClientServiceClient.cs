@@ -59,9 +59,9 @@ namespace GlassHouseClient
             email = WebUtility.UrlEncode(email);
             password = WebUtility.UrlEncode(password);
 
-            string uri = string.Format("/users/sign_in.json?email={0}&password={1}", email, password);
+            string body = string.Format("email={0}&password={1}", email, password);
 
-            var result = GetResponse(uri, "POST", contentType: "application/json");
+            var result = GetResponse("/users/sign_in.json", "POST", body: body, contentType: "application/x-www-form-urlencoded");
             var userProduct = GetObjectFromJSON<LoginUserProfile_Json>(result);
             return userProduct;
         }
@@ -223,12 +223,12 @@ namespace GlassHouseClient
                         var bodyPart3 = File.ReadAllBytes(paraFileItem.Value as string);
                         bodyStream.Write(bodyPart2, 0, bodyPart2.Length);
                         bodyStream.Write(bodyPart3, 0, bodyPart3.Length);
-
-                        //Append End
-                        byte[] formEndBytes = Encoding.UTF8.GetBytes(formItemLast);
-                        bodyStream.Write(formEndBytes, 0, formEndBytes.Length);
                     }
                 }
+
+                //Append End
+                byte[] formEndBytes = Encoding.UTF8.GetBytes(formItemLast);
+                bodyStream.Write(formEndBytes, 0, formEndBytes.Length);
 
                 return bodyStream.ToArray();
             }

@@ -149,6 +149,7 @@ namespace Help
         {
             var stream = new MemoryStream();
             icon.Save(stream);
+            stream.Position = 0;
             var converter = new System.Windows.Media.ImageSourceConverter();
             var imageSource = (System.Windows.Media.ImageSource)converter.ConvertFrom(stream);
             return imageSource;

@@ -55,11 +55,13 @@ app.Use(async (ctx, next) =>
 var api = app.MapGroup("/api/{version}");
 var project = api.MapGroup("/projects/{pid}");
 
-api.MapPost("/users/sign_in.json", (HttpContext ctx, string email, string password) =>
+api.MapPost("/users/sign_in.json", async (HttpContext ctx) =>
 {
+    var form = await ctx.Request.ReadFormAsync();
+    string email = form["email"], password = form["password"];
     var user = Table("users").Select(n => n.AsObject()).FirstOrDefault(u => (string)u["email"] == email && (string)u["password"] == password);
-    return user == null ? Fail(ctx, 401, "Invalid email or password.")
-        : Json(ctx, new JsonObject { ["user"] = new JsonObject { ["id"] = (string)user["id"], ["email"] = email } });
+    await (user == null ? Fail(ctx, 401, "Invalid email or password.")
+        : Json(ctx, new JsonObject { ["user"] = new JsonObject { ["id"] = (string)user["id"], ["email"] = email } }));
 });
 
 api.MapGet("/products_info/version_check.json", (HttpContext ctx, string product) =>

@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Xml.Linq;
+using Autodesk.Revit.DB;
 using CALVIRA;
 using FamilyExporter;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
@@ -77,6 +79,25 @@ namespace Tests.FamilyExporter
         {
             CommandUtility util = Open("empty", 1);
             Assert.AreEqual(-2, util.OutPutXmlFile(Path.Combine(dir, "model.xml"), -1, Models.Categories(util, "Rooms"), null, null, ExportMethodType.No_Chunks));
+        }
+
+        [TestMethod]
+        public void ExportWithoutCategoriesHoldsEveryObject()
+        {
+            CommandUtility util = Open("all", 1);
+            string xml = Path.Combine(dir, "model.xml");
+            Assert.AreEqual(0, util.OutPutXmlFile(xml, -1, new List<Category>(), null, null, ExportMethodType.No_Chunks));
+            CollectionAssert.IsSubsetOf(new[] { "InstanceID_100", "InstanceID_21" }, XDocument.Load(xml).Descendants().Select(e => e.Name.LocalName).ToList());
+        }
+
+        [TestMethod]
+        public void PhaseFilterMissingFromTheModelIsSkipped()
+        {
+            GHSettings.Instance.CurrentDocSetting = new DocumentSettings { ProjectInfo = new GlassHouseClient.ProjectInfo { id = "p1" } };
+            CommandUtility util = Open("phase", 1);
+            string package = Path.Combine(dir, "model.ghzip");
+            Assert.AreEqual(0, util.OutPutXmlFiles(package, -1, Models.Categories(util, "Doors"), null, null, ExportMethodType.All_model_object, 0, "Show Complete", "New Construction"));
+            Assert.IsTrue(File.Exists(package));
         }
 
         [TestMethod]

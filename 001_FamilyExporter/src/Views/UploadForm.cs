@@ -63,6 +63,7 @@ namespace FamilyExporter.Views
             // This is null when no document setting is current; reading projInfo.id then throws,
             // and UploadForm_Load shows the message.
             ProjectInfo projInfo = GHSettings.Instance.CurrentDocSetting?.ProjectInfo;
+            bool synced = true;
             if (_bNewModel)
             {
                 List<ModelFormParam> postData = new List<ModelFormParam>();
@@ -98,6 +99,7 @@ namespace FamilyExporter.Views
                 else
                 {
                     System.Windows.Forms.MessageBox.Show(response.ErrorMessage);
+                    synced = false;
                 }
             }
             else
@@ -138,7 +140,8 @@ namespace FamilyExporter.Views
             // context rather than directly from this form.
             CommandSynchronize.s_exEvent4UpdateSettings.Raise();
 
-            System.Windows.MessageBox.Show("The model has been synced with the Glasshouse project.");
+            if (synced)
+                System.Windows.MessageBox.Show("The model has been synced with the Glasshouse project.");
             Close();
         }
 

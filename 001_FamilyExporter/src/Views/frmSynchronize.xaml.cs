@@ -486,7 +486,8 @@ namespace FamilyExporter.Views
         /// <summary>
         /// Downloads changes into downloadedChanges.xml under My Documents and refreshes
         /// CommandUtility.property_sets. Returns false on any failure after showing a message, so
-        /// the caller aborts the import.
+        /// the caller aborts the import. It runs on a worker thread, so the window's controls are
+        /// read through its Dispatcher.
         /// </summary>
         internal bool GetXMLContent(bool fromObjectLinks = false)
         {
@@ -545,7 +546,7 @@ namespace FamilyExporter.Views
                 }
 
                 string? date = null;
-                if (Radio_getSinceLastChange.IsChecked.GetValueOrDefault())
+                if (Dispatcher.Invoke(() => Radio_getSinceLastChange.IsChecked.GetValueOrDefault()))
                 {
                     date = GHSettings.Instance.CurrentDocSetting.LastChangeDateTimeStr;
 
@@ -559,11 +560,11 @@ namespace FamilyExporter.Views
                         date = dt.AddSeconds(1).ToString("yyyy-MM-dd HH:mm:ss");
                     }
                 }
-                else if (Radio_getSpecificTime.IsChecked.GetValueOrDefault())
+                else if (Dispatcher.Invoke(() => Radio_getSpecificTime.IsChecked.GetValueOrDefault()))
                 {
-                    date = m_txtBoxDateTime.Text;
+                    date = Dispatcher.Invoke(() => m_txtBoxDateTime.Text);
                 }
-                else if (Radio_getSinceLastImport.IsChecked.GetValueOrDefault())
+                else if (Dispatcher.Invoke(() => Radio_getSinceLastImport.IsChecked.GetValueOrDefault()))
                 {
                     date = lastImportDateTime;
                 }
@@ -574,7 +575,7 @@ namespace FamilyExporter.Views
                     date = string.Empty;
                 }
 
-                string xmlString = Radio_getAllChanges.IsChecked.GetValueOrDefault() ? _client.GetProjectChanges(projectToken, "", "") : _client.GetProjectChanges(projectToken, date, "");
+                string xmlString = Dispatcher.Invoke(() => Radio_getAllChanges.IsChecked.GetValueOrDefault()) ? _client.GetProjectChanges(projectToken, "", "") : _client.GetProjectChanges(projectToken, date, "");
 
                 newXmlFile = System.IO.Path.Combine(baseDir, m_xmlName);
                 System.IO.File.WriteAllText(newXmlFile, xmlString, System.Text.Encoding.UTF8);

@@ -199,13 +199,12 @@ namespace UILessExporter
             }
 
             _DocSettings = GH.GHSettings.Instance.CurrentDocSetting;
-            // The return value of Export is ignored, so a failed upload folder creation or a
-            // failed CreateModel call still ends with "Succeedded" in the result file.
-            Export(true);
+            // Export gives 1 only when the model was written and created on the server.
+            bool exported = Export(true) == 1;
             _doc.Close();
-            expResult.resultStr = "Succeedded";
+            expResult.resultStr = exported ? "Succeedded" : "Export failed";
             SaveResult(expResult, resultFileName);
-            return Result.Succeeded;
+            return exported ? Result.Succeeded : Result.Failed;
         }
         
         public void application_DocumentOpened(object sender, Autodesk.Revit.DB.Events.DocumentOpenedEventArgs args)
@@ -284,7 +283,8 @@ namespace UILessExporter
             // sent as the file field of the upload form.
             filePath = uploadPath + Path.DirectorySeparatorChar + String.Format("{0}.xml", modelName);
             // do the export
-            Export(filePath, selection);
+            if (!Export(filePath, selection))
+                return -1;
             _progressIndicatorAdapter?.m_progressIndicator.UpdateStage("Export Data", 100);
 
             // Progress Settings
@@ -315,6 +315,7 @@ namespace UILessExporter
             else
             {
                 _progressIndicatorAdapter?.m_progressIndicator.End(response.ErrorMessage);
+                return -1;
             }
 
             return 1;
@@ -353,22 +354,23 @@ namespace UILessExporter
             }
         }
 
-        private void Export(string xmlFilePath, List<Category> selectedCategories)
+        private bool Export(string xmlFilePath, List<Category> selectedCategories)
         {
             // -1 means no view filter; only ExportCateViewType 1 limits the export to the current
             // view.
             long viewId = -1;
             if (_DocSettings.ExportCateViewType == 1)
                 viewId = _DocSettings.CurrentViewId;
-            // Exceptions from the XML writer are only printed, so the upload step still runs and
-            // may find no file.
+            // Exceptions from the XML writer are printed and give false, so nothing is uploaded.
             try
             {
                 util.OutPutXmlFile_uiless(xmlFilePath, viewId, selectedCategories, xmlExporter_ProgressChanged, _DocSettings.DesignOptionMode);
+                return true;
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                return false;
             }
         }
 

@@ -57,6 +57,7 @@ namespace UploadProcess
             client.RequestProgressChanged += client_ProgressChanged;
             client.RequestProgressInit += client_ProgressInit;
 
+            bool synced = true;
             if (parameters.isNewModel)
             {
                 System.Collections.Generic.List<GlassHouseClient.ModelFormParam> formParams = new System.Collections.Generic.List<GlassHouseClient.ModelFormParam>();
@@ -81,6 +82,7 @@ namespace UploadProcess
                 else
                 {
                     System.Windows.MessageBox.Show(response.ErrorMessage);
+                    synced = false;
                 }
             }
             else
@@ -102,7 +104,12 @@ namespace UploadProcess
                 modelToken.ProjectId = parameters.projId;
                 modelToken.ModelId = parameters.modelId;
 
-                client.UpdateModel_S3(modelToken, formParams, null, null);
+                GlassHouseClient.CreateModelResponse response = client.UpdateModel_S3(modelToken, formParams, null, null);
+                if (!string.IsNullOrWhiteSpace(response.ErrorMessage))
+                {
+                    System.Windows.MessageBox.Show(response.ErrorMessage);
+                    synced = false;
+                }
                 _DocSettings.ToUpdateModel = true;
             }
 
@@ -111,7 +118,8 @@ namespace UploadProcess
                 System.IO.File.Delete(parameters.xmlFilePath);
             }
 
-            System.Windows.MessageBox.Show("The model has been synced with the Glasshouse project.");
+            if (synced)
+                System.Windows.MessageBox.Show("The model has been synced with the Glasshouse project.");
             Close();
         }
 
