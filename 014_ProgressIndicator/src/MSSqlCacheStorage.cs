@@ -34,8 +34,7 @@ namespace ProgressIndicator
         {
             try
             {
-                // UsingSqlCommand catches and prints any error itself, so the catch below is not
-                // reached by SQL failures raised inside the action.
+                // UsingSqlCommand prints and rethrows any error, so the catch below reports it.
                 UsingSqlCommand(cmd =>
                 {
                     cmd.CommandText = @"
@@ -58,7 +57,7 @@ namespace ProgressIndicator
             }
             catch (Exception ex)
             {
-                return new Tuple<bool, string>(true, ex.Message);
+                return new Tuple<bool, string>(false, ex.Message);
             }
         }
 
@@ -139,8 +138,7 @@ namespace ProgressIndicator
                 bool hasKey = obj != null && !obj.Equals(DBNull.Value);
 
                 // An expired row is cleared so the insert can reuse its key; a live row makes this
-                // throw, and UsingSqlCommand catches and prints that error, so the caller sees no
-                // exception.
+                // throw, and UsingSqlCommand prints that error and passes it to the caller.
                 if (hasKey && Convert.ToDateTime(obj) < DateTime.Now)
                     ClearFailureData(cmd);
                 else if (hasKey)
@@ -212,7 +210,7 @@ namespace ProgressIndicator
         private void UsingSqlCommand(Action<SqlCommand> action)
         {
             // Every call opens its own connection; an exception inside the action is printed and
-            // swallowed, so callers get default results instead of errors.
+            // rethrown to the caller.
             using (SqlConnection sqlConnect = new SqlConnection(_connString))
             {
                 using (SqlCommand cmd = new SqlCommand())
@@ -227,6 +225,7 @@ namespace ProgressIndicator
                     catch (Exception e)
                     {
                         Console.WriteLine(e.Message);
+                        throw;
                     }
                 }
             }

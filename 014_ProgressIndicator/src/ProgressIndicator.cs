@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -31,12 +32,22 @@ namespace ProgressIndicator
 
 
         #region Fields and Properties
-        public static readonly string CONNECTSTRING = "Data Source=db.example;Database=CacheDb;User ID = <db-user>; Password=<db-password>;Connect Timeout = 30; Encrypt=False;TrustServerCertificate=False;ApplicationIntent=ReadWrite;MultiSubnetFailover=False;";
+        /// <summary>
+        /// The "CacheDb" connection string of ProgressIndicator.dll.config beside this assembly.
+        /// </summary>
+        public static readonly string CONNECTSTRING = ConfigurationManager.OpenExeConfiguration(typeof(ProgressIndicator).Assembly.Location)
+            .ConnectionStrings.ConnectionStrings["CacheDb"]?.ConnectionString;
         /// <summary>
         /// One static lock serialises the writes of all instances in this process, not just those
         /// of one key.
         /// </summary>
         private static readonly object m_lockobj = new object();
+        /// <summary>
+        /// The last queued background write; each new one runs after it, so writes run in the
+        /// order they were asked for.
+        /// </summary>
+        private static Task m_lastTask = Task.CompletedTask;
+        private static readonly object m_taskLockobj = new object();
         private readonly string m_routKey;
         private readonly int m_durationMinute;
         private string m_stageName;
@@ -115,17 +126,19 @@ namespace ProgressIndicator
 
         public List<StagProgress> Get()
         {
+            CheckCacheStorage();
             m_stages = m_cacheStorage.Get<List<StagProgress>>(m_routKey);
             return m_stages;
         }
 
         /// <summary>
-        /// Runs in the background and swallows all errors, so the caller cannot tell whether the
-        /// reset and save happened.
+        /// Runs in the background after the writes asked for before it; errors are printed, as
+        /// the caller does not wait for the reset and save.
         /// </summary>
         public void Start(string firstStageName)
         {
-            Task.Factory.StartNew(() =>
+            CheckCacheStorage();
+            RunInOrder(() =>
             {
                 try
                 {
@@ -146,10 +159,19 @@ namespace ProgressIndicator
                         m_cacheStorage.Add<List<StagProgress>>(m_routKey, m_stages, m_durationMinute);
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Console.WriteLine(ex.Message);
                 }
             });
+        }
+
+        private static void RunInOrder(Action action)
+        {
+            lock (m_taskLockobj)
+            {
+                m_lastTask = m_lastTask.ContinueWith(t => action());
+            }
         }
 
 
@@ -199,7 +221,7 @@ namespace ProgressIndicator
                 currentCount = 100;
             }
 
-            Task.Factory.StartNew(() =>
+            RunInOrder(() =>
             {
                 try
                 {
@@ -252,7 +274,8 @@ namespace ProgressIndicator
 
         public void End(string errorMsg)
         {
-            Task.Factory.StartNew(() =>
+            CheckCacheStorage();
+            RunInOrder(() =>
             {
                 try
                 {
@@ -272,7 +295,9 @@ namespace ProgressIndicator
                             m_cacheStorage.Add<List<StagProgress>>(m_routKey, m_stages, m_durationMinute);
                     }
                 }
-                catch {
+                catch (Exception ex)
+                {
+                    Console.WriteLine(ex.Message);
                 }
             });
         }
