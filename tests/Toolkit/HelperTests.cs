@@ -17,6 +17,13 @@ namespace Tests.Toolkit
         public List<int> Hidden { get; set; }
     }
 
+    public class Reading
+    {
+        [Display(Pattern = "F2")]
+        public double? Level { get; set; }
+        public object Value { get; set; }
+    }
+
     [TestClass]
     public class HelperTests
     {
@@ -45,6 +52,21 @@ namespace Tests.Toolkit
         }
 
         [TestMethod]
+        public void AveragesTakeOnlyValuesUpToEachPoint()
+        {
+            CollectionAssert.AreEqual(new[] { 1.0, 1.5, 2.0, 3.0 }, new[] { 1.0, 2.0, 3.0, 4.0 }.GetAverageList(3).ToArray());
+        }
+
+        [TestMethod]
+        public void NumbersInNullableAndObjectPropertiesAreFormatted()
+        {
+            var reading = new Reading { Level = 2.5, Value = 1.5 };
+            Assert.AreEqual("2.500000,1.500000", reading.GetObjectString(',', false, true));
+            Assert.AreEqual("2.50,1.5", reading.GetObjectString(','));
+            Assert.AreEqual("2.50", CommonUtils.ConvertToDataTable(new[] { reading }).Rows[0]["Level"]);
+        }
+
+        [TestMethod]
         public void ObjectTextAndTableUseDisplayNames()
         {
             var rows = new List<Row> { new Row { Name = "wall", Count = 2, Hidden = new List<int> { 1 } } };
@@ -56,6 +78,8 @@ namespace Tests.Toolkit
             Assert.AreEqual(2, table.Columns.Count);
             Assert.AreEqual("Count", table.GetColumn("c.*t").ColumnName);
             Assert.IsNull(table.GetColumn("ount"));
+            table.Rows.Add(DBNull.Value, 3);
+            Assert.AreEqual("", table.GetDataTable(new List<DataColumn> { table.Columns[0] }).Rows[1][0]);
 
             var clone = CommonUtils.Clone(rows[0]);
             Assert.AreSame(rows[0].Hidden, clone.Hidden);

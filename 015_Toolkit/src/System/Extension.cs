@@ -54,15 +54,15 @@ namespace System
                     // Pattern, so 1.5 prints as "1.500000".
                     if (unitTest && objValue is Double)
                     {
-                        strValue = (string)property.PropertyType.InvokeMember("ToString",
+                        strValue = (string)objValue.GetType().InvokeMember("ToString",
                             BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.NonPublic
                              | BindingFlags.Instance | BindingFlags.DeclaredOnly, null, objValue, new Object[] { DoubleFormatOfUnitTest });
                     }
                     else if (displayAttribute != null && !String.IsNullOrWhiteSpace(displayAttribute.Pattern))
                     {
-                        // Pattern requires the property type to declare ToString(String); types
+                        // Pattern requires the value's type to declare ToString(String); types
                         // without one fail in InvokeMember.
-                        strValue = (string)property.PropertyType.InvokeMember("ToString",
+                        strValue = (string)objValue.GetType().InvokeMember("ToString",
                             BindingFlags.InvokeMethod | BindingFlags.Public | BindingFlags.NonPublic
                              | BindingFlags.Instance | BindingFlags.DeclaredOnly, null, objValue, new Object[] { displayAttribute.Pattern });
                     }

@@ -112,7 +112,7 @@ namespace System.Data
                 for(Int32 i = 0; i < columnList.Count; ++i)
                 {
                     // Strips surrounding quotes left by CSV import.
-                    setRow[i] = (currentRow[columnList[i]] as String).Trim('"');
+                    setRow[i] = currentRow[columnList[i]].ToString().Trim('"');
                 }
                 dt.Rows.Add(setRow);
             }

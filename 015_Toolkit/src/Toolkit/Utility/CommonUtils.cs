@@ -117,9 +117,9 @@ namespace Toolkit.Utility
                             }
                             else if (attr != null && !string.IsNullOrWhiteSpace(attr.Pattern))
                             {
-                                // With a Pattern, the property type's own ToString(string)
+                                // With a Pattern, the value type's own ToString(string)
                                 // declared on that type is called. A type without one throws here.
-                                str = (string)prop.PropertyType.InvokeMember(
+                                str = (string)value.GetType().InvokeMember(
                                         name: "ToString",
                                         invokeAttr: BindingFlags.DeclaredOnly |
                                                     BindingFlags.Public | BindingFlags.NonPublic |

@@ -53,8 +53,9 @@ namespace System.Collections.Generic
 
             for (Int32 i = 0; i < valueList.Count(); ++i)
             {
-                // Negative Skip counts are treated as zero, which gives the shorter early windows.
-                var simpleList = valueList.Skip(i - count + 1).Take(count);
+                // Negative Skip counts are treated as zero, so the early windows take only the
+                // i + 1 values up to i.
+                var simpleList = valueList.Skip(i - count + 1).Take(Math.Min(count, i + 1));
                 var effList = simpleList.Where(o => !Double.IsNaN(o) && !Double.IsInfinity(o));
                 // NaN and infinities are ignored; a window with no finite value gives NaN.
                 Double value = effList.Any() ? effList.Average() : Double.NaN;
