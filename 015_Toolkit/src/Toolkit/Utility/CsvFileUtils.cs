@@ -37,8 +37,9 @@ namespace Toolkit.Utility
         public bool Write<T>(IEnumerable<T> data, bool isAppend = false)
         {
             // The file is prepared before the empty-data check. An empty input can still touch the
-            // target file even though nothing is written.
-            FileUtils.PrepareFileForWrite(_CsvFilePath, true);
+            // target file even though nothing is written; an existing file to append to is kept.
+            if (!isAppend || !File.Exists(_CsvFilePath))
+                FileUtils.PrepareFileForWrite(_CsvFilePath, true);
             Logger.InfoFormat("Writing to {0}", _CsvFilePath);
             var table = CommonUtils.ConvertToDataTable(data);
 
@@ -55,7 +56,7 @@ namespace Toolkit.Utility
 
                 foreach (DataRow row in table.Rows)
                 {
-                    IEnumerable<string> fields = row.ItemArray.Select(field => GetCsvString(field.ToString()));
+                    IEnumerable<string> fields = row.ItemArray.Select(field => GetCsvString(field.ToString(), _Seperator.ToString()));
                     sb.AppendLine(string.Join(_Seperator.ToString(), fields));
                 }
 
@@ -108,7 +109,7 @@ namespace Toolkit.Utility
 
                 foreach (DataRow row in table.Rows)
                 {
-                    List<string> fields = row.ItemArray.Select(field => GetCsvString(field.ToString())).ToList();
+                    List<string> fields = row.ItemArray.Select(field => GetCsvString(field.ToString(), _Seperator.ToString())).ToList();
 
                     if (hasIdentifier)
                     {
@@ -163,27 +164,27 @@ namespace Toolkit.Utility
                 if (content == null || !content.Any())
                     continue;
 
-                // The width of the padding comes from the comma count of the table's header line.
-                // A header with 3 commas pads missing rows with ",,,", which is 4 empty cells
-                // counting the leading comma. Separators other than commas are not counted here.
-                int commas = content[0].Count(o => o == ',');
+                // The width of the padding comes from the separator count of the table's header
+                // line. A header with 3 commas pads missing rows with ",,,", which is 4 empty cells
+                // counting the leading comma.
+                int commas = content[0].Count(o => o == _Seperator);
                 var blank = string.Empty;
                 for (int index = 0; index < commas; index++)
                 {
-                    blank += ",";
+                    blank += _Seperator;
                 }
 
                 for (int index = 0; index < maxRow; index++)
                 {
                     if (index < content.Count)
                     {
-                        // Every table is prefixed with a comma, so each merged line starts with
-                        // one empty leading cell.
-                        mergedList[index] += string.Format(",{0}", content[index]);
+                        // Every table is prefixed with a separator, so each merged line starts
+                        // with one empty leading cell.
+                        mergedList[index] += string.Format("{0}{1}", _Seperator, content[index]);
                     }
                     else
                     {
-                        mergedList[index] += string.Format(",{0}", blank);
+                        mergedList[index] += string.Format("{0}{1}", _Seperator, blank);
                     }
                 }
             }
@@ -203,13 +204,14 @@ namespace Toolkit.Utility
         /// <summary>
         /// Maps columns to properties by DisplayAttribute name, or by property name, with
         /// surrounding quotes ignored. Columns that have no matching property are logged and
-        /// skipped. A value that fails to parse throws.
+        /// skipped. A value that fails to parse throws. Returns null when the file is missing or a
+        /// row has the wrong field count.
         /// </summary>
         public IEnumerable<T> Read<T>() where T : class, new()
         {
-            // This is null when the file is missing or a row has the wrong field count, and Rows
-            // is then dereferenced.
             var dtResut = CsvFileToDataTable(_CsvFilePath);
+            if (dtResut == null)
+                return null;
             var properties = TypeDescriptor.GetProperties(typeof(T));
 
             var records = new List<T>();
@@ -227,7 +229,7 @@ namespace Toolkit.Utility
                     if (attribute != null && attribute.Ignore)
                         continue;
 
-                    string displayName = attribute != null ? attribute.DisplayName : property.Name;
+                    string displayName = attribute != null && !string.IsNullOrWhiteSpace(attribute.DisplayName) ? attribute.DisplayName : property.Name;
                     if (displayName.Trim('"') == column.ColumnName.Trim('"'))
                     {
                         currentProperty = property;
@@ -243,9 +245,12 @@ namespace Toolkit.Utility
 
                 for (int i = 0; i < dtResut.Rows.Count; i++)
                 {
-                    // Only whole-field quotes are trimmed. Doubled quotes inside a field are not
-                    // unescaped, and separators inside quotes are not handled by the splitter.
-                    var newValue = Parse(currentProperty.PropertyType, ((string)dtResut.Rows[i][column]).Trim('"'));
+                    // A quoted field loses its outer pair of quotes, and doubled quotes inside it
+                    // become single ones.
+                    var field = (string)dtResut.Rows[i][column];
+                    if (field.Length > 1 && field.StartsWith("\"") && field.EndsWith("\""))
+                        field = field.Substring(1, field.Length - 2);
+                    var newValue = Parse(currentProperty.PropertyType, field.Replace("\"\"", "\""));
                     currentProperty.SetValue(records[i], newValue);
                 }
             }
@@ -256,6 +261,8 @@ namespace Toolkit.Utility
         public string[] GetTableColumnNames()
         {
             var dataTable = CsvFileToDataTable(_CsvFilePath, null, true);
+            if (dataTable == null)
+                return null;
             var columns = dataTable.Columns;
             var columnNames = new string[columns.Count];
             for (int i = 0; i < columns.Count; i++)
@@ -291,7 +298,7 @@ namespace Toolkit.Utility
 
                 foreach (DataRow row in dataTable.Rows)
                 {
-                    IEnumerable<string> fields = row.ItemArray.Select(field => GetCsvString(field.ToString()));
+                    IEnumerable<string> fields = row.ItemArray.Select(field => GetCsvString(field.ToString(), sperator));
                     sb.AppendLine(string.Join(sperator, fields));
                 }
 
@@ -307,18 +314,20 @@ namespace Toolkit.Utility
 
         /// <summary>
         /// Doubles inner quotes. A value that is already wrapped in quotes keeps its outer pair,
-        /// and only its interior is escaped. The value a"b becomes a""b, while "a"b" becomes
-        /// "a""b". Values containing separators are not quoted.
+        /// and only its interior is escaped. Any other value holding a quote or the separator is
+        /// wrapped in quotes. The value a"b becomes "a""b", while "a"b" becomes "a""b".
         /// </summary>
-        public static string GetCsvString(string str)
+        public static string GetCsvString(string str, string seperator = ",")
         {
-            bool isBeginEndWithQuotesMark = str.StartsWith("\"") && str.EndsWith("\"");
+            bool isBeginEndWithQuotesMark = str.Length > 1 && str.StartsWith("\"") && str.EndsWith("\"");
             if (isBeginEndWithQuotesMark)
             {
                 return "\"" + str.Substring(1, str.Length - 2).Replace("\"", "\"\"") + "\"";
             }
+            else if (str.Contains("\"") || str.Contains(seperator))
+                return "\"" + str.Replace("\"", "\"\"") + "\"";
             else
-                return str.Replace("\"", "\"\"");
+                return str;
         }
 
         public static bool Write<T>(IEnumerable<T> data, string filePath, char seperator = ',')
@@ -430,6 +439,8 @@ namespace Toolkit.Utility
                 return str;
             else if (type == typeof(double))
                 return double.Parse(str);
+            else if (type == typeof(float))
+                return float.Parse(str);
             else if (type == typeof(int))
                 return int.Parse(str);
             else if (type == typeof(short))
@@ -539,7 +550,7 @@ namespace Toolkit.Utility
             toLoadColumnIndices = toLoadColumnIndicesList;
 
             DataTable dt = new DataTable();
-            string[] splitArray = line.Split(seperator);
+            string[] splitArray = SplitFields(line, seperator);
 
             for (int index = 0; index < splitArray.Length; index++)
             {
@@ -563,7 +574,7 @@ namespace Toolkit.Utility
         {
             DataRow dr = dt.NewRow();
 
-            string[] splitStr = line.Split(seperator);
+            string[] splitStr = SplitFields(line, seperator);
 
             // Without a filter, the field count must equal the column count. With a filter, extra
             // fields are tolerated.
@@ -579,6 +590,15 @@ namespace Toolkit.Utility
             dt.Rows.Add(dr);
 
             return true;
+        }
+
+        /// <summary>
+        /// Splits at the separators that lie outside double quotes, so a quoted field keeps its
+        /// separators.
+        /// </summary>
+        private static string[] SplitFields(string line, char seperator)
+        {
+            return Regex.Split(line, Regex.Escape(seperator.ToString()) + "(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
         }
 
         /// <summary>

@@ -116,8 +116,8 @@ namespace Toolkit.Utility
             foreach (var kvp in _DebugModeDict)
             {
                 var att = GetAttribute(kvp.Key);
-                // Values equal to the default are skipped, so an earlier non-default entry already
-                // in the INI file is not reset by saving.
+                // Values equal to the default are skipped; the file was emptied above, so such a
+                // mode reads its default at the next start.
                 if (att.DefaultValue == kvp.Value)
                     continue;
 

@@ -59,9 +59,10 @@ namespace Toolkit.Utility
         /// </summary>
         public static void WriteDataToExcel(DataTable dataTable, string filePath, int rowIndex, int colIndex, string sheet)
         {
+            Excel.Application excelApp = null;
             try
             {
-                Excel.Application excelApp = new Excel.Application();
+                excelApp = new Excel.Application();
                 excelApp.Application.Workbooks.Add(Excel.XlWBATemplate.xlWBATWorksheet);
                 object missing = Type.Missing;
                 Excel.Workbook workBook = excelApp.Workbooks.Open(  filePath,   missing, missing, missing, missing, missing, missing, missing, missing, 
@@ -100,6 +101,15 @@ namespace Toolkit.Utility
             {
                 throw ex;
             }
+            finally
+            {
+                // Only a failed run still holds the application here.
+                if (excelApp != null)
+                {
+                    excelApp.Quit();
+                    ReleaseObject(excelApp);
+                }
+            }
         }
         
         /// <summary>
@@ -112,9 +122,10 @@ namespace Toolkit.Utility
             if (table == null || table.Rows.Count == 0 || fileName == string.Empty)
                 return false;
 
+            Excel.Application excelApp = null;
             try
             {
-                Excel.Application excelApp = new Excel.Application();
+                excelApp = new Excel.Application();
                 int rowIndex = 1;
                 int colIndex = 0;
                 Excel.Workbook xBk = excelApp.Workbooks.Add(Excel.XlWBATemplate.xlWBATWorksheet);
@@ -148,6 +159,15 @@ namespace Toolkit.Utility
             {
                 throw;
             }
+            finally
+            {
+                // Only a failed run still holds the application here.
+                if (excelApp != null)
+                {
+                    excelApp.Quit();
+                    ReleaseObject(excelApp);
+                }
+            }
         }
 
         /// <summary>
@@ -159,14 +179,14 @@ namespace Toolkit.Utility
             Excel.Application excelApp = null;
             Excel.Workbook workbook = null;
 
-            string tempFileName = System.IO.Path.ChangeExtension(System.IO.Path.GetTempFileName(), "txt");
+            string tempFileName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".txt");
 
             try
             {
                 excelApp = new Excel.Application();
                 workbook = excelApp.Workbooks.Open(_ExcelFilePath, ReadOnly: true);
 
-                tempFileName = System.IO.Path.ChangeExtension(System.IO.Path.GetTempFileName(), "txt");
+                tempFileName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".txt");
 
                 // xlUnicodeText writes tab-separated values, which is why the reader below is
                 // given '\t' as separator.
@@ -213,14 +233,14 @@ namespace Toolkit.Utility
             Excel.Application excelApp = null;
             Excel.Workbook workbook = null;
 
-            string tempFileName = System.IO.Path.ChangeExtension(System.IO.Path.GetTempFileName(), "csv");
+            string tempFileName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".csv");
 
             try
             {
                 excelApp = new Excel.Application();
                 workbook = excelApp.Workbooks.Open(_ExcelFilePath, ReadOnly: true);
 
-                tempFileName = System.IO.Path.ChangeExtension(System.IO.Path.GetTempFileName(), "csv");
+                tempFileName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".csv");
 
                 workbook.SaveAs(tempFileName, Excel.XlFileFormat.xlUnicodeText);
                 workbook.Close(false);
@@ -267,7 +287,7 @@ namespace Toolkit.Utility
             Excel.Application excelApp = null;
             Excel.Workbook workbook = null;
 
-            string tempFileName = System.IO.Path.ChangeExtension(System.IO.Path.GetTempFileName(), "txt");
+            string tempFileName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".txt");
 
             try
             {
@@ -279,13 +299,15 @@ namespace Toolkit.Utility
                 {
                     workbook = excelApp.Workbooks.Open(filePath, ReadOnly: true);
 
-                    tempFileName = System.IO.Path.ChangeExtension(System.IO.Path.GetTempFileName(), "txt");
+                    tempFileName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".txt");
 
                     workbook.SaveAs(tempFileName, Excel.XlFileFormat.xlUnicodeText);
                     workbook.Close(false);
 
-                    // Each file gets a fresh temp name before the next one is written.
+                    // Each file gets a fresh temp name before the next one is written, and its text
+                    // is deleted once read; the finally block deletes it after a failed read.
                     result.Add(filePath, CsvFileUtils.Read<T>(tempFileName, '\t'));
+                    System.IO.File.Delete(tempFileName);
                 }
 
                 return result;
@@ -337,7 +359,7 @@ namespace Toolkit.Utility
 
                 foreach (DataRow row in dt.Rows)
                 {
-                    var fields = row.ItemArray.Select(field => CsvFileUtils.GetCsvString(field.ToString()));
+                    var fields = row.ItemArray.Select(field => CsvFileUtils.GetCsvString(field.ToString(), sperator));
                     csvStringBuilder.AppendLine(string.Join(sperator, fields));
                 }
 
@@ -442,7 +464,10 @@ namespace Toolkit.Utility
             }
             finally
             {
-                ReleaseObject(sheetBook);
+                if (sheetBook != null)
+                {
+                    ReleaseObject(sheetBook);
+                }
                 excelApp.Quit();
                 ReleaseObject(excelApp);
             }
