@@ -84,16 +84,22 @@ namespace Toolkit.Logging
         }
 
         /// <summary>
-        /// These reads do not lock, unlike the writers above.
+        /// These reads lock, like the writers above.
         /// </summary>
         public static bool HasError()
         {
-            return _HistErrorList.Any();
+            lock (_HistErrorList)
+            {
+                return _HistErrorList.Any();
+            }
         }
 
         public static string LastError()
         {
-            return _HistErrorList.LastOrDefault();
+            lock (_HistErrorList)
+            {
+                return _HistErrorList.LastOrDefault();
+            }
         }
 
         public delegate void ShowHandler(string message, MessageType type);

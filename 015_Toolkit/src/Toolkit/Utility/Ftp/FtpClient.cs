@@ -90,11 +90,13 @@ namespace Toolkit.Utility.Ftp {
             var folder = new FolderContent(path);
 
             StringBuilder result = new StringBuilder();
+            WebResponse response = null;
+            StreamReader ftpStream = null;
             try {
                 var request = Connect(folder.Path);
                 request.Method = WebRequestMethods.Ftp.ListDirectoryDetails;
-                var response = request.GetResponse();
-                var ftpStream = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
+                response = request.GetResponse();
+                ftpStream = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
                 var line = ftpStream.ReadLine();
                 while (line != null) {
                     // Relies on the DOS-style listing format, where folders show "<DIR>" followed
@@ -136,6 +138,10 @@ namespace Toolkit.Utility.Ftp {
                 return folder;
             } catch (Exception) {
                 throw;
+            } finally {
+                // Closes the listing left open by an error.
+                ftpStream?.Close();
+                response?.Close();
             }
         }
 
