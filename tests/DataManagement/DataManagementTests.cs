@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using DataManagement;
@@ -22,6 +24,8 @@ namespace Tests.DataManagement
 
         static Document Run(string command, string model)
         {
+            // The output of earlier runs is removed, so that only this run's output is found.
+            foreach (string file in Directory.Exists(Output) ? Directory.GetFiles(Output) : new string[0]) File.Delete(file);
             var host = new Host();
             host.Load(typeof(FamilyUpdaterExample).Assembly.Location);
             Assert.AreEqual(Result.Succeeded, host.Run(command, null, out string message), message);
@@ -36,6 +40,34 @@ namespace Tests.DataManagement
         }
 
         static IEnumerable<string> Lines(string file) => File.ReadAllLines(file).Skip(1);
+
+        /// <summary>Runs a job in the host, as the example's commands do, on a case's own files; closes the
+        /// message boxes that tell of failed steps.</summary>
+        static void RunCase(Func<ExternalCommandData, Result> job)
+        {
+            CaseCommand.Job = job;
+            var host = new Host();
+            host.Load(typeof(DataManagementTests).Assembly.Location);
+            using (var timer = new Timer { Interval = 50, Enabled = true })
+            {
+                timer.Tick += (sender, e) => { foreach (Form box in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList()) box.Close(); };
+                Assert.AreEqual(Result.Succeeded, host.Run(typeof(CaseCommand).FullName, null, out string message), message);
+            }
+        }
+
+        public class CaseCommand : IExternalCommand
+        {
+            internal static Func<ExternalCommandData, Result> Job;
+
+            public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements) => Job(commandData);
+        }
+
+        static string CaseDir(string name)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "DataManagementTests", name);
+            if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            return Directory.CreateDirectory(dir).FullName;
+        }
 
         [TestMethod]
         public void FamilyUpdaterSwapsFamiliesSetsGlobalParametersAndExportsSheets()
@@ -52,6 +84,32 @@ namespace Tests.DataManagement
             StringAssert.Contains(File.ReadAllText(Path.Combine(Output, "log.txt")), "2 Global Parameters updated.");
         }
 
+        [TestMethod, Timeout(60000)]
+        public void FamilyUpdaterLoadsAColumnWithoutMappedTypeWithAllItsTypes()
+        {
+            string dir = CaseDir("typedata"), model = Path.Combine(dir, "Office-North.rvt");
+            File.WriteAllText(model, "{'DWGExportSetups':['Sheets'],'Elements':[{'$type':'View','Id':1,'Name':'Level 1'}," +
+                "{'$type':'Family','Id':10,'Name':'Desk-A','FamilyCategory':'Furniture'},{'$type':'FamilySymbol','Id':11,'Name':'1200','FamilyId':10,'Category':'Furniture'}," +
+                "{'$type':'FamilyInstance','Id':12,'Name':'1200','Category':'Furniture','TypeId':11},{'$type':'Family','Id':20,'Name':'Lamp-A','FamilyCategory':'Lighting'}," +
+                "{'$type':'FamilySymbol','Id':21,'Name':'60W','FamilyId':20,'Category':'Lighting'},{'$type':'FamilyInstance','Id':22,'Name':'60W','Category':'Lighting','TypeId':21}]}");
+            ConfigueData.JournalFileNameFilePath = Path.Combine(dir, "Records.csv");
+            ConfigueData.OutputFilesLocation = dir;
+            ConfigueData.SelectedSetupName = "Sheets";
+            File.WriteAllText(ConfigueData.JournalFileNameFilePath, "GlasshouseGUID,SkeletonFileName,BIMObjectName,Desk,Lamp\ng-0,Office,Office,D-A,Lamp-A\ng-1,Office,Office-North,D-B,Lamp-B\n");
+            // Only the desks' IDs are mapped, the new one to one of its types.
+            File.WriteAllText(Path.Combine(dir, DataManagementUtils.TypedataCsvFileName), "ID,Family,Category,Type\nD-A,Desk-A,Furniture,\nD-B,Desk-B,Furniture,1600\n");
+            RunCase(data =>
+            {
+                DataTable records = Utils.GetDataTabletFromCSVFile(ConfigueData.JournalFileNameFilePath);
+                string message = "";
+                return new global::DataManagement.FamilyUpdater.Command().Run(data.Application.Application, model, ref message, model,
+                    new[] { records.Rows[1], records.Rows[0] }, Path.Combine(Dir, "data", "families") + Path.DirectorySeparatorChar, records.Columns.Cast<DataColumn>().ToList());
+            });
+            Document office = new Host().Open(model);
+            CollectionAssert.AreEquivalent(new[] { "Desk-B 1200", "Desk-B 1600", "Lamp-B 60W", "Lamp-B LED" },
+                new FilteredElementCollector(office).OfClass(typeof(FamilySymbol)).Cast<FamilySymbol>().Select(t => t.Family.Name + " " + t.Name).ToList());
+        }
+
         [TestMethod]
         public void TypeGeneratorSavesEachTypeWithItsLayersAndParameters()
         {
@@ -66,6 +124,42 @@ namespace Tests.DataManagement
             Assert.AreEqual(200 * 0.00328084, layers[1].Width, 1e-9);
             Assert.AreEqual("90", types[1].LookupParameter("Fire Rating").AsString());
             Assert.AreEqual("52", types[1].LookupParameter("Acoustic Rating").AsString());
+        }
+
+        [TestMethod, Timeout(60000)]
+        public void TypeGeneratorBringsAFloorToTheOriginAndCountsTheShellLayersKept()
+        {
+            string dir = CaseDir("floors"), model = Path.Combine(dir, "Floors.rvt"), records = Path.Combine(dir, "FloorTypes.csv");
+            string output = Path.Combine(Directory.CreateDirectory(Path.Combine(dir, "output")).FullName, "Floors.rvt");
+            File.WriteAllText(model, "{'Elements':[{'$type':'View','Id':1,'Name':'Level 1'},{'$type':'Material','Id':2,'Name':'Concrete','Category':'Materials'}," +
+                "{'$type':'Material','Id':3,'Name':'Plaster','Category':'Materials'},{'$type':'HostObjAttributes','Id':10,'Name':'Generic 300','Category':'Floors'," +
+                "'Layers':[{'Material':2,'Width':1,'Function':'Structure'}]},{'$type':'HostObject','Id':11,'Name':'Generic 300','Category':'Floors','TypeId':10,'Point':[10,4,3]}]}");
+            File.Copy(model, output);
+            // Tiles is in neither the model nor a material file, so the exterior layer is dropped.
+            File.WriteAllText(records, "GlasshouseGUID,BIMObjectName,TypeHeader,MaterialSetName\nf-1,Floor-300,Floor 300,x|Tiles|10|4<br>CORE<br>x|Concrete|200|1<br>CORE<br>x|Plaster|15|4\n");
+            RunCase(data =>
+            {
+                DataTable table = Utils.GetDataTabletFromCSVFile(records);
+                string message = "";
+                return new SystemFamilyGeneratorArranger.Command().Run(data, model, ref message, output, table.Rows.Cast<DataRow>(), "", table.Columns.Cast<DataColumn>().ToList());
+            });
+            Document floors = new Host().Open(Path.Combine(dir, "output", "Floor 300.rvt"));
+            Element floor = floors.GetElement(new ElementId(11));
+            XYZ point = ((LocationPoint)floor.Location).Point;
+            CollectionAssert.AreEqual(new[] { 0.0, 0.0, 3.0 }, new[] { point.X, point.Y, point.Z });
+            CompoundStructure structure = ((HostObjAttributes)floors.GetElement(floor.GetTypeId())).GetCompoundStructure();
+            CollectionAssert.AreEqual(new[] { "Concrete", "Plaster" }, structure.GetLayers().Select(l => floors.GetElement(l.MaterialId).Name).ToList());
+            Assert.AreEqual(0, structure.GetNumberOfShellLayers(ShellLayerType.Exterior));
+            Assert.AreEqual(1, structure.GetNumberOfShellLayers(ShellLayerType.Interior));
+        }
+
+        [TestMethod]
+        public void CsvByUrlIsDownloadedAlsoBeforeItsFolderExists()
+        {
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "FamilyUpdater");
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
+            DataTable table = Utils.GetDataTabletFromCSVFile("https://localhost/RevitPlugInDefaultFiles/DefaultSyncProperties.csv");
+            CollectionAssert.AreEqual(new[] { "Revit name", "Glasshouse name", "Sync" }, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToList());
         }
 
         [TestMethod]

@@ -339,7 +339,7 @@ namespace DataManagement
                         else
                         {
                             // The .rfa copy is opened but never edited, so result stays false and
-                            // the run is logged as a failure.
+                            // the run is logged as a failure; the copy is closed unsaved.
                             Document familyDoc = m_app.OpenDocumentFile(tpath);
 
                             if (!familyDoc.IsFamilyDocument)
@@ -350,6 +350,7 @@ namespace DataManagement
                             {
                                 MessageManager.appendLogMessage("NA", "NA", MessageManager.s_ignoredStr, "NA", tpath + ": .rfa file ignored for now.");
                             }
+                            familyDoc.Close(false);
                         }
 
                         if (result)
@@ -390,7 +391,8 @@ namespace DataManagement
 
             csvDataTable = Utils.GetDataTabletFromCSVFile(m_csvFileName, requireRead);
 
-            DirectoryInfo root = new DirectoryInfo(m_inputFilePath);
+            // As in ProcessInputFiles, an input path that is a template file counts its folder.
+            DirectoryInfo root = new DirectoryInfo(Directory.Exists(m_inputFilePath) ? m_inputFilePath : Directory.GetParent(m_inputFilePath).FullName);
 
             FileInfo[] rfaFileInfos = root.GetFiles("*.rfa", SearchOption.TopDirectoryOnly);
             FileInfo[] rvtFileInfos = root.GetFiles("*.rvt", SearchOption.TopDirectoryOnly);

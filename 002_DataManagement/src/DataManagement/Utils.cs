@@ -269,7 +269,7 @@ namespace DataManagement
                 return null;
             List<ShareParameterData> parameters = new List<ShareParameterData>();
             Dictionary<string, string> groups = new Dictionary<string, string>();
-            StreamReader reader = new StreamReader(file);
+            using StreamReader reader = new StreamReader(file);
 
             while (!reader.EndOfStream)
             {

@@ -207,6 +207,7 @@ namespace SystemFamilyGeneratorArranger
                         layers.Add(l_new);
                     }
                 }
+                int exteriorCount = layers.Count;
                 // Core layers are added after the exterior ones and before the interior ones.
                 // SetNumberOfShellLayers relies on exactly this order.
                 foreach (var l in coresLayers)
@@ -218,6 +219,7 @@ namespace SystemFamilyGeneratorArranger
                         layers.Add(l_new);
                     }
                 }
+                int interiorStart = layers.Count;
                 foreach (var l in interiorLayers)
                 {
                     var l_new = SetSingleLayer(l, ref res);
@@ -231,11 +233,10 @@ namespace SystemFamilyGeneratorArranger
 
                 cs.SetLayers(layers);
 
-                // The shell counts come from the parsed lists, not from the layers actually kept.
-                // A dropped exterior or interior layer therefore shifts the counts against the
-                // layer list.
-                cs.SetNumberOfShellLayers(Autodesk.Revit.DB.ShellLayerType.Exterior, exteriorLayers.Count);
-                cs.SetNumberOfShellLayers(Autodesk.Revit.DB.ShellLayerType.Interior, interiorLayers.Count);
+                // The shell counts are those of the layers actually kept, so a dropped exterior or
+                // interior layer does not shift them against the layer list.
+                cs.SetNumberOfShellLayers(Autodesk.Revit.DB.ShellLayerType.Exterior, exteriorCount);
+                cs.SetNumberOfShellLayers(Autodesk.Revit.DB.ShellLayerType.Interior, layers.Count - interiorStart);
 
                 cs.EndCap = Autodesk.Revit.DB.EndCapCondition.Adjust_From_Both;
                 Debug.WriteLine("IsVerticallyCompound: " + cs.IsVerticallyCompound.ToString());
@@ -868,8 +869,8 @@ namespace SystemFamilyGeneratorArranger
                 tx.Start("MoveToOrigin");
 
                 // A line-based sample is moved so that its start point lands at the origin. Any
-                // other sample is moved by the XY centre of its bounding box in the active view,
-                // with Z unchanged.
+                // other sample is moved so that the XY centre of its bounding box in the active
+                // view lands at the origin, with Z unchanged.
                 LocationCurve elelocationcurve = commandData.Application.ActiveUIDocument.Document.GetElement(copiedIds[0]).Location as LocationCurve;
                 XYZ newPoint = new Autodesk.Revit.DB.XYZ(0, 0, 0);
                 if (null != elelocationcurve)
@@ -879,7 +880,7 @@ namespace SystemFamilyGeneratorArranger
                 else
                 {
                     BoundingBoxXYZ bb = commandData.Application.ActiveUIDocument.Document.GetElement(copiedIds[0]).get_BoundingBox(doc.ActiveView);
-                    newPoint = new XYZ(0.5 * (bb.Min.X + bb.Max.X), 0.5 * (bb.Min.Y + bb.Max.Y), 0);
+                    newPoint = new XYZ(-0.5 * (bb.Min.X + bb.Max.X), -0.5 * (bb.Min.Y + bb.Max.Y), 0);
                 }
                 Autodesk.Revit.DB.ElementTransformUtils.MoveElements(commandData.Application.ActiveUIDocument.Document, copiedIds, newPoint);
                 tx.Commit();

@@ -26,7 +26,7 @@ namespace FamilyExporter
             // Each line is classified by its leading tag; '*' and '#' lines are headers or
             // remarks. GROUP lines must be read before the PARAM lines that refer to them, or
             // those params fall back to CommonGroup.
-            StreamReader reader = new StreamReader(file);
+            using StreamReader reader = new StreamReader(file);
             while (!reader.EndOfStream)
             {
                 String line = reader.ReadLine();

@@ -124,11 +124,13 @@ namespace IntersectionCheck
                 // written.
                 FamilyExporter.Utils.SetInstanceParamVaryBetweenGroupsBehaviour(doc, paraLoca.GUID, true);
                 // Each write is committed in its own transaction, so earlier elements keep their
-                // values if a later one fails.
-                Transaction transaction = new Transaction(doc, "SetLocationID");
-                transaction.Start();
-                paraLoca.Set(existingStr);
-                transaction.Commit();
+                // values if a later one fails; a failed write's transaction is rolled back.
+                using (Transaction transaction = new Transaction(doc, "SetLocationID"))
+                {
+                    transaction.Start();
+                    paraLoca.Set(existingStr);
+                    transaction.Commit();
+                }
                 LogUtil.WriteLog("value set: "+ existingStr);
                 intersetionTagStatus = 1;
             }
