@@ -13,15 +13,30 @@ namespace RevitDBApp
             if (RevitApplicationDBLoader.requestQueue.Count() > 0)
             {
                 bool b = RevitApplicationDBLoader.requestQueue.TryDequeue(out string folder);
-                DirectoryInfo di = new DirectoryInfo(folder);
-                FileInfo[] fis = di.GetFiles("*.rvt", SearchOption.TopDirectoryOnly);
                 string exportInfo = "No .rvt file exists in folder.\n";
-                foreach (FileInfo fi in fis)
+                // The outcomes of the models that failed; they make the reply when there are any.
+                string failures = string.Empty;
+                try
                 {
-                    exportInfo = RevitApplicationDBLoader.RunFamilyExporter(fi.FullName);
+                    DirectoryInfo di = new DirectoryInfo(folder);
+                    FileInfo[] fis = di.GetFiles("*.rvt", SearchOption.TopDirectoryOnly);
+                    foreach (FileInfo fi in fis)
+                    {
+                        exportInfo = RevitApplicationDBLoader.RunFamilyExporter(fi.FullName);
+                        if (exportInfo != "FamilyExporter ran successful.")
+                        {
+                            failures += fi.Name + ": " + exportInfo + "\n";
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // The server thread waits for a response to every request, so a folder that
+                    // cannot be read is answered too.
+                    exportInfo = "exception: " + ex.Message;
                 }
 
-                RevitApplicationDBLoader.responseQueue.Enqueue(exportInfo);
+                RevitApplicationDBLoader.responseQueue.Enqueue(failures == string.Empty ? exportInfo : failures);
             }
         }
 
