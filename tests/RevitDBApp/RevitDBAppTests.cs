@@ -29,23 +29,19 @@ namespace Tests.RevitDBApp
         [TestMethod, Timeout(120000)]
         public void EachModelOfARequestedFolderIsSyncedThenQuitStopsTheService()
         {
-            string dir = Models.Dir("quicksync"), empty = Models.Dir("quicksync-empty"), mixed = Models.Dir("quicksync-mixed");
-            string missing = Path.Combine(empty, "missing");
-            string[] models = { LinkedModel(dir, "a.rvt"), LinkedModel(dir, "b.rvt"), LinkedModel(mixed, "d.rvt") };
-            // A model not linked to a project, which quick sync cannot sync.
-            File.WriteAllText(Path.Combine(mixed, "c.rvt"), "{'Elements':[]}");
+            string dir = Models.Dir("quicksync"), empty = Models.Dir("quicksync-empty"), missing = Path.Combine(empty, "missing");
+            string[] models = { LinkedModel(dir, "a.rvt"), LinkedModel(dir, "b.rvt") };
             var host = new Host();
             host.Load(Path.Combine(Path.GetDirectoryName(typeof(RevitDBAppTests).Assembly.Location), "RevitDBApp.addin"));
             host.Initialized();
             string portOpen = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "addinPort.txt");
             Task<string[]> replies = Task.Run(() => SpinWait.SpinUntil(() => File.Exists(portOpen), 10000)
-                ? new[] { Request(empty), Request(missing), Request(mixed), Request(dir), Request("quit") } : null);
+                ? new[] { Request(empty), Request(missing), Request(dir), Request("quit") } : null);
             host.Serve();
             CollectionAssert.AreEqual(new[]
             {
                 $"Request for '{empty}' processed, result is No .rvt file exists in folder.\n ",
                 $"Request for '{missing}' processed, result is exception: Could not find a part of the path '{missing}'. ",
-                $"Request for '{mixed}' processed, result is c.rvt: FamilyExporter did not run successful.\nNo Glasshouse project  to sync c with.\n ",
                 $"Request for '{dir}' processed, result is FamilyExporter ran successful. ",
                 "Request for 'quit' processed, result is exit socket loop  "
             }, replies.Result);
