@@ -684,8 +684,8 @@ namespace ObjectTagger
 
                 loadTran.Start();
 
-                // A fresh resource type id is made on every import.
-                ExternalResourceType KeynoteType = new ExternalResourceType(Guid.NewGuid());
+                // The built-in resource type of keynote tables.
+                ExternalResourceType KeynoteType = ExternalResourceTypes.BuiltInExternalResourceTypes.KeynoteTable;
                 KeyBasedTreeEntriesLoadResults results = new KeyBasedTreeEntriesLoadResults();
                 // The keynote path is given as relative to the model. Entries are loaded inside
                 // the transaction, and the reported count is the table's full entry count after
@@ -709,9 +709,10 @@ namespace ObjectTagger
             if (!familyDoc.IsFamilyDocument)
                 return rStr; //not family
 
-            // When the version parameter is not defined in this family, famparameter is null and
-            // HasValue is called with it.
+            // When the version parameter is not defined in this family, there is no version to read.
             FamilyParameter famparameter = familyDoc.FamilyManager.get_Parameter(GHSettings.Instance.CurrentDocSetting.familyVersionParameter);
+            if (null == famparameter)
+                return rStr;
 
             foreach (FamilyType ft in familyDoc.FamilyManager.Types)
             {
@@ -886,11 +887,12 @@ namespace ObjectTagger
                 return versionFlag;
             }
 
-            // Ordinal-insensitive text comparison, not numeric: "10" sorts before "9", so a
-            // library version of 9 against a project version of 10 gives a negative flag and
-            // reports "not updated". A negative value means the project copy sorts before the
-            // library copy; zero means equal text.
-            versionFlag = string.Compare(inprojectVersion, inLibraryVersion, true);
+            // Numbers are compared as numbers, so a project version of 10 is newer than a library
+            // version of 9; other values by text, ignoring case. A negative value means the project
+            // copy is older than the library copy; zero means equal.
+            double projectNumber, libraryNumber;
+            versionFlag = double.TryParse(inprojectVersion, out projectNumber) && double.TryParse(inLibraryVersion, out libraryNumber)
+                ? projectNumber.CompareTo(libraryNumber) : string.Compare(inprojectVersion, inLibraryVersion, true);
             string versionCmp = string.Format("Versions of family {0}, {1} \n", ApplicationSharedInfo.familyName, ApplicationSharedInfo.familyType);
             string versionCmp2 = string.Format(versionCmp + "In Project: {0}\nIn Library: {1} \n", inprojectVersion, inLibraryVersion);
             string VerAf = "\nIt is updated";

@@ -128,7 +128,7 @@ namespace ObjectTagger
             // register the selection changed updater
             SelectionChangedWatcher dimUpdater =
               new SelectionChangedWatcher(application.ActiveAddInId);
-            UpdaterId dimUpdaterId = dimUpdater.GetUpdaterId();
+            m_dimUpdaterId = dimUpdater.GetUpdaterId();
             // No triggers are added here, so registering alone does not make Execute run on any
             // model change.
             UpdaterRegistry.RegisterUpdater(dimUpdater);

@@ -46,6 +46,15 @@ namespace Autodesk.Revit.DB
         public ExternalResourceType(Guid guid) { }
     }
 
+    /// <summary>The host's own resource types; the stand-in does not tell them apart.</summary>
+    public static class ExternalResourceTypes
+    {
+        public static class BuiltInExternalResourceTypes
+        {
+            public static ExternalResourceType KeynoteTable { get; } = new ExternalResourceType(Guid.Empty);
+        }
+    }
+
     public enum PathType { Absolute, Relative }
 
     public class ExternalResourceReference

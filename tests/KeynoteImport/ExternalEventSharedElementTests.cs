@@ -1,5 +1,8 @@
+using System;
+using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
@@ -76,6 +79,32 @@ namespace Tests.KeynoteImport
             File.WriteAllText(Path.Combine(Library, "Desk.rfa"), Family("Desk", "1200", "3"));
             Request(host, ActionType.CheckFamilyVersion);
             StringAssert.Contains((string)ApplicationSharedInfo.IndexVersionInfo[4], "In Library: 3");
+        }
+
+        [TestMethod, Timeout(60000)]
+        public void CheckFamilyVersionPassesOverALibraryCopyWithoutTheVersionAndComparesVersionsAsNumbers()
+        {
+            Document model = Open(out Host host);
+            // A folder before the library whose Desk has no version parameter.
+            string old = Directory.CreateDirectory(Path.Combine(Dir, "old")).FullName;
+            File.WriteAllText(Path.Combine(old, "Desk.rfa"), "{'Elements':[{'$type':'Family','Id':1,'Name':'Desk'},{'$type':'FamilySymbol','Id':2,'Name':'1200','FamilyId':1,'Category':'Furniture'}]}");
+            GHSettings.Instance.FamilyDirList.Insert(0, old);
+            ApplicationSharedInfo.familyName = "Desk";
+            ApplicationSharedInfo.familyType = "1200";
+            ApplicationSharedInfo.rowIndex = 6;
+            Request(host, ActionType.CheckFamilyVersion);
+            StringAssert.Contains((string)ApplicationSharedInfo.IndexVersionInfo[6], "In Project: 1\nIn Library: 2");
+            // Version 10 in the project is newer than 9 in the library.
+            using (var transaction = new Transaction(model, "version"))
+            {
+                transaction.Start();
+                model.GetElement(new ElementId(2)).LookupParameter("FamilyVersion").Set("10");
+                transaction.Commit();
+            }
+            File.WriteAllText(Path.Combine(Library, "Desk.rfa"), Family("Desk", "1200", "9"));
+            ApplicationSharedInfo.rowIndex = 7;
+            Request(host, ActionType.CheckFamilyVersion);
+            Assert.IsFalse(ApplicationSharedInfo.IndexVersionInfo.ContainsKey(7));
         }
 
         [TestMethod, Timeout(60000)]
