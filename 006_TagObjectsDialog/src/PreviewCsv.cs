@@ -247,9 +247,9 @@ namespace TagObjectsDialog
                 {
                     csvReader.SetDelimiters(new string[] { "," });
                     csvReader.HasFieldsEnclosedInQuotes = true;
-                    //Read columns from CSV file 
+                    //Read columns from CSV file; an empty file has no header and gives no columns
                     string[] colFields = csvReader.ReadFields();
-                    foreach (string column in colFields)
+                    foreach (string column in colFields ?? new string[0])
                     {
                         string col2 = column.Trim(new char[] { '*' });
                         if (S_propertySets != null)
@@ -354,10 +354,10 @@ namespace TagObjectsDialog
             return ret;
         }
         /// <summary>
-        /// The tagging function starts
-        /// 
+        /// The tagging function starts. Returns false, with nothing prepared, when the tagged column
+        /// is missing or no row is selected.
         /// </summary>
-        private void PrepareTagging()
+        private bool PrepareTagging()
         {
             FamilyExporter.ApplicationSharedInfo.parameterName = taggedColumnName;
             if (!PreviewCsv.ColumnHeaders.Contains(taggedColumnName))
@@ -372,9 +372,10 @@ namespace TagObjectsDialog
                 foreach (DataGridViewRow myRow in gvCsvPreview.SelectedRows)
                 {
                     FamilyExporter.ApplicationSharedInfo.parameterValue = myRow.Cells[FamilyExporter.ApplicationSharedInfo.targetedColIndex].Value.ToString();
-                    break;
+                    return true;
                 }
             }
+            return false;
         }
         /// <summary>
         /// The shared fields are filled before Raise because Revit runs the handler later, in its
@@ -382,7 +383,7 @@ namespace TagObjectsDialog
         /// </summary>
         private void btnContinue_Click(object sender, EventArgs e)
         {
-            PrepareTagging();
+            if (!PrepareTagging()) return;
             FamilyExporter.ApplicationSharedInfo.actiontype = FamilyExporter.ActionType.ExecuteEvents;
             FamilyExporter.ApplicationSharedInfo.s_exEvent.Raise();
         }
@@ -522,17 +523,18 @@ namespace TagObjectsDialog
             foreach (string columnName in columnNames)
             {
                 // Any header containing "Column" (case-sensitive) is written as an empty field.
-                // Integer headers and values go unquoted, other text goes in double quotes, and
-                // empty values are written as nothing.
+                // Integer headers and values go unquoted as they are (leading zeros kept), other
+                // text goes in double quotes with inner quotes doubled, and empty values are
+                // written as nothing.
                 if (columnName.Contains("Column"))
                     newcolumnNames.Add("");
                 else
                 {
                     int v;
                     if (int.TryParse(columnName, out v))
-                        newcolumnNames.Add(v.ToString());
+                        newcolumnNames.Add(columnName);
                     else
-                        newcolumnNames.Add(string.Format("\"{0}\"",columnName));
+                        newcolumnNames.Add(string.Format("\"{0}\"",columnName.Replace("\"", "\"\"")));
                 }
             }
             sb.AppendLine(string.Join(",", newcolumnNames.ToArray()));
@@ -547,11 +549,11 @@ namespace TagObjectsDialog
                 {
                     int v;
                     if (int.TryParse(field, out v))
-                        newfields.Add(v.ToString());
+                        newfields.Add(field);
                     else if (field == "" || field == string.Empty)
                         newfields.Add("");
                     else 
-                        newfields.Add(string.Format("\"{0}\"", field));
+                        newfields.Add(string.Format("\"{0}\"", field.Replace("\"", "\"\"")));
                 }
 
                 sb.AppendLine(string.Join(",", newfields.ToArray()));
@@ -976,6 +978,8 @@ namespace TagObjectsDialog
         }
         private void gvCsvPreview_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
         {
+            // Header cells are formatted with index -1 and have no version info.
+            if (e.RowIndex < 0 || e.ColumnIndex < 0) return;
             DataGridViewCell c = gvCsvPreview.Rows[e.RowIndex].Cells[e.ColumnIndex];
             if (FamilyExporter.ApplicationSharedInfo.IndexVersionInfo != null)
             {
@@ -1033,7 +1037,7 @@ namespace TagObjectsDialog
             switch (comboBox_commands.SelectedIndex)
             {
                 case 0:// "Tag Objects":
-                    PrepareTagging();
+                    if (!PrepareTagging()) break;
                     FamilyExporter.ApplicationSharedInfo.actiontype = FamilyExporter.ActionType.ExecuteEvents;
                     FamilyExporter.ApplicationSharedInfo.s_exEvent.Raise();
                     break;
@@ -1199,7 +1203,7 @@ namespace TagObjectsDialog
 
         private void button_tagTransfer_Click(object sender, EventArgs e)
         {
-            PrepareTagging();
+            if (!PrepareTagging()) return;
             FamilyExporter.ApplicationSharedInfo.actiontype = FamilyExporter.ActionType.tagTransfer;
             FamilyExporter.ApplicationSharedInfo.s_exEvent.Raise();
         }

@@ -119,9 +119,8 @@ namespace TagObjectsDialog
                     if (visibleCount > 3) { column.Visible = false; }
                 }
 
-                // Quotes in the column label are doubled and the filter text goes through
-                // EscapeLikeValue so neither can end the quoted literals early.
-                csvDataTable.DefaultView.RowFilter = string.Format("'{0}' LIKE '*{1}*'", label2_columnName.Text.Replace("'", "''"), EscapeLikeValue(textBox1_filter.Text));
+                // The filter text in the box applies to the new table as when it is typed.
+                textBox1_filter_TextChanged(this, EventArgs.Empty);
 
                 // The last column fills the remaining width only when no horizontal scroll bar is
                 // set.
@@ -555,11 +554,11 @@ namespace TagObjectsDialog
                 else
                 {
                     int res;
-                    // only covert to number without quote
+                    // only covert to number without quote, written as it is (leading zeros kept)
                     if (int.TryParse(h, out res))
-                        headersList.Add(res.ToString());
+                        headersList.Add(h);
                     else
-                        headersList.Add(string.Format("\"{0}\"", h));
+                        headersList.Add(string.Format("\"{0}\"", h.Replace("\"", "\"\"")));
 
                 }
 
@@ -575,13 +574,14 @@ namespace TagObjectsDialog
                 foreach (var f in fields)
                 {
                     int res;
-                    // only convert to number, string should inserted in quote
+                    // only convert to number, written as it is (leading zeros kept); string should
+                    // inserted in quote, with inner quotes doubled
                     if (int.TryParse(f, out res))
-                        fieldList.Add(res.ToString());
+                        fieldList.Add(f);
                     else if (f == ""|| f == String.Empty)
                         fieldList.Add("");
                     else
-                        fieldList.Add(string.Format("\"{0}\"", f));
+                        fieldList.Add(string.Format("\"{0}\"", f.Replace("\"", "\"\"")));
                 }
 
                 sb.AppendLine(string.Join(",", fieldList.ToArray()));
@@ -1004,6 +1004,10 @@ namespace TagObjectsDialog
 
         private void gvCsvPreview_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
         {
+            // Header cells are formatted with index -1 and have no version info.
+            if (e.RowIndex < 0 || e.ColumnIndex < 0)
+                return;
+
             DataGridViewCell cell = this.gvCsvPreview.Rows[e.RowIndex].Cells[e.ColumnIndex];
 
             // IndexVersionInfo is keyed by grid row index, so under a filter a key refers to the
@@ -1167,7 +1171,9 @@ namespace TagObjectsDialog
                 choofFile.InitialDirectory = Path.GetDirectoryName(Settings.Default.KeynoteFileName);
                 choofFile.FileName = Path.GetFileName(Settings.Default.KeynoteFileName);
             }
-            choofFile.ShowDialog();
+            // Cancelling the dialog writes no keynote file and imports nothing.
+            if (choofFile.ShowDialog() != DialogResult.OK)
+                return false;
 
             if (choofFile.FileName != "")
             {
@@ -1187,8 +1193,8 @@ namespace TagObjectsDialog
             }
 
 
-            // Returns true whether or not the keynote file was written. A failed write only shows
-            // the message box from SaveDataTableToKeyNotes.
+            // Returns false only when the dialog was cancelled. A failed write only shows the
+            // message box from SaveDataTableToKeyNotes.
             return true;
         }
         private void button_importKeynotes_Click(object sender, EventArgs e)

@@ -116,5 +116,71 @@ namespace Tests.KeynoteImport
             Assert.AreEqual("G-1", ApplicationSharedInfo.parameterValue);
             Assert.AreEqual(ActionType.HighlightEntry, ApplicationSharedInfo.actiontype);
         }
+
+        const BindingFlags Own = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+
+        /// <summary>The keynote dialog (008; 006's has the same name), not shown, as its Load calls user32.</summary>
+        static Form Keynotes() => (Form)Activator.CreateInstance(Type.GetType("TagObjectsDialog.PreviewCsv, KeynoteImport", true), "");
+
+        static object Call(Form dialog, string method, params object[] args) => dialog.GetType().GetMethod(method, Own).Invoke(dialog, args);
+
+        /// <summary>Shows the csv file as the dialog's Load does, and gives its table.</summary>
+        static DataTable Show(Form dialog, string csv)
+        {
+            dialog.GetType().GetProperty("newCsvFile").SetValue(null, csv);
+            Call(dialog, "loadCSVData", csv);
+            return (DataTable)dialog.GetType().GetField("csvDataTable", Own).GetValue(dialog);
+        }
+
+        /// <summary>A csv of journal entries in a fresh folder, with no project linked.</summary>
+        static string Entries(string content)
+        {
+            if (Directory.Exists(Dir)) Directory.Delete(Dir, true);
+            string csv = Path.Combine(Directory.CreateDirectory(Dir).FullName, "glEntryList.csv");
+            File.WriteAllText(csv, content);
+            GHSettings.Instance = new GHSettings();
+            return csv;
+        }
+
+        [TestMethod]
+        public void TheTypedFilterAppliesToACsvLoadedAfterwards()
+        {
+            string csv = Entries("Key,Short description,Parent\nK1,Door,\nK2,Window,\n");
+            using (Form dialog = Keynotes())
+            {
+                Show(dialog, csv);
+                ((Control)dialog.GetType().GetField("textBox1_filter", Own).GetValue(dialog)).Text = "win";
+                CollectionAssert.AreEqual(new[] { "K2" }, Show(dialog, csv).DefaultView.Cast<DataRowView>().Select(r => r[0]).ToList());
+            }
+        }
+
+        [TestMethod]
+        public void SaveKeepsLeadingZerosAndQuotesOfTheCells()
+        {
+            string csv = Entries("Key,Short description,Parent\n007,\"Pipe 2\"\" long\",\n");
+            using (Form dialog = Keynotes())
+            {
+                Show(dialog, csv);
+                Call(dialog, "btnSave_Click", null, EventArgs.Empty);
+                DataTable saved = Show(dialog, (string)dialog.GetType().GetProperty("newCsvFile").GetValue(null));
+                CollectionAssert.AreEqual(new object[] { "007", "Pipe 2\" long" }, saved.Rows[0].ItemArray.Take(2).ToArray());
+            }
+        }
+
+        [TestMethod, Timeout(60000)]
+        public void CancellingTheKeynoteFileDialogImportsNothing()
+        {
+            string csv = Entries("Key,Short description,Parent\nK1,Door,\n");
+            ApplicationSharedInfo.actiontype = ActionType.GetParameterValue;
+            using (Form dialog = Keynotes())
+            using (var timer = new Timer { Interval = 200, Enabled = true })
+            {
+                dialog.GetType().GetProperty("newCsvFile").SetValue(null, csv);
+                // The message that no project is linked, then the file dialog, are closed.
+                timer.Tick += (sender, e) => { foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f != dialog).ToList()) box.Close(); };
+                Assert.IsFalse((bool)Call(dialog, "SaveKeynoteFileAndImport"));
+            }
+            Assert.AreEqual(ActionType.GetParameterValue, ApplicationSharedInfo.actiontype);
+        }
     }
 }

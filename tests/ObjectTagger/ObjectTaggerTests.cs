@@ -37,6 +37,21 @@ namespace Tests.ObjectTagger
 
         ElementId[] Shown() => new FilteredElementCollector(doc, doc.ActiveView.Id).ToElementIds().ToArray();
 
+        const BindingFlags Own = BindingFlags.NonPublic | BindingFlags.Instance;
+
+        /// <summary>The journal's dialog (006; 008's has the same name), not shown, as its Load calls user32.</summary>
+        static Form Journal() => (Form)Activator.CreateInstance(Type.GetType("TagObjectsDialog.PreviewCsv, TagObjectsDialog", true), "");
+
+        static object Call(Form dialog, string method, params object[] args) => dialog.GetType().GetMethod(method, Own).Invoke(dialog, args);
+
+        /// <summary>Shows the csv file as the dialog does for a chosen view, and gives its table.</summary>
+        static System.Data.DataTable Show(Form dialog, string csv)
+        {
+            dialog.GetType().GetProperty("newCsvFile").SetValue(null, csv);
+            Call(dialog, "comboBox_journalViewList_SelectedValueChanged", null, EventArgs.Empty);
+            return (System.Data.DataTable)dialog.GetType().GetField("csvDataTable", Own).GetValue(dialog);
+        }
+
         [TestMethod]
         public void JournalSelectsTheObjectsOfTheChosenRowsButNoneForTheNotLinkedRow()
         {
@@ -105,6 +120,57 @@ namespace Tests.ObjectTagger
                 // As the row's context menu Copy does.
                 type.GetMethod("CopyRow_Click", own).Invoke(dialog, new object[] { null, EventArgs.Empty });
                 CollectionAssert.AreEqual(new[] { "Door", "Wall", "Window", "Window" }, ((System.Data.DataTable)type.GetField("csvDataTable", own).GetValue(dialog)).Rows.Cast<System.Data.DataRow>().Select(r => r[0]).ToList());
+            }
+        }
+
+        [TestMethod, Timeout(60000)]
+        public void JournalTagWithoutTheTaggedColumnOrASelectedRowTagsNothing()
+        {
+            Start("journaltag");
+            host.Selection = new[] { new ElementId(22) };
+            ApplicationSharedInfo.CreateEvent();
+            // The value of an earlier tagging.
+            ApplicationSharedInfo.parameterValue = Entry;
+            var headers = (System.Collections.Generic.List<string>)Type.GetType("TagObjectsDialog.PreviewCsv, TagObjectsDialog", true).GetField("ColumnHeaders").GetValue(null);
+            using (Form dialog = Journal())
+            using (var timer = new System.Windows.Forms.Timer { Interval = 50, Enabled = true })
+            {
+                // The message that tagging cannot continue is closed.
+                timer.Tick += (sender, e) => Application.OpenForms.Cast<Form>().Where(f => f != dialog).ToList().ForEach(f => f.Close());
+                Parameter tag = doc.GetElement(new ElementId(22)).LookupParameter("GlassHouseJournalGUID");
+                headers.Clear();
+                Call(dialog, "btnContinue_Click", null, EventArgs.Empty);
+                host.RunEvents();
+                Assert.AreEqual("", tag.AsString(), "no tagged column");
+                headers.Add("GlassHouseJournalGUID");
+                Call(dialog, "btnContinue_Click", null, EventArgs.Empty);
+                host.RunEvents();
+                Assert.AreEqual("", tag.AsString(), "no row selected");
+            }
+        }
+
+        [TestMethod]
+        public void JournalShowsAViewWithoutEntriesAsAnEmptyTable()
+        {
+            GHSettings.Instance = new GHSettings();
+            string csv = Path.Combine(Models.Dir("journalempty"), "building_elements_glEntryList.csv");
+            File.WriteAllText(csv, "");
+            using (Form dialog = Journal())
+                Assert.IsTrue(Show(dialog, csv).Rows.Cast<System.Data.DataRow>().All(r => r.ItemArray.All(v => v.ToString() == "")));
+        }
+
+        [TestMethod]
+        public void JournalSaveKeepsLeadingZerosAndQuotesOfItsCells()
+        {
+            GHSettings.Instance = new GHSettings();
+            string csv = Path.Combine(Models.Dir("journalsave"), "entries.csv");
+            File.WriteAllText(csv, "Code,Short description\n007,\"Pipe 2\"\" long\"\n");
+            using (Form dialog = Journal())
+            {
+                Show(dialog, csv);
+                Call(dialog, "btnSave_Click", null, EventArgs.Empty);
+                System.Data.DataTable saved = Show(dialog, (string)dialog.GetType().GetProperty("newCsvFile").GetValue(null));
+                CollectionAssert.AreEqual(new object[] { "007", "Pipe 2\" long" }, saved.Rows[0].ItemArray.Take(2).ToArray());
             }
         }
     }
