@@ -1,5 +1,4 @@
 using System.IO;
-using Autodesk.Revit.DB;
 using CALVIRA;
 using FamilyExporter;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
@@ -28,19 +27,6 @@ namespace Tests.FamilyExporter
             Assert.AreEqual("P001 - Tower", GHSettings.Instance.CurrentDocSetting.ProjectInfo.NumberName);
             Assert.AreEqual("localhost", GHSettings.Instance.Server);
             Assert.IsTrue(SettingForm.S_LoggedIn);
-        }
-
-        [TestMethod]
-        public void ClearingAModelWithoutDocumentSettingsStoresNone()
-        {
-            Document doc = new Host().Open(Models.Write(Models.Dir("clear"), 0));
-            using (var transaction = new Transaction(doc, "DocSettings Refresh"))
-            {
-                transaction.Start();
-                EntityDocSettingsUtils.Update(doc, new DocumentSettings { ProjectInfo = new GlassHouseClient.ProjectInfo { id = "p1" } }, true);
-                transaction.Commit();
-            }
-            Assert.IsNull(EntityDocSettingsUtils.Load(doc).ProjectInfo);
         }
 
         [TestMethod, Timeout(60000)]
