@@ -108,18 +108,15 @@ namespace Tests.ObjectTagger
             table.Columns.Add("Name");
             new[] { "Door", "Wall", "Window" }.ToList().ForEach(name => table.Rows.Add(name));
             table.DefaultView.RowFilter = "[Name] LIKE '*Win*'";
-            // The journal's dialog (006; 008's has the same name).
-            Type type = Type.GetType("TagObjectsDialog.PreviewCsv, TagObjectsDialog", true);
-            const BindingFlags own = BindingFlags.NonPublic | BindingFlags.Instance;
-            using (var dialog = (Form)Activator.CreateInstance(type, ""))
+            using (Form dialog = Journal())
             {
-                type.GetField("csvDataTable", own).SetValue(dialog, table);
-                var grid = (DataGridView)type.GetField("gvCsvPreview", own).GetValue(dialog);
+                dialog.GetType().GetField("csvDataTable", Own).SetValue(dialog, table);
+                var grid = (DataGridView)dialog.GetType().GetField("gvCsvPreview", Own).GetValue(dialog);
                 grid.DataSource = table;
                 grid.Rows[0].Selected = true;
                 // As the row's context menu Copy does.
-                type.GetMethod("CopyRow_Click", own).Invoke(dialog, new object[] { null, EventArgs.Empty });
-                CollectionAssert.AreEqual(new[] { "Door", "Wall", "Window", "Window" }, ((System.Data.DataTable)type.GetField("csvDataTable", own).GetValue(dialog)).Rows.Cast<System.Data.DataRow>().Select(r => r[0]).ToList());
+                Call(dialog, "CopyRow_Click", null, EventArgs.Empty);
+                CollectionAssert.AreEqual(new[] { "Door", "Wall", "Window", "Window" }, ((System.Data.DataTable)dialog.GetType().GetField("csvDataTable", Own).GetValue(dialog)).Rows.Cast<System.Data.DataRow>().Select(r => r[0]).ToList());
             }
         }
 
