@@ -1,4 +1,4 @@
-// Stand-in for the cloud service that GlassHouseClientServiceClient (003_GlassHouseClient) calls and
+// Stand-in for the cloud service that GlassHouseClientServiceClient (GlassHouseClient) calls and
 // for the fixed hosts the add-ins download files from; it also relays live-link channel events.
 // Written from the client's calls. Serves HTTPS on port 443 and HTTP on port 80 of loopback, for
 // any host name; stubs/setup-hosts.sh makes the certificate and points the code's host names here.

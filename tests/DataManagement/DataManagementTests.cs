@@ -15,7 +15,7 @@ using Settings = DataManagement.Settings;
 
 namespace Tests.DataManagement
 {
-    /// <summary>The jobs run through the example's commands, on its files (002_DataManagement/example/data).</summary>
+    /// <summary>The jobs run through the example's commands, on its files (DataManagement/example/data).</summary>
     [TestClass]
     public class DataManagementTests
     {

@@ -119,7 +119,7 @@ namespace Tests.KeynoteImport
 
         const BindingFlags Own = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
 
-        /// <summary>The keynote dialog (008; 006's has the same name), not shown, as its Load calls user32.</summary>
+        /// <summary>The keynote dialog (KeynoteImport; TagObjectsDialog's has the same name), not shown, as its Load calls user32.</summary>
         static Form Keynotes() => (Form)Activator.CreateInstance(Type.GetType("TagObjectsDialog.PreviewCsv, KeynoteImport", true), "");
 
         static object Call(Form dialog, string method, params object[] args) => dialog.GetType().GetMethod(method, Own).Invoke(dialog, args);

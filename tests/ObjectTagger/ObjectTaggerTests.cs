@@ -39,7 +39,7 @@ namespace Tests.ObjectTagger
 
         const BindingFlags Own = BindingFlags.NonPublic | BindingFlags.Instance;
 
-        /// <summary>The journal's dialog (006; 008's has the same name), not shown, as its Load calls user32.</summary>
+        /// <summary>The journal's dialog (TagObjectsDialog; KeynoteImport's has the same name), not shown, as its Load calls user32.</summary>
         static Form Journal() => (Form)Activator.CreateInstance(Type.GetType("TagObjectsDialog.PreviewCsv, TagObjectsDialog", true), "");
 
         static object Call(Form dialog, string method, params object[] args) => dialog.GetType().GetMethod(method, Own).Invoke(dialog, args);

@@ -383,7 +383,7 @@ namespace FamilyExporter
             System.Environment.MachineName, System.DateTime.Now);
 
         /// <summary>
-        /// Hands the exported file to the uploader program (017, UploadProcess.exe beside this
+        /// Hands the exported file to the uploader program (UploadProcess.exe beside this
         /// assembly) with a JSON file of UploadParameters, and has the settings saved.
         /// </summary>
         private void UploadInAnotherProcess()
