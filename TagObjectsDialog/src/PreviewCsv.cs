@@ -42,7 +42,7 @@ namespace TagObjectsDialog
         /// Matched case-insensitively against grid column names. The bracketed entry covers the
         /// name after property sets append a mapping.
         /// </summary>
-        public string[] hiddenColumnNmaes = new string[] { "GlassHouseJournalGUID", "BIM Objects count", "BIM Objects Quantity", "Entry Image", "GlassHouseJournalGUID [GlassHouseJournalGUID]" };
+        public string[] hiddenColumnNames = new string[] { "GlassHouseJournalGUID", "BIM Objects count", "BIM Objects Quantity", "Entry Image", "GlassHouseJournalGUID [GlassHouseJournalGUID]" };
         public string m_csvName = "glEntryList.csv";
         /// <summary>
         /// Path of the file to load next, set by refreshProjectList, the file picker, downloads and
@@ -69,7 +69,7 @@ namespace TagObjectsDialog
         private Timer timer1;
         private ComboBox comboBox_projectList;
         private Label label2;
-        private IntPtr MyPtr;
+        private IntPtr foregroundWindow;
         public const string functionCodeFileName = "tagObject_functioncode.dat";
         public const string codevaluesFileName = "tagObject_codevalues.dat";
         private Label label_welcome;
@@ -189,7 +189,7 @@ namespace TagObjectsDialog
                 int colIndex = 0;
                 foreach (DataGridViewColumn col in gvCsvPreview.Columns)
                 {
-                    if (hiddenColumnNmaes.Contains(col.Name, StringComparer.OrdinalIgnoreCase))
+                    if (hiddenColumnNames.Contains(col.Name, StringComparer.OrdinalIgnoreCase))
                     {
                         col.Visible = false;
                     }
@@ -251,13 +251,13 @@ namespace TagObjectsDialog
                     string[] colFields = csvReader.ReadFields();
                     foreach (string column in colFields ?? new string[0])
                     {
-                        string col2 = column.Trim(new char[] { '*' });
+                        string columnName = column.Trim(new char[] { '*' });
                         if (S_propertySets != null)
                         {
-                            string rpn2 = S_propertySets.GetRPNbyGLPN(column);
-                            if (!string.IsNullOrEmpty(rpn2)) col2 = string.Format("{0} [{1}]", col2, rpn2);
+                            string rpn = S_propertySets.GetRPNbyGLPN(column);
+                            if (!string.IsNullOrEmpty(rpn)) columnName = string.Format("{0} [{1}]", columnName, rpn);
                         }
-                        DataColumn datacolumn = new DataColumn(col2);
+                        DataColumn datacolumn = new DataColumn(columnName);
                         if (!ColumnHeaders.Contains(column))
                         {
                             ColumnHeaders.Add(column);
@@ -332,13 +332,13 @@ namespace TagObjectsDialog
             int ret = 0;
             try
             {
-                string filecontent = FamilyExporter.ApplicationSharedInfo.parameterValue;
-                if (string.IsNullOrEmpty(filecontent))
+                string codeValue = FamilyExporter.ApplicationSharedInfo.parameterValue;
+                if (string.IsNullOrEmpty(codeValue))
                 { return -1; }
                 int tagValueIndex = 0;                
                 foreach (DataGridViewRow myRow in gvCsvPreview.Rows)
                 {
-                    if (string.Compare(myRow.Cells[tagValueIndex].Value.ToString(), filecontent, true) == 0)
+                    if (string.Compare(myRow.Cells[tagValueIndex].Value.ToString(), codeValue, true) == 0)
                     {
                         myRow.Selected = true;
                         ret = 1;
@@ -452,7 +452,6 @@ namespace TagObjectsDialog
             string csvPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "ac_csv_selectedData.csv");
             StreamWriter tw = new StreamWriter(csvPath);
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            IEnumerable<DataGridViewColumn> cols = gvCsvPreview.Columns.Cast<DataGridViewColumn>();
             sb.AppendLine(gvCsvPreview.Columns[0].Name);
             foreach (DataGridViewRow myRow in gvCsvPreview.SelectedRows)
             {
@@ -481,10 +480,9 @@ namespace TagObjectsDialog
 
             StreamWriter tw = new StreamWriter(csvPath);
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            IEnumerable<DataGridViewColumn> cols = gvCsvPreview.Columns.Cast<DataGridViewColumn>();
 
-            string selectedChannelName = gvCsvPreview.Columns[GHSettings.Instance.CurrentDocSetting.ItemIndexToMatch].Name;
-            sb.AppendLine(selectedChannelName + "\r");
+            string matchColumnName = gvCsvPreview.Columns[GHSettings.Instance.CurrentDocSetting.ItemIndexToMatch].Name;
+            sb.AppendLine(matchColumnName + "\r");
             foreach (DataGridViewRow myRow in selectedRows)
             {
                 
@@ -600,8 +598,7 @@ namespace TagObjectsDialog
         /// </summary>
         private void CopyRow_Click(object sender, EventArgs e)
         {
-            DataTable dt = new DataTable();
-            dt = gvCsvPreview.DataSource as DataTable;
+            DataTable dt = gvCsvPreview.DataSource as DataTable;
             int index = gvCsvPreview.Rows.GetFirstRow(DataGridViewElementStates.Selected);
             var selectedItem = (gvCsvPreview.Rows[index].DataBoundItem as DataRowView).Row;
             int newindex = dt.Rows.Count;
@@ -626,17 +623,17 @@ namespace TagObjectsDialog
         {
             if (textBox1_filter.Text.Length > 0)
             {
-                string str = label2_columnName.Text;
-                string strA = str;
-                if (str.Contains("["))
+                string columnName = label2_columnName.Text;
+                string filterColName = columnName;
+                if (columnName.Contains("["))
                 {
-                    strA = str.Replace("[", "\\[");
-                    strA = str.Replace("]", "\\]");
+                    filterColName = columnName.Replace("[", "\\[");
+                    filterColName = columnName.Replace("]", "\\]");
                 }
                 // Doubling single quotes keeps the typed text inside the RowFilter literal. '*' on
                 // both ends makes a contains match, so "door" matches "Front door". An empty box
                 // clears the filter.
-                csvDataTable.DefaultView.RowFilter = string.Format("[{0}] LIKE '*{1}*'", strA, textBox1_filter.Text.Replace("'", "''"));
+                csvDataTable.DefaultView.RowFilter = string.Format("[{0}] LIKE '*{1}*'", filterColName, textBox1_filter.Text.Replace("'", "''"));
             }
             else
             {
@@ -692,7 +689,7 @@ namespace TagObjectsDialog
             {
                 FamilyExporter.ApplicationSharedInfo.s_exEvent.Raise();
             }
-            int timerCount = HighlightRowsByCodeValues();
+            HighlightRowsByCodeValues();
             label_leftbottom_message.Text = FamilyExporter.ApplicationSharedInfo.message;
         }
 
@@ -773,7 +770,7 @@ namespace TagObjectsDialog
         {
             // Order matters here. The project list sets server mode and the file path, the
             // download then fills newCsvFile, and only then is the table loaded.
-            MyPtr = GetForegroundWindow();
+            foregroundWindow = GetForegroundWindow();
             refreshProjectList();
             GetEntriesContent();
             loadCSVData(PreviewCsv.newCsvFile);
@@ -787,7 +784,7 @@ namespace TagObjectsDialog
         private void buttonSettings_Click(object sender, EventArgs e)
         {
             GlassHouseProjectInfo form = new GlassHouseProjectInfo();
-            var res = form.ShowDialog();
+            form.ShowDialog();
             GHSettings.GetProjectIDs();
             refreshProjectList();
 
@@ -813,12 +810,12 @@ namespace TagObjectsDialog
                 // FileName empty, so newCsvFile becomes empty and the next load shows the welcome
                 // label. The grid is not reloaded here.
                 if (!isLoaded) return;
-                DialogResult diagoR = MessageBox.Show("Please select a csv file that contains all parameters values for TagObjects", "Import CSV", MessageBoxButtons.OKCancel);
-                if (diagoR == System.Windows.Forms.DialogResult.Cancel)
+                DialogResult result = MessageBox.Show("Please select a csv file that contains all parameters values for TagObjects", "Import CSV", MessageBoxButtons.OKCancel);
+                if (result == System.Windows.Forms.DialogResult.Cancel)
                 {
                     return;
                 }
-                if (diagoR == System.Windows.Forms.DialogResult.OK)
+                if (result == System.Windows.Forms.DialogResult.OK)
                 {
                     FileDialog open = new OpenFileDialog();
 
@@ -1174,10 +1171,10 @@ namespace TagObjectsDialog
         {
             // The column label uses ellipsis, so each hover shows the full name for one second in
             // a new tooltip.
-            Label lable = (Label)sender;
+            Label label = (Label)sender;
             int duration = 1000;
             ToolTip t = new ToolTip();
-            t.Show(lable.Text, lable, 0, 0, duration);
+            t.Show(label.Text, label, 0, 0, duration);
         }
 
         private void buttonIsolateObjects_Click(object sender, EventArgs e)
