@@ -37,7 +37,7 @@ namespace TagObjectsDialog
         /// <summary>
         /// These columns are hidden by a case-insensitive name match when a csv is shown.
         /// </summary>
-        public string[] hiddenColumnNmaes = new string[]{ "GlassHouseJournalGUID", "BIM Objects count", "BIM Objects Quantity", "GlassHouseJournalGUID [GlassHouseJournalGUID]" };
+        public string[] hiddenColumnNames = new string[]{ "GlassHouseJournalGUID", "BIM Objects count", "BIM Objects Quantity", "GlassHouseJournalGUID [GlassHouseJournalGUID]" };
 
 
         bool isServerData = false;
@@ -94,7 +94,7 @@ namespace TagObjectsDialog
                 int visibleCount = 0;
                 foreach (DataGridViewColumn column in gvCsvPreview.Columns)
                 {
-                    if (hiddenColumnNmaes.Contains(column.Name, StringComparer.OrdinalIgnoreCase))
+                    if (hiddenColumnNames.Contains(column.Name, StringComparer.OrdinalIgnoreCase))
                     {
                         column.Visible = false;
                     }
@@ -190,13 +190,13 @@ namespace TagObjectsDialog
                     }
 
                     // add column headers
-                    foreach (string cloumnname in csv.HeaderRecord)
+                    foreach (string header in csv.HeaderRecord)
                     {
-                        var rName = cloumnname.Trim(new[] { '*' });
+                        var rName = header.Trim(new[] { '*' });
 
                         if(S_propertySets != null)
                         {
-                            var rpn = S_propertySets.GetRPNbyGLPN(cloumnname);
+                            var rpn = S_propertySets.GetRPNbyGLPN(header);
                             // The header gets its counterpart name in brackets, e.g. "*Area" with
                             // rpn "A1" becomes "Area [A1]". S_propertySets is filled by
                             // GetEntriesContent after the csv is written, so this suffix appears
@@ -410,11 +410,11 @@ namespace TagObjectsDialog
             if (string.IsNullOrEmpty(extractedData) || string.Compare(extractedData, EmptyStr, true) == 0)  // do not add empty string to FlagData
                 return false;
 
-            foreach (var attr in node.Attributes)
+            foreach (XmlAttribute attr in node.Attributes)
             {
-                if (string.Compare((attr as XmlAttribute).Name, "Name", true) == 0 && string.Compare(extractedData, EmptyStr, true) != 0)
+                if (string.Compare(attr.Name, "Name", true) == 0 && string.Compare(extractedData, EmptyStr, true) != 0)
                 {
-                    (attr as XmlAttribute).Value = extractedData;
+                    attr.Value = extractedData;
                     break;
                 }
 
@@ -429,7 +429,6 @@ namespace TagObjectsDialog
             bool retval = true;
             try
             {
-                string filePathToSave = m_keynoteName;
                 // Encoding.Unicode writes UTF-16 with a byte order mark. m_keynoteName is relative
                 // to the working directory until SaveKeynoteFileAndImport replaces it with a full
                 // path.
@@ -453,7 +452,7 @@ namespace TagObjectsDialog
                 sw.Close();
 
                 // Success is judged only by the file existing after the write.
-                retval = File.Exists(filePathToSave);
+                retval = File.Exists(m_keynoteName);
 
             }
             catch (Exception ex)
@@ -485,7 +484,7 @@ namespace TagObjectsDialog
         }
         private string SaveSelectedRows(bool all = false)
         {
-            var wrap = "@";
+            var separator = "@";
 
             // Returns an empty path and writes nothing while no document setting exists.
             // loadCSVData calls this on every load, so that path must stay harmless.
@@ -504,12 +503,12 @@ namespace TagObjectsDialog
 
             StreamWriter sw = new StreamWriter(targetFile);
             StringBuilder sb = new StringBuilder();
-            var join_index = gvCsvPreview.Columns[CALVIRA.GHSettings.Instance.CurrentDocSetting.ItemIndexToMatch].Name;
+            var matchColumnName = gvCsvPreview.Columns[CALVIRA.GHSettings.Instance.CurrentDocSetting.ItemIndexToMatch].Name;
 
             // Each line ends in "\r" followed by AppendLine's "\r\n". With match column "GUID" and
             // tagged columns "Key" and "Text", one row gives "GUID\r\r\n", "Key@K1\r\r\n",
             // "Text@Wall\r\r\n", then a "\r\r\n" separator line.
-            sb.AppendLine(join_index + "\r");
+            sb.AppendLine(matchColumnName + "\r");
 
             foreach (DataGridViewRow row in targetRowCollection)
             {
@@ -518,7 +517,7 @@ namespace TagObjectsDialog
                     // Tagged indices outside the grid's column range are skipped silently.
                     if (0 <= index && index < gvCsvPreview.Columns.Count)
                     {
-                        sb.AppendLine(gvCsvPreview.Columns[index].Name + wrap + row.Cells[index].Value.ToString() + "\r");
+                        sb.AppendLine(gvCsvPreview.Columns[index].Name + separator + row.Cells[index].Value.ToString() + "\r");
                     }
                 }
 
@@ -624,8 +623,7 @@ namespace TagObjectsDialog
 
         private void CopyRow_Click(object sender, EventArgs e)
         {
-            DataTable table = new DataTable();
-            table = gvCsvPreview.DataSource as DataTable;
+            DataTable table = gvCsvPreview.DataSource as DataTable;
 
             int selectedIndex = gvCsvPreview.Rows.GetFirstRow(DataGridViewElementStates.Selected);
 
@@ -662,12 +660,12 @@ namespace TagObjectsDialog
         {
             if (textBox1_filter.Text.Length > 0)
             {
-                var teststr = label2_columnName.Text;
-                string filterColName = teststr;
-                if (teststr.Contains("["))
+                var columnName = label2_columnName.Text;
+                string filterColName = columnName;
+                if (columnName.Contains("["))
                 {
-                    filterColName = teststr.Replace("[", "\\[");
-                    filterColName = teststr.Replace("]", "\\]");
+                    filterColName = columnName.Replace("[", "\\[");
+                    filterColName = columnName.Replace("]", "\\]");
                 }
 
                 // The column name is wrapped in brackets so names with spaces or symbols can be
@@ -702,7 +700,7 @@ namespace TagObjectsDialog
             // signalled, since they are what the host is told to act on.
             SaveSelectedRows(false);
             WriteFunctionCode(1);
-            ShotCutsSender.ActiveTagObject();
+            ShortcutSender.ActivateTagObject();
         }
 
         private void timer1_Tick(object sender, EventArgs e)
@@ -736,20 +734,20 @@ namespace TagObjectsDialog
             }
 
             comboBox_projectList.Items.Clear();
-            ProjectInfo projecttoken = null;
+            ProjectInfo project = null;
 
             for (int i = 0; i < GHSettings.Instance.ProjectInfos.Count; i++)
             {
-                var nnm = GHSettings.Instance.ProjectInfos[i].NumberName;
+                var numberName = GHSettings.Instance.ProjectInfos[i].NumberName;
 
                 // The project is matched case-insensitively; if several match, the last one wins.
                 // With no match, selectedIndex stays 0.
-                if (string.Compare(targetProject, nnm, true) == 0)
+                if (string.Compare(targetProject, numberName, true) == 0)
                 {
                     selectedIndex = i;
-                    projecttoken = GHSettings.Instance.ProjectInfos[i];
+                    project = GHSettings.Instance.ProjectInfos[i];
                 }
-                comboBox_projectList.Items.Add(nnm);
+                comboBox_projectList.Items.Add(numberName);
             }
 
             comboBox_projectList.Items.Add(Str_LocalCSVOption);
@@ -770,7 +768,7 @@ namespace TagObjectsDialog
             // Get link glasshouse projet
             if (isServerData)
             {
-                if (projecttoken == null)
+                if (project == null)
                 {
                     MessageBox.Show("You need to setup project via 'Change Project' before using this feature", "Keynote Importer");
                     return;
@@ -779,7 +777,7 @@ namespace TagObjectsDialog
                 ProjectToken token = new ProjectToken()
                 {
                     Token = GHSettings.Instance.GetDecodedApiKey(),
-                    ProjectId = projecttoken.id
+                    ProjectId = project.id
                 };
 
                 GlassHouseClientServiceClient client = new GlassHouseClientServiceClient(new ServiceParam(GHSettings.Instance.Server, GHSettings.Instance.ApiVersion), true);
@@ -800,7 +798,7 @@ namespace TagObjectsDialog
 
         private void PreviewCsv_Load(object sender, EventArgs e)
         {
-            MyPtr = GetForegroundWindow();
+            foregroundWindow = GetForegroundWindow();
 
             // Setting SelectedIndex inside refreshProjectList raises SelectedIndexChanged.
             // isLoaded is still false then, so the local-csv branch returns without prompting the
@@ -879,8 +877,8 @@ namespace TagObjectsDialog
             try
             {
                 var selected = label_viewName == null ? "" : label_viewName.Text;
-                ProjectInfo projecttoken = GHSettings.Instance?.CurrentDocSetting?.ProjectInfo;
-                if(projecttoken == null)
+                ProjectInfo project = GHSettings.Instance?.CurrentDocSetting?.ProjectInfo;
+                if(project == null)
                 {
                     MessageBox.Show("Please make sure a Glasshouse project is linked");
                     return;
@@ -893,14 +891,14 @@ namespace TagObjectsDialog
                 ProjectToken token = new ProjectToken()
                 {
                     Token = GHSettings.Instance.GetDecodedApiKey(),
-                    ProjectId = projecttoken.id
+                    ProjectId = project.id
                 };
 
                 GlassHouseClientServiceClient client = new GlassHouseClientServiceClient(new ServiceParam(GHSettings.Instance.Server, GHSettings.Instance.ApiVersion), true);
 
                 m_viewsList = client.GetViewInfos(token);
 
-                var activateView = defaultViewName;
+                var viewSystemName = defaultViewName;
 
                 // Views are matched by exact human_name. With no match, the request falls back to
                 // the system name in defaultViewName.
@@ -908,10 +906,10 @@ namespace TagObjectsDialog
 
                 if(view != null)
                 {
-                    activateView = view.system_name;
+                    viewSystemName = view.system_name;
                 }
 
-                csv = client.GetEntryInfos_ByView(token, activateView, isNewformat);    // check whether to use new format or not
+                csv = client.GetEntryInfos_ByView(token, viewSystemName, isNewformat);    // check whether to use new format or not
 
                 // save csv
                 newCsvFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), m_csvName);
@@ -1118,7 +1116,7 @@ namespace TagObjectsDialog
         [System.Runtime.InteropServices.DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto)]
         internal static extern IntPtr SetForegroundWindow(IntPtr hWnd);
 
-        IntPtr MyPtr;
+        IntPtr foregroundWindow;
         const int COL_MINIWIDTH = 200;
         const int ROW_MINICOUNT = 25;
         const int COL_MINICOUNT = 20;
@@ -1156,28 +1154,28 @@ namespace TagObjectsDialog
             GetEntriesContent();
             loadCSVData(newCsvFile);
 
-            SaveFileDialog choofFile = new SaveFileDialog();
-            choofFile.Filter = "text|*.txt";
-            choofFile.Title = "Save a keynote File";
-            choofFile.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            choofFile.FileName = m_keynoteName;
+            SaveFileDialog chooseFile = new SaveFileDialog();
+            chooseFile.Filter = "text|*.txt";
+            chooseFile.Title = "Save a keynote File";
+            chooseFile.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            chooseFile.FileName = m_keynoteName;
 
-            // This full default path is set after choofFile.FileName already took the earlier
+            // This full default path is set after chooseFile.FileName already took the earlier
             // value, so it applies only when the dialog returns an empty name.
             m_keynoteName = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "glKeynoteList.txt");
 
             if (!string.IsNullOrEmpty(Settings.Default.KeynoteFileName))
             {
-                choofFile.InitialDirectory = Path.GetDirectoryName(Settings.Default.KeynoteFileName);
-                choofFile.FileName = Path.GetFileName(Settings.Default.KeynoteFileName);
+                chooseFile.InitialDirectory = Path.GetDirectoryName(Settings.Default.KeynoteFileName);
+                chooseFile.FileName = Path.GetFileName(Settings.Default.KeynoteFileName);
             }
             // Cancelling the dialog writes no keynote file and imports nothing.
-            if (choofFile.ShowDialog() != DialogResult.OK)
+            if (chooseFile.ShowDialog() != DialogResult.OK)
                 return false;
 
-            if (choofFile.FileName != "")
+            if (chooseFile.FileName != "")
             {
-                m_keynoteName = choofFile.FileName;
+                m_keynoteName = chooseFile.FileName;
             }
 
             Settings.Default.KeynoteFileName = m_keynoteName;
