@@ -143,7 +143,7 @@ namespace FamilyExporter
         }
 
         public static bool s_importProgressBar = false;
-        public static bool IsImportProgresBarMode()
+        public static bool IsImportProgressBarMode()
         {
             string sFlagPath = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Glasshouse", EnableImportProgressBar);
             // Cached statically because the import loops read s_importProgressBar instead of
@@ -409,7 +409,7 @@ namespace FamilyExporter
             public string ObjectId { get; set; }
         }
         public string m_fileName;
-        public const string glassHouseJounralGUID = "GlassHouseJournalGUID";
+        public const string glassHouseJournalGUID = "GlassHouseJournalGUID";
         public List<XmlInfo> LoadXmlFile(string xmlFilePath)
         {
             CALVIRA.DocumentSettings setting = CALVIRA.GHSettings.Instance.CurrentDocSetting;
@@ -550,11 +550,11 @@ namespace FamilyExporter
                                 }
 
                                 // Every link is written to the single parameter named by
-                                // glassHouseJounralGUID, with the first attribute of the enclosing
+                                // glassHouseJournalGUID, with the first attribute of the enclosing
                                 // node as its value.
                                 XmlInfo_ObjectLinks xmlInfo = new XmlInfo_ObjectLinks
                                 {
-                                    PropertyName = glassHouseJounralGUID,
+                                    PropertyName = glassHouseJournalGUID,
                                     PropertyValue = propertyValue,
                                     ObjectId = element_id
                                 };
@@ -1151,7 +1151,7 @@ namespace FamilyExporter
             xws.CheckCharacters = false;
             XmlWriter xmlWriter = XmlWriter.Create(sExportStartPath, xws);
 
-            var cuurent_project_guid = CALVIRA.GHSettings.Instance.CurrentDocSetting.ProjectInfo.id;
+            var currentProjectGuid = CALVIRA.GHSettings.Instance.CurrentDocSetting.ProjectInfo.id;
             System.Xml.XmlElement ExportInfoRoot = doc1.CreateElement("ExportStartInfo");
             System.Xml.XmlElement headerRoot = doc1.CreateElement("Header");
             if (null != headerRoot)
@@ -1160,7 +1160,7 @@ namespace FamilyExporter
                 headerRoot.Attributes.Append(doc1.CreateAttribute("ExportTime")).Value = System.DateTime.Now.ToLongTimeString();
                 //header contains some common info
                 headerRoot.Attributes.Append(doc1.CreateAttribute("ExportVersion")).Value = "1.2020.01.01";
-                headerRoot.Attributes.Append(doc1.CreateAttribute("GHProjectGUID")).Value = cuurent_project_guid;
+                headerRoot.Attributes.Append(doc1.CreateAttribute("GHProjectGUID")).Value = currentProjectGuid;
                 headerRoot.Attributes.Append(doc1.CreateAttribute("ExportGUID")).Value = exportGuid;
                 headerRoot.Attributes.Append(doc1.CreateAttribute("UpdateModelType")).Value = sExportStrategyName;
 
@@ -1258,7 +1258,7 @@ namespace FamilyExporter
             xws.CheckCharacters = false;
             XmlWriter xmlWriter = XmlWriter.Create(sExportFinishPath, xws);
 
-            var cuurent_project_guid = CALVIRA.GHSettings.Instance.CurrentDocSetting.ProjectInfo.id;
+            var currentProjectGuid = CALVIRA.GHSettings.Instance.CurrentDocSetting.ProjectInfo.id;
             System.Xml.XmlElement exportInfoRoot = doc1.CreateElement("ExportEndInfo");
             System.Xml.XmlElement headerRoot = doc1.CreateElement("Header");
             if (null != headerRoot)
@@ -1269,7 +1269,7 @@ namespace FamilyExporter
                 headerRoot.Attributes.Append(doc1.CreateAttribute("EndTime")).Value = System.DateTime.Now.ToLongTimeString();
 
                 //header contains some common info
-                headerRoot.Attributes.Append(doc1.CreateAttribute("GHProjectGUID")).Value = cuurent_project_guid;
+                headerRoot.Attributes.Append(doc1.CreateAttribute("GHProjectGUID")).Value = currentProjectGuid;
                 headerRoot.Attributes.Append(doc1.CreateAttribute("ExportGUID")).Value = exportGuid;
 
                 System.Xml.XmlElement resultIds = doc1.CreateElement("ProjectDocument");

@@ -424,9 +424,9 @@ namespace FamilyExporter
             var fileName = Path.GetFileName(_xmlFilePath);
 
             // Integer division truncates. For example, 3,500,000 bytes shows as 3417 KB.
-            int currentTsize = progressBarUpload.Value / 1024;
+            int currentSize = progressBarUpload.Value / 1024;
             int totalSize = progressBarUpload.Maximum / 1024;
-            string strMsg = $"Uploading {fileName} in progress, {currentTsize} of {totalSize} KB";
+            string strMsg = $"Uploading {fileName} in progress, {currentSize} of {totalSize} KB";
             UploadLabelProgress.Text = strMsg;
             if (sender is RestClient.RestServiceClient rc)
             {

@@ -41,10 +41,10 @@ namespace FamilyExporter
     {
 #pragma warning disable IDE1006 // Naming Styles
         /// <summary>
-        /// Despite its name, this holds the full path of the assembly file, not a directory. Every
-        /// PushButtonData uses it as the assembly path, and the icon paths take its directory part.
+        /// The full path of the assembly file, not a directory. Every PushButtonData uses it as the
+        /// assembly path, and the icon paths take its directory part.
         /// </summary>
-        public static string s_assmeblyDirectory = string.Empty;
+        public static string s_assemblyPath = string.Empty;
         public static UIControlledApplication _cachedUiCtrApp;
         /// <summary>
         /// Static so that the ribbon is built only once per process, even if OnStartup runs again.
@@ -78,7 +78,7 @@ namespace FamilyExporter
 
                 // This must be set before AddRibbonButtons, because every button is created with
                 // this path.
-                s_assmeblyDirectory = typeof(CommandExport).Assembly.Location;
+                s_assemblyPath = typeof(CommandExport).Assembly.Location;
 
                 if (!_bRibbonButtonsCreated)
                     _bRibbonButtonsCreated = AddRibbonButtons(_cachedUiCtrApp);
@@ -133,7 +133,7 @@ namespace FamilyExporter
                 findLoginPanel.Visible = true;
 
                 // ######-1-####### Export
-                PushButtonData buttonData_normal = new PushButtonData("advanceSync","Export\n Data to Cloud ",s_assmeblyDirectory, "FamilyExporter.Command.CommandSynchronize");
+                PushButtonData buttonData_normal = new PushButtonData("advanceSync","Export\n Data to Cloud ",s_assemblyPath, "FamilyExporter.Command.CommandSynchronize");
 
                 buttonData_normal.Image = ConvertToImageSource(Resources.File_Export);
                 buttonData_normal.LargeImage = ConvertToImageSource(Resources.File_Export);
@@ -142,12 +142,12 @@ namespace FamilyExporter
 
                 // ######-2-###### Import
                 // Create a custom button in the panel
-                PushButton button = findLoginPanel.AddItem(new PushButtonData("importDataMap", "Import\n Data from Cloud", s_assmeblyDirectory, "FamilyExporter.Command.CommandSynchronize_ObjectLinksImportMapData")) as PushButton;
+                PushButton button = findLoginPanel.AddItem(new PushButtonData("importDataMap", "Import\n Data from Cloud", s_assemblyPath, "FamilyExporter.Command.CommandSynchronize_ObjectLinksImportMapData")) as PushButton;
                 // The import and web-app icons are read from files next to the assembly, not from
                 // resources. A missing file makes BitmapImage throw, and the outer catch then
                 // reports a failed ribbon.
-                Uri imageUri = new Uri(Path.GetDirectoryName(s_assmeblyDirectory) + Path.DirectorySeparatorChar + "params_import.png");
-                Uri imageUriBig = new Uri(Path.GetDirectoryName(s_assmeblyDirectory) + Path.DirectorySeparatorChar + "params_import.png");
+                Uri imageUri = new Uri(Path.GetDirectoryName(s_assemblyPath) + Path.DirectorySeparatorChar + "params_import.png");
+                Uri imageUriBig = new Uri(Path.GetDirectoryName(s_assemblyPath) + Path.DirectorySeparatorChar + "params_import.png");
                 BitmapImage image = new BitmapImage(imageUri);
                 BitmapImage imageBig = new BitmapImage(imageUriBig);
                 button.Image = image;
@@ -155,9 +155,9 @@ namespace FamilyExporter
                 button.ToolTip = "Quick Imports data from Glasshouse then push data to Revit objects";
 
                 // ######-3-###### Website
-                PushButton button2 = findLoginPanel.AddItem(new PushButtonData("website", "Open Glasshouse\n App", s_assmeblyDirectory, "FamilyExporter.Command.CommandWebAppsite")) as PushButton;
-                Uri imageUri2 = new Uri(Path.GetDirectoryName(s_assmeblyDirectory) + Path.DirectorySeparatorChar + "open_web_app.ico");
-                Uri imageUriBig2 = new Uri(Path.GetDirectoryName(s_assmeblyDirectory) + Path.DirectorySeparatorChar + "open_web_app.ico");
+                PushButton button2 = findLoginPanel.AddItem(new PushButtonData("website", "Open Glasshouse\n App", s_assemblyPath, "FamilyExporter.Command.CommandWebAppsite")) as PushButton;
+                Uri imageUri2 = new Uri(Path.GetDirectoryName(s_assemblyPath) + Path.DirectorySeparatorChar + "open_web_app.ico");
+                Uri imageUriBig2 = new Uri(Path.GetDirectoryName(s_assemblyPath) + Path.DirectorySeparatorChar + "open_web_app.ico");
                 BitmapImage image2 = new BitmapImage(imageUri2);
                 BitmapImage imageBig2 = new BitmapImage(imageUriBig2);
                 button2.Image = image2;
@@ -290,18 +290,18 @@ namespace FamilyExporter
             textBox.Value = GHSettings.Instance.CurrentDocSetting != null ? GHSettings.Instance.CurrentDocSetting.ProjectInfo.NumberName : "";
             textBox.Enabled = false;
 
-            PushButtonData loginButton = new PushButtonData(sLoginName, ControlFinder.s_loginStr, s_assmeblyDirectory, "FamilyExporter.Command.LoginCommand");
-            PushButtonData logoutButton = new PushButtonData(sLogoutName, ControlFinder.s_logoutStr, s_assmeblyDirectory, "FamilyExporter.Command.LogoutCommand");
+            PushButtonData loginButton = new PushButtonData(sLoginName, ControlFinder.s_loginStr, s_assemblyPath, "FamilyExporter.Command.LoginCommand");
+            PushButtonData logoutButton = new PushButtonData(sLogoutName, ControlFinder.s_logoutStr, s_assemblyPath, "FamilyExporter.Command.LogoutCommand");
 
             // Availability classes let Revit enable or disable these commands by context,
             // separately from the Visible/Enabled toggling below.
             loginButton.AvailabilityClassName = "FamilyExporter.Command.LoginCommand";
             logoutButton.AvailabilityClassName = "FamilyExporter.Command.LogoutCommand";
 
-            PushButtonData unlinkButton = new PushButtonData(sUnlinkName, ControlFinder.s_unlinkStr, s_assmeblyDirectory, "FamilyExporter.Command.UnlinkCommand");
+            PushButtonData unlinkButton = new PushButtonData(sUnlinkName, ControlFinder.s_unlinkStr, s_assemblyPath, "FamilyExporter.Command.UnlinkCommand");
             unlinkButton.AvailabilityClassName = "FamilyExporter.Command.UnlinkCommand";
 
-            PushButtonData selectProjButton = new PushButtonData("Change Project", ControlFinder.s_changeProjStr, s_assmeblyDirectory, "FamilyExporter.Command.ChangeProjectCommand");
+            PushButtonData selectProjButton = new PushButtonData("Change Project", ControlFinder.s_changeProjStr, s_assemblyPath, "FamilyExporter.Command.ChangeProjectCommand");
 
             // Stack order matters: index 0 is Login and index 1 is Logout. The toggling below
             // relies on these positions.
@@ -327,7 +327,7 @@ namespace FamilyExporter
 
         private void AddLoadSharedParamButton(RibbonPanel panel)
         {
-            PushButtonData b0Data = new PushButtonData("loadSharedParams", "Load Shared\n Parameter File", s_assmeblyDirectory, "FamilyExporter.Command.LoadSharedParamsCommand");
+            PushButtonData b0Data = new PushButtonData("loadSharedParams", "Load Shared\n Parameter File", s_assemblyPath, "FamilyExporter.Command.LoadSharedParamsCommand");
             b0Data.Image = ConvertToImageSource(Resources.SharedParameter_Icon);
             b0Data.LargeImage = ConvertToImageSource(Resources.SharedParameter_Icon);
             PushButton pushButton = panel.AddItem(b0Data) as PushButton;

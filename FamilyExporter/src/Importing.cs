@@ -34,7 +34,7 @@ namespace FamilyExporter
             };
             Shown += (sender, e) =>
             {
-                CommandUtility.IsImportProgresBarMode();
+                CommandUtility.IsImportProgressBarMode();
                 importResult = Apply(util, xmlFile ?? owner.newXmlFile);
                 if (importResult && importSourceType != 2)
                     owner.StoreProjectImportAndLastChangeTime(util);

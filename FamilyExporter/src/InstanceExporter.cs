@@ -136,7 +136,7 @@ namespace FamilyExporter
                 m_xmlFilePath = m_baseXmlFileName.Replace(extension, string.Format("_{0:000}{1}", ++m_fileIndex, extension));
             }
             
-            intializeXML();
+            initializeXML();
         }
 
         /// <summary>
@@ -231,7 +231,7 @@ namespace FamilyExporter
                                                  where m_selectedElementTypes.Contains(element.GetTypeId())
                                                  select element;
 
-                    familyInstanceElmentList = found.ToList();
+                    familyInstanceElementList = found.ToList();
                     collector = null;
 
                     //only to system elements
@@ -239,7 +239,7 @@ namespace FamilyExporter
                                                         where m_selectedElementTypes.Contains(element.GetTypeId())
                                                         select element;
 
-                    systemfamilyElmentList = systemfamily.ToList();
+                    systemFamilyElementList = systemfamily.ToList();
                     systemEleCollector = null;
                 }
             }
@@ -278,12 +278,12 @@ namespace FamilyExporter
                 // returns early for the phase step.
                 if (collector != null)
                 {
-                    familyInstanceElmentList = collector.ToElements();
+                    familyInstanceElementList = collector.ToElements();
                 }
 
                 if (systemEleCollector != null)
                 {
-                    systemfamilyElmentList = systemEleCollector.ToElements();
+                    systemFamilyElementList = systemEleCollector.ToElements();
                 }
 
                 // Phase filter
@@ -327,17 +327,17 @@ namespace FamilyExporter
             // Get collector back from getCollectors into inner array elements
             if (collector != null)
             {
-                familyInstanceElmentList = collector.ToElements();
+                familyInstanceElementList = collector.ToElements();
             }
 
             if (systemEleCollector != null)
             {
-                systemfamilyElmentList = systemEleCollector.ToElements();
+                systemFamilyElementList = systemEleCollector.ToElements();
             }
         }
 
         #region XML file
-        private void intializeXML()
+        private void initializeXML()
         {
             m_xmlDoc = new XmlDocument();
             XmlWriterSettings setting = new XmlWriterSettings();
@@ -533,14 +533,14 @@ namespace FamilyExporter
 
             int rollIdx = 0;
             int secondIdx = 0;
-            foreach (Element ele in systemfamilyElmentList)
+            foreach (Element ele in systemFamilyElementList)
             {
                 num++;
 
                 // The export rolls to a new file only when chunking is on and no view filter is
                 // set. Max_EleNumber elements go into each file, so 1201 elements become 500, 500
                 // and 201. The switch runs before this element is counted, so m_objectCount, which
-                // intializeXML resets, holds only this file's elements.
+                // initializeXML resets, holds only this file's elements.
                 if(m_exportMethodType != ExportMethodType.No_Chunks && rollIdx >= Max_EleNumber && m_filterViewId == -1) 
                 {
                     SwitchXmlFile();
@@ -609,10 +609,10 @@ namespace FamilyExporter
                     //add location info
 
                     var originNode = insValueNode.AppendChild(m_xmlDoc.CreateElement("OriginCoordiantes"));
-                    AddCoordrNode(ele, originNode);
+                    AddCoordinateNode(ele, originNode);
 
                     var spCoordNode = insValueNode.AppendChild(m_xmlDoc.CreateElement("SurveyPointCoordiantes"));
-                    AddSurveyPointCoordrNode(ele, spCoordNode);
+                    AddSurveyPointCoordinateNode(ele, spCoordNode);
 
 
 
@@ -625,9 +625,9 @@ namespace FamilyExporter
                     groupIdNode.InnerText = ele.Document.GetElement(ele.GroupId)?.UniqueId;
 
                     // Opening cut data is added only for elements that have an entry in the table.
-                    if (OPeningUtils.S_hostOpeningcalculatorTable.Contains(ele.Id))
+                    if (OpeningUtils.S_hostOpeningCalculatorTable.Contains(ele.Id))
                     {
-                        var copCal = OPeningUtils.S_hostOpeningcalculatorTable[ele.Id] as OPeningCalculator;
+                        var copCal = OpeningUtils.S_hostOpeningCalculatorTable[ele.Id] as OpeningCalculator;
                         if (copCal != null)
                         {
                             var copNode = insValueNode.AppendChild(m_xmlDoc.CreateElement("OpeningCutting")) as XmlElement;
@@ -728,8 +728,8 @@ namespace FamilyExporter
                 AddInstanceNode(m_doc);
 
             // These totals feed the progress events of both passes.
-            instanceCount = familyInstanceElmentList.Count();
-            systemFamilyCount = systemfamilyElmentList.Count();
+            instanceCount = familyInstanceElementList.Count();
+            systemFamilyCount = systemFamilyElementList.Count();
             var proEventHandler = ProgressChanged;
             var initEventHandler = ProgressInit;
 
@@ -738,7 +738,7 @@ namespace FamilyExporter
             var num = 0;
 
             int rollIdx = 0;
-            foreach (Element ele in familyInstanceElmentList)
+            foreach (Element ele in familyInstanceElementList)
             {
                 num++;
                 // This uses the same rollover rule as the system family loop. rollIdx is local to
@@ -799,10 +799,10 @@ namespace FamilyExporter
                     //add location info
 
                     var originNode = insValueNode.AppendChild(m_xmlDoc.CreateElement("OriginCoordiantes"));
-                    AddCoordrNode(instance, originNode);
+                    AddCoordinateNode(instance, originNode);
 
                     var spCoordNode = insValueNode.AppendChild(m_xmlDoc.CreateElement("SurveyPointCoordiantes"));
-                    AddSurveyPointCoordrNode(instance, spCoordNode);
+                    AddSurveyPointCoordinateNode(instance, spCoordNode);
 
                     //add instance parameters
                     var insParaNode = insValueNode.AppendChild(m_xmlDoc.CreateElement("InstanceParameters")) as XmlElement;
@@ -814,9 +814,9 @@ namespace FamilyExporter
 
                     AddConnectionNodes(ele, insValueNode);
 
-                    if (OPeningUtils.S_hostOpeningcalculatorTable.Contains(ele.Id))
+                    if (OpeningUtils.S_hostOpeningCalculatorTable.Contains(ele.Id))
                     {
-                        var copCal = OPeningUtils.S_hostOpeningcalculatorTable[ele.Id] as OPeningCalculator;
+                        var copCal = OpeningUtils.S_hostOpeningCalculatorTable[ele.Id] as OpeningCalculator;
                         if (copCal != null)
                         {
                             var copNode = insValueNode.AppendChild(m_xmlDoc.CreateElement("OpeningCutting")) as XmlElement;
@@ -861,10 +861,10 @@ namespace FamilyExporter
                     var instanceNode = instanceElement.AppendChild(m_xmlDoc.CreateElement("InstanceID_" + ele.Id.ToString()));
                     // add coordiantes
                     var originNode = instanceNode.AppendChild(m_xmlDoc.CreateElement("OriginCoordiantes"));
-                    AddCoordrNode(instance, originNode);
+                    AddCoordinateNode(instance, originNode);
 
                     var spCoordNode = instanceNode.AppendChild(m_xmlDoc.CreateElement("SurveyPointCoordiantes"));
-                    AddSurveyPointCoordrNode(instance, spCoordNode);
+                    AddSurveyPointCoordinateNode(instance, spCoordNode);
 
                     //add instance parameters
                     var insParaNode = instanceNode.AppendChild(m_xmlDoc.CreateElement("InstanceParameters"));
@@ -896,7 +896,7 @@ namespace FamilyExporter
             }
         }
 
-        private void AddCoordrNode(Element ele, XmlNode node)
+        private void AddCoordinateNode(Element ele, XmlNode node)
         {
             double x = 0.0;
             double y = 0.0;
@@ -940,7 +940,7 @@ namespace FamilyExporter
             zNodeValue.InnerText = z.ToString();
         }
 
-        private void AddSurveyPointCoordrNode(Element ele, XmlNode node)
+        private void AddSurveyPointCoordinateNode(Element ele, XmlNode node)
         {
             double x = 0.0;
             double y = 0.0;
@@ -1365,7 +1365,7 @@ namespace FamilyExporter
             // "out_002.xml". Replace acts on every occurrence of the extension text in the path,
             // not only the final one.
             m_xmlFilePath = m_baseXmlFileName.Replace(extension, string.Format("_{0:000}{1}", ++m_fileIndex, extension));
-            intializeXML();
+            initializeXML();
         }
 
         /// <summary>
@@ -1451,8 +1451,8 @@ namespace FamilyExporter
         /// </summary>
         private const int Max_EleNumber = 500;
 
-        private IList<Element> familyInstanceElmentList = new List<Element>();
-        private IList<Element> systemfamilyElmentList = new List<Element>();
+        private IList<Element> familyInstanceElementList = new List<Element>();
+        private IList<Element> systemFamilyElementList = new List<Element>();
 
         private bool isStop = false;
         private int m_objectCount = 0;

@@ -40,7 +40,7 @@ namespace ObjectTagger
         internal static Result Open(bool filterApp)
         {
             ApplicationSharedInfo.CreateEvent();
-            return new PusherControll { is_filterapp = filterApp }.OpenWebView() ? Result.Succeeded : Result.Failed;
+            return new PusherControl { is_filterapp = filterApp }.OpenWebView() ? Result.Succeeded : Result.Failed;
         }
     }
 
@@ -57,7 +57,7 @@ namespace ObjectTagger
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            PusherControll.DisconnectPusher();
+            PusherControl.DisconnectPusher();
             return Result.Succeeded;
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for the PusherClient library (README): the members PusherControll (FamilyExporter)
+// Stand-in for the PusherClient library (README): the members PusherControl (FamilyExporter)
 // calls. A subscribed channel receives the events published to it on the live-link relay of
 // stubs/WebService on this machine: GET https://{Host}/channels/{channel}?after=N&since=T waits for
 // the events after sequence number N published since T (UTC ticks of the subscription) and answers

@@ -43,7 +43,7 @@ namespace Tests.FamilyExporter
             host = new Host();
             host.Load(Path.Combine(Path.GetDirectoryName(typeof(CommandTests).Assembly.Location), "FamilyExporter.addin"));
             doc = host.Open(model);
-            ApplicationSharedInfo.parameterName = PusherControll.taggedColumnName;
+            ApplicationSharedInfo.parameterName = PusherControl.taggedColumnName;
         }
 
         Result Run(string command)
@@ -126,7 +126,7 @@ namespace Tests.FamilyExporter
         {
             Start("livelink");
             ApplicationSharedInfo.CreateEvent();
-            Assert.IsTrue(new PusherControll().OpenWebView());
+            Assert.IsTrue(new PusherControl().OpenWebView());
             using (var http = new HttpClient())
                 http.PostAsync("https://localhost/channels/5a1c0e7d9b3f2a0011aa0001/events/SelectEntries", new StringContent("{\"entry_guids\":[\"" + Entry + "\"]}")).Result.EnsureSuccessStatusCode();
             while (host.Selection.Count == 0)

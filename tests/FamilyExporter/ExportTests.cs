@@ -21,7 +21,7 @@ namespace Tests.FamilyExporter
         {
             GHSettings.Instance = new GHSettings();
             CommandUtility.property_sets = null;
-            OPeningUtils.S_hostOpeningcalculatorTable.Clear();
+            OpeningUtils.S_hostOpeningCalculatorTable.Clear();
         }
 
         CommandUtility Open(string test, int doors)
@@ -104,8 +104,8 @@ namespace Tests.FamilyExporter
         public void GrossAreaExportGivesHostsTheAreaAndVolumeOfTheirOpenings()
         {
             CommandUtility util = Open("gross", 2);
-            OPeningUtils.CollectHostwithOpeningIds(util.m_document);
-            OPeningUtils.CalculateHostPreAreaVolume(util.m_document);
+            OpeningUtils.CollectHostWithOpeningIds(util.m_document);
+            OpeningUtils.CalculateHostPreAreaVolume(util.m_document);
             string xml = Path.Combine(dir, "model.xml");
             util.OutPutXmlFile(xml, -1, Models.Categories(util, "Walls"), null, null, ExportMethodType.No_Chunks);
             XElement cutting = XDocument.Load(xml).Descendants("InstanceID_21").Single().Element("OpeningCutting");

@@ -98,7 +98,7 @@ namespace Tests.ObjectTagger
             timer.Start();
             Assert.AreEqual(Result.Succeeded, host.Run("ObjectTagger.CommandDisconnect", null, out _));
             timer.Dispose();
-            Assert.AreEqual(0, PusherControll.pusher.GetAllChannels().Count);
+            Assert.AreEqual(0, PusherControl.pusher.GetAllChannels().Count);
         }
 
         [TestMethod]

@@ -391,7 +391,7 @@ namespace CALVIRA
             // The single column takes 80% of the current width. For example, 300 px gives 240.
             listviewExtended.Columns.Add("", (LVwid * 8) / 10, HorizontalAlignment.Left);
             listviewExtended.BeginUpdate();
-            List<string> bJounalSelected = new List<string>();
+            List<string> checkedViewNames = new List<string>();
 
             // An empty result only shows a message. The method still finishes with an empty list.
             if (viewList.Count <= 0)
@@ -409,7 +409,7 @@ namespace CALVIRA
                 if (selectedViewNames != null && selectedViewNames.Contains(record.human_name, StringComparer.OrdinalIgnoreCase))
                 {
                     item.Checked = true;
-                    bJounalSelected.Add(record.human_name);
+                    checkedViewNames.Add(record.human_name);
                 }
 
                 journalGroup.Items.Add(item);
@@ -417,7 +417,7 @@ namespace CALVIRA
 
             }
             // When nothing matched or no names were given, the first view is checked by default.
-            if (bJounalSelected.Count <= 0 && journalGroup.Items.Count > 0)
+            if (checkedViewNames.Count <= 0 && journalGroup.Items.Count > 0)
             {
                 journalGroup.Items[0].Checked = true;
             }

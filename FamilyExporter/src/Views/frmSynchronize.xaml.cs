@@ -975,13 +975,13 @@ namespace FamilyExporter.Views
 
             // The opening table is cleared each run so that values from an earlier export are not
             // reused. It is refilled only when gross areas are exported.
-            OPeningUtils.S_hostOpeningcalculatorTable.Clear();
+            OpeningUtils.S_hostOpeningCalculatorTable.Clear();
 
 
             if (_DocSettings.exportGrossAreas)
             {
-                OPeningUtils.CollectHostwithOpeningIds(_RvtDoc);
-                OPeningUtils.CalculateHostPreAreaVolume(_RvtDoc);
+                OpeningUtils.CollectHostWithOpeningIds(_RvtDoc);
+                OpeningUtils.CalculateHostPreAreaVolume(_RvtDoc);
             }
 
             Hide();

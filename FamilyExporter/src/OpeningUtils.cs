@@ -9,24 +9,24 @@ namespace FamilyExporter
     /// Gross areas and volumes: the hosts (walls, floors, ...) that inserts such as doors and windows
     /// cut, with the area and volume those openings take out of them.
     /// </summary>
-    public static class OPeningUtils
+    public static class OpeningUtils
     {
-        /// <summary>Host ElementId to its OPeningCalculator.</summary>
-        public static Hashtable S_hostOpeningcalculatorTable = new Hashtable();
+        /// <summary>Host ElementId to its OpeningCalculator.</summary>
+        public static Hashtable S_hostOpeningCalculatorTable = new Hashtable();
 
-        public static void CollectHostwithOpeningIds(Document doc)
+        public static void CollectHostWithOpeningIds(Document doc)
         {
             foreach (FamilyInstance insert in new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().Where(i => i.Host != null))
             {
-                if (!(S_hostOpeningcalculatorTable[insert.Host.Id] is OPeningCalculator calculator))
-                    S_hostOpeningcalculatorTable[insert.Host.Id] = calculator = new OPeningCalculator(insert.Host.Id);
+                if (!(S_hostOpeningCalculatorTable[insert.Host.Id] is OpeningCalculator calculator))
+                    S_hostOpeningCalculatorTable[insert.Host.Id] = calculator = new OpeningCalculator(insert.Host.Id);
                 calculator.OpeningIds.Add(insert.Id);
             }
         }
 
         public static void CalculateHostPreAreaVolume(Document doc)
         {
-            foreach (OPeningCalculator calculator in S_hostOpeningcalculatorTable.Values)
+            foreach (OpeningCalculator calculator in S_hostOpeningCalculatorTable.Values)
                 calculator.Calculate(doc);
         }
     }
@@ -36,9 +36,9 @@ namespace FamilyExporter
     /// of the host's area, and that area times the host type's Width (thickness) out of its volume.
     /// The host's gross area is its area plus CuttingArea.
     /// </summary>
-    public class OPeningCalculator
+    public class OpeningCalculator
     {
-        public OPeningCalculator(ElementId hostId) { HostId = hostId; }
+        public OpeningCalculator(ElementId hostId) { HostId = hostId; }
 
         public ElementId HostId { get; }
         public List<ElementId> OpeningIds { get; } = new List<ElementId>();

@@ -13,7 +13,7 @@ using Newtonsoft.Json;
 
 namespace FamilyExporter
 {
-    public class PusherControll
+    public class PusherControl
     {
         public bool is_filterapp = false;    
         /// <summary>
@@ -62,7 +62,7 @@ namespace FamilyExporter
         public  void Select_ChannelListener(PusherEvent eventData)
         {
             // Elements are matched by the value of this parameter.
-            ApplicationSharedInfo.parameterName = PusherControll.taggedColumnName;
+            ApplicationSharedInfo.parameterName = PusherControl.taggedColumnName;
 
             var a = GUIDS(eventData);
             // Cleared first so only this event's GUIDs are acted on.
@@ -98,7 +98,7 @@ namespace FamilyExporter
         public void Isolate_ChannelListener(PusherEvent eventData)
         {
             
-            ApplicationSharedInfo.parameterName = PusherControll.taggedColumnName;
+            ApplicationSharedInfo.parameterName = PusherControl.taggedColumnName;
             
 
             var a = GUIDS(eventData);
