@@ -129,17 +129,13 @@ namespace FamilyExporter
         /// </summary>
         public static bool IsMultiXMLMode()
         {
-            bool m_flag = false;
             string sFlagPath = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Glasshouse", multiXML);
-            m_flag = System.IO.File.Exists(sFlagPath);
-            return m_flag;
+            return System.IO.File.Exists(sFlagPath);
         }
         public static bool IsSuppressFailuresMode()
         {
-            bool m_flag = false;
             string sFlagPath = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Glasshouse", "suppressFailures.dat");
-            m_flag = System.IO.File.Exists(sFlagPath);
-            return m_flag;
+            return System.IO.File.Exists(sFlagPath);
         }
 
         public static bool s_importProgressBar = false;
@@ -272,10 +268,10 @@ namespace FamilyExporter
                 if (-1 != filterViewId)
                 {
                     InstanceExporter.GetCollectorsByView(m_document, filterViewId, out FilteredElementCollector elementCollector, out FilteredElementCollector typeCollector);
-                    var es = new HashSet<Category>(elementCollector.Select(x => x.Category));
-                    var ts = new HashSet<Category>(typeCollector.Select(x => x.Category));
+                    var elementCategories = new HashSet<Category>(elementCollector.Select(x => x.Category));
+                    var typeCategories = new HashSet<Category>(typeCollector.Select(x => x.Category));
 
-                    var last_categories = es.Union(ts).Except(new List<Category>() { null }).ToList();
+                    var last_categories = elementCategories.Union(typeCategories).Except(new List<Category>() { null }).ToList();
 
                     selectedCategories = new List<Category>();
                     foreach (Category cate in last_categories)
@@ -325,8 +321,8 @@ namespace FamilyExporter
                 m_currentCategoryIndex++;
 
                 string cname = string.Empty;
-                List<Category> lst = new List<Category>();
-                lst.Add(category);
+                List<Category> oneCategory = new List<Category>();
+                oneCategory.Add(category);
                 // A category with no name uses its id text, so it still gets a file name.
                 if (string.IsNullOrEmpty(category.Name))
                 {
@@ -344,7 +340,7 @@ namespace FamilyExporter
                 // only differ in those characters would then write to the same file.
                 Regex r = new Regex(String.Format("[{0}]", Regex.Escape(illegal)));
                 cname = r.Replace(cname, "");
-                m_xmlExporter = new InstanceExporter(m_document, Path.Combine(curDir, cname + ".xml"), filterViewId, lst, exportGuid, ids, types, exportMethodType, designOptionModel, phaseFilterName, phaseName, skipDesignOptionFilter, skipPhaseFilter);
+                m_xmlExporter = new InstanceExporter(m_document, Path.Combine(curDir, cname + ".xml"), filterViewId, oneCategory, exportGuid, ids, types, exportMethodType, designOptionModel, phaseFilterName, phaseName, skipDesignOptionFilter, skipPhaseFilter);
                 m_xmlExporter.IsStop = isStop;
                 System.Diagnostics.Debug.WriteLine("AddInstanceNode");
                 System.Diagnostics.Debug.WriteLine(DateTime.Now);
@@ -599,7 +595,7 @@ namespace FamilyExporter
                     {
                         continue;
                     }
-                    Autodesk.Revit.DB.Element one = m_document.GetElement(myXmlInfo.ObjectId.ToLower()) as Autodesk.Revit.DB.Element;
+                    Autodesk.Revit.DB.Element one = m_document.GetElement(myXmlInfo.ObjectId.ToLower());
                     if (one != null && one.Id != ElementId.InvalidElementId)
                     {
                         eIds.Add(one.Id);
@@ -828,7 +824,7 @@ namespace FamilyExporter
                     {
                         continue;
                     }
-                    Autodesk.Revit.DB.Element one = m_document.GetElement(myXmlInfo.guid.ToLower()) as Autodesk.Revit.DB.Element;
+                    Autodesk.Revit.DB.Element one = m_document.GetElement(myXmlInfo.guid.ToLower());
                     if (one != null && one.Id != ElementId.InvalidElementId)
                     {
                         eIds.Add(one.Id);
@@ -1144,7 +1140,7 @@ namespace FamilyExporter
             // name part of the path.
             string sExportStartPath = xmlfilePath.Replace(Path.GetFileName(xmlfilePath), "Export_start.xml");
             string sExportStrategyName = System.Enum.GetName(typeof(ExportMethodType), exportType);
-            System.Xml.XmlDocument doc1 = new System.Xml.XmlDocument();
+            System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
             XmlWriterSettings xws = new XmlWriterSettings();
             // Character checking is off, so characters that are invalid in XML pass through
             // unchanged.
@@ -1152,23 +1148,23 @@ namespace FamilyExporter
             XmlWriter xmlWriter = XmlWriter.Create(sExportStartPath, xws);
 
             var currentProjectGuid = CALVIRA.GHSettings.Instance.CurrentDocSetting.ProjectInfo.id;
-            System.Xml.XmlElement ExportInfoRoot = doc1.CreateElement("ExportStartInfo");
-            System.Xml.XmlElement headerRoot = doc1.CreateElement("Header");
+            System.Xml.XmlElement ExportInfoRoot = xmlDoc.CreateElement("ExportStartInfo");
+            System.Xml.XmlElement headerRoot = xmlDoc.CreateElement("Header");
             if (null != headerRoot)
             {
-                headerRoot.Attributes.Append(doc1.CreateAttribute("ExportDate")).Value = System.DateTime.Now.Date.ToShortDateString();
-                headerRoot.Attributes.Append(doc1.CreateAttribute("ExportTime")).Value = System.DateTime.Now.ToLongTimeString();
+                headerRoot.Attributes.Append(xmlDoc.CreateAttribute("ExportDate")).Value = System.DateTime.Now.Date.ToShortDateString();
+                headerRoot.Attributes.Append(xmlDoc.CreateAttribute("ExportTime")).Value = System.DateTime.Now.ToLongTimeString();
                 //header contains some common info
-                headerRoot.Attributes.Append(doc1.CreateAttribute("ExportVersion")).Value = "1.2020.01.01";
-                headerRoot.Attributes.Append(doc1.CreateAttribute("GHProjectGUID")).Value = currentProjectGuid;
-                headerRoot.Attributes.Append(doc1.CreateAttribute("ExportGUID")).Value = exportGuid;
-                headerRoot.Attributes.Append(doc1.CreateAttribute("UpdateModelType")).Value = sExportStrategyName;
+                headerRoot.Attributes.Append(xmlDoc.CreateAttribute("ExportVersion")).Value = "1.2020.01.01";
+                headerRoot.Attributes.Append(xmlDoc.CreateAttribute("GHProjectGUID")).Value = currentProjectGuid;
+                headerRoot.Attributes.Append(xmlDoc.CreateAttribute("ExportGUID")).Value = exportGuid;
+                headerRoot.Attributes.Append(xmlDoc.CreateAttribute("UpdateModelType")).Value = sExportStrategyName;
 
-                System.Xml.XmlElement resultIds = doc1.CreateElement("ProjectDocument");
+                System.Xml.XmlElement resultIds = xmlDoc.CreateElement("ProjectDocument");
                 if (null != resultIds)
                 {
-                    resultIds.Attributes.Append(doc1.CreateAttribute("FileName")).Value = doc.PathName;
-                    resultIds.Attributes.Append(doc1.CreateAttribute("Version")).Value = "Revit_" + doc.Application.VersionName;
+                    resultIds.Attributes.Append(xmlDoc.CreateAttribute("FileName")).Value = doc.PathName;
+                    resultIds.Attributes.Append(xmlDoc.CreateAttribute("Version")).Value = "Revit_" + doc.Application.VersionName;
 
                     headerRoot.AppendChild(resultIds);
                 } // document part ended
@@ -1182,10 +1178,10 @@ namespace FamilyExporter
                     Element filterView = m_document.GetElement(new ElementId(filterViewId));
                     if (filterView != null)
                     {
-                        System.Xml.XmlElement viewInfoRoot = doc1.CreateElement("ViewInfo");
+                        System.Xml.XmlElement viewInfoRoot = xmlDoc.CreateElement("ViewInfo");
                         if (viewInfoRoot != null)
                         {
-                            viewInfoRoot.Attributes.Append(doc1.CreateAttribute("ViewName")).Value = filterView.Name;
+                            viewInfoRoot.Attributes.Append(xmlDoc.CreateAttribute("ViewName")).Value = filterView.Name;
 
                             headerRoot.AppendChild(viewInfoRoot);
                         }
@@ -1195,38 +1191,38 @@ namespace FamilyExporter
                 }
                 else
                 {
-                    System.Xml.XmlElement cateroot = doc1.CreateElement("Categories");
+                    System.Xml.XmlElement cateroot = xmlDoc.CreateElement("Categories");
                     if (cateroot != null)
                     {
                         for (int i = 0; i < CALVIRA.GHSettings.Instance.CurrentDocSetting.CategoriesList.Count; i++)
                         {
-                            System.Xml.XmlElement xmlCategories = doc1.CreateElement("Name");
-                            xmlCategories.InnerText = CALVIRA.GHSettings.Instance.CurrentDocSetting.CategoriesList[i];
-                            cateroot.AppendChild(xmlCategories);
+                            System.Xml.XmlElement nameNode = xmlDoc.CreateElement("Name");
+                            nameNode.InnerText = CALVIRA.GHSettings.Instance.CurrentDocSetting.CategoriesList[i];
+                            cateroot.AppendChild(nameNode);
                         }
                         headerRoot.AppendChild(cateroot);
                     }
 
-                    System.Xml.XmlElement PropertiesListRevitNameroot = doc1.CreateElement("PropertiesListRevitName");
+                    System.Xml.XmlElement PropertiesListRevitNameroot = xmlDoc.CreateElement("PropertiesListRevitName");
                     if (PropertiesListRevitNameroot != null)
                     {
                         for (int i = 0; i < CALVIRA.GHSettings.Instance.CurrentDocSetting.PropertiesListRevitName.Count; i++)
                         {
-                            System.Xml.XmlElement xmlCategories = doc1.CreateElement("Name");
-                            xmlCategories.InnerText = CALVIRA.GHSettings.Instance.CurrentDocSetting.PropertiesListRevitName[i];
-                            PropertiesListRevitNameroot.AppendChild(xmlCategories);
+                            System.Xml.XmlElement nameNode = xmlDoc.CreateElement("Name");
+                            nameNode.InnerText = CALVIRA.GHSettings.Instance.CurrentDocSetting.PropertiesListRevitName[i];
+                            PropertiesListRevitNameroot.AppendChild(nameNode);
                         }
                         headerRoot.AppendChild(PropertiesListRevitNameroot);
                     }
 
-                    System.Xml.XmlElement PropertiesListGlasshouseNameroot = doc1.CreateElement("PropertiesListGlasshouseName");
+                    System.Xml.XmlElement PropertiesListGlasshouseNameroot = xmlDoc.CreateElement("PropertiesListGlasshouseName");
                     if (PropertiesListGlasshouseNameroot != null)
                     {
                         for (int i = 0; i < CALVIRA.GHSettings.Instance.CurrentDocSetting.PropertiesListGlasshouseName.Count; i++)
                         {
-                            System.Xml.XmlElement xmlCategories = doc1.CreateElement("Name");
-                            xmlCategories.InnerText = CALVIRA.GHSettings.Instance.CurrentDocSetting.PropertiesListGlasshouseName[i];
-                            PropertiesListGlasshouseNameroot.AppendChild(xmlCategories);
+                            System.Xml.XmlElement nameNode = xmlDoc.CreateElement("Name");
+                            nameNode.InnerText = CALVIRA.GHSettings.Instance.CurrentDocSetting.PropertiesListGlasshouseName[i];
+                            PropertiesListGlasshouseNameroot.AppendChild(nameNode);
                         }
                         headerRoot.AppendChild(PropertiesListGlasshouseNameroot);
                     }
@@ -1235,9 +1231,9 @@ namespace FamilyExporter
             }
 
             ExportInfoRoot.AppendChild(headerRoot);
-            doc1.AppendChild(ExportInfoRoot);
+            xmlDoc.AppendChild(ExportInfoRoot);
 
-            doc1.WriteTo(xmlWriter);
+            xmlDoc.WriteTo(xmlWriter);
             xmlWriter.Flush();
             xmlWriter.Close();
 
@@ -1253,29 +1249,29 @@ namespace FamilyExporter
             long filterViewId = -1, System.Collections.Hashtable fileCategoryExportInfoTable = null, string exportGuid = "")
         {
             string sExportFinishPath = xmlfilePath.Replace(Path.GetFileName(xmlfilePath), "Export_finish.xml");
-            System.Xml.XmlDocument doc1 = new System.Xml.XmlDocument();
+            System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
             XmlWriterSettings xws = new XmlWriterSettings();
             xws.CheckCharacters = false;
             XmlWriter xmlWriter = XmlWriter.Create(sExportFinishPath, xws);
 
             var currentProjectGuid = CALVIRA.GHSettings.Instance.CurrentDocSetting.ProjectInfo.id;
-            System.Xml.XmlElement exportInfoRoot = doc1.CreateElement("ExportEndInfo");
-            System.Xml.XmlElement headerRoot = doc1.CreateElement("Header");
+            System.Xml.XmlElement exportInfoRoot = xmlDoc.CreateElement("ExportEndInfo");
+            System.Xml.XmlElement headerRoot = xmlDoc.CreateElement("Header");
             if (null != headerRoot)
             {
                 //write header part
                 //write export time
-                headerRoot.Attributes.Append(doc1.CreateAttribute("ExportDate")).Value = System.DateTime.Now.Date.ToShortDateString();
-                headerRoot.Attributes.Append(doc1.CreateAttribute("EndTime")).Value = System.DateTime.Now.ToLongTimeString();
+                headerRoot.Attributes.Append(xmlDoc.CreateAttribute("ExportDate")).Value = System.DateTime.Now.Date.ToShortDateString();
+                headerRoot.Attributes.Append(xmlDoc.CreateAttribute("EndTime")).Value = System.DateTime.Now.ToLongTimeString();
 
                 //header contains some common info
-                headerRoot.Attributes.Append(doc1.CreateAttribute("GHProjectGUID")).Value = currentProjectGuid;
-                headerRoot.Attributes.Append(doc1.CreateAttribute("ExportGUID")).Value = exportGuid;
+                headerRoot.Attributes.Append(xmlDoc.CreateAttribute("GHProjectGUID")).Value = currentProjectGuid;
+                headerRoot.Attributes.Append(xmlDoc.CreateAttribute("ExportGUID")).Value = exportGuid;
 
-                System.Xml.XmlElement resultIds = doc1.CreateElement("ProjectDocument");
+                System.Xml.XmlElement resultIds = xmlDoc.CreateElement("ProjectDocument");
                 if (null != resultIds)
                 {
-                    resultIds.Attributes.Append(doc1.CreateAttribute("FileName")).Value = doc.PathName;
+                    resultIds.Attributes.Append(xmlDoc.CreateAttribute("FileName")).Value = doc.PathName;
                     headerRoot.AppendChild(resultIds);
                 } // document part ended
             }
@@ -1283,7 +1279,7 @@ namespace FamilyExporter
             exportInfoRoot.AppendChild(headerRoot);
 
 
-            System.Xml.XmlElement fileListRoot = doc1.CreateElement("FileList");
+            System.Xml.XmlElement fileListRoot = xmlDoc.CreateElement("FileList");
 
             foreach (string fileName in S_CategoryFileInfoTable.Keys)
             {
@@ -1293,17 +1289,17 @@ namespace FamilyExporter
                     continue;
                 }
 
-                System.Xml.XmlElement xmlObjects = doc1.CreateElement("File");
+                System.Xml.XmlElement xmlObjects = xmlDoc.CreateElement("File");
                 fileListRoot.AppendChild(xmlObjects);
-                xmlObjects.Attributes.Append(doc1.CreateAttribute("FileName")).Value = fileName;
-                xmlObjects.Attributes.Append(doc1.CreateAttribute("Category")).Value = info.CategoryName;
-                xmlObjects.Attributes.Append(doc1.CreateAttribute("ObjectCount")).Value = info.ObjectsCount.ToString();
+                xmlObjects.Attributes.Append(xmlDoc.CreateAttribute("FileName")).Value = fileName;
+                xmlObjects.Attributes.Append(xmlDoc.CreateAttribute("Category")).Value = info.CategoryName;
+                xmlObjects.Attributes.Append(xmlDoc.CreateAttribute("ObjectCount")).Value = info.ObjectsCount.ToString();
             }
 
             exportInfoRoot.AppendChild(fileListRoot);
-            doc1.AppendChild(exportInfoRoot);
+            xmlDoc.AppendChild(exportInfoRoot);
 
-            doc1.WriteTo(xmlWriter);
+            xmlDoc.WriteTo(xmlWriter);
             xmlWriter.Flush();
             xmlWriter.Close();
             return true;

@@ -47,7 +47,7 @@ namespace FamilyExporter
         /// </summary>
         public static bool Update(Document doc, CALVIRA.DocumentSettings settings, bool clearFlag = false)
         {
-            Schema conduitmaterialSchema = getOrCreateSchema();
+            Schema docSettingsSchema = getOrCreateSchema();
 
             Element projectInformation = null;
             if (doc.IsFamilyDocument)
@@ -57,16 +57,16 @@ namespace FamilyExporter
 
 
             // 如果已经存在这个实体，先删除
-            Entity entity = projectInformation.GetEntity(conduitmaterialSchema);
+            Entity entity = projectInformation.GetEntity(docSettingsSchema);
             if (entity == null || !entity.IsValid())
             {   // 如果不存在，新建一个
                 if (clearFlag)
                     return true;
-                entity = new Entity(conduitmaterialSchema);
+                entity = new Entity(docSettingsSchema);
             }
             else
             {   // 如果存在，删除重新创建
-                projectInformation.DeleteEntity(conduitmaterialSchema);
+                projectInformation.DeleteEntity(docSettingsSchema);
 
                 if (clearFlag)
                 {
@@ -74,11 +74,11 @@ namespace FamilyExporter
                     return true;
                 }
 
-                entity = new Entity(conduitmaterialSchema);
+                entity = new Entity(docSettingsSchema);
             }
 
             string xmlContent = Toolkit.Utility.XmlFile.WriteToString<CALVIRA.DocumentSettings>(settings);
-            entity.Set<string>(conduitmaterialSchema.GetField(DocSettingsInfoFieldName), xmlContent);
+            entity.Set<string>(docSettingsSchema.GetField(DocSettingsInfoFieldName), xmlContent);
             projectInformation.SetEntity(entity);
             return true;
         }
@@ -93,7 +93,7 @@ namespace FamilyExporter
             if (doc == null)
                 return null;
 
-            Schema conduitmaterialSchema = getOrCreateSchema();
+            Schema docSettingsSchema = getOrCreateSchema();
 
             Element projectInformation = null;
             if (doc.IsFamilyDocument)
@@ -106,12 +106,12 @@ namespace FamilyExporter
             try
             {
 
-                Entity entity_conduitmaterial = projectInformation.GetEntity(conduitmaterialSchema);
+                Entity entity = projectInformation.GetEntity(docSettingsSchema);
 
-                if (null == entity_conduitmaterial || !entity_conduitmaterial.IsValid())
+                if (null == entity || !entity.IsValid())
                     return docSettings;
 
-                string xmlContent = entity_conduitmaterial.Get<string>(conduitmaterialSchema.GetField(DocSettingsInfoFieldName));
+                string xmlContent = entity.Get<string>(docSettingsSchema.GetField(DocSettingsInfoFieldName));
 
                 if (!string.IsNullOrEmpty(xmlContent))
                 {

@@ -235,7 +235,7 @@ namespace FamilyExporter
         {
             ListViewItemExt clone = it.Clone() as ListViewItemExt;
             list.Add(clone);
-            base.Items.Add((ListViewItem)it);
+            base.Items.Add(it);
         }
 
 

@@ -269,7 +269,7 @@ namespace FamilyExporter
             while (!IsFileReady(filename))
             {
                 i++;
-                bool b = IsFileReady(filename);
+                IsFileReady(filename);
                 System.Threading.Thread.Sleep(500);
                 // The Cancel button sets IsCanceled, which ends the wait early, reported as not
                 // ready.
@@ -413,8 +413,7 @@ namespace FamilyExporter
         {
             var fileName = Path.GetFileName(_xmlFilePath);
             progressBarUpload.Maximum = e.Total;
-            string strMsg = $"About to upload {fileName}";
-            UploadLabelProgress.Text = strMsg;
+            UploadLabelProgress.Text = $"About to upload {fileName}";
             // Pumps pending window messages so the label repaints during the blocking upload.
             System.Windows.Forms.Application.DoEvents();
         }
@@ -426,8 +425,7 @@ namespace FamilyExporter
             // Integer division truncates. For example, 3,500,000 bytes shows as 3417 KB.
             int currentSize = progressBarUpload.Value / 1024;
             int totalSize = progressBarUpload.Maximum / 1024;
-            string strMsg = $"Uploading {fileName} in progress, {currentSize} of {totalSize} KB";
-            UploadLabelProgress.Text = strMsg;
+            UploadLabelProgress.Text = $"Uploading {fileName} in progress, {currentSize} of {totalSize} KB";
             if (sender is RestClient.RestServiceClient rc)
             {
                 // Checks this form's IsStop property. Setting Canceled on the REST client asks it
@@ -471,12 +469,12 @@ namespace FamilyExporter
                     errorMsg = StartUpload();
                     GHLogUtil.WriteLog($"errorMsg: {errorMsg}");
                 }
-                catch (Exception tx)
+                catch (Exception ex)
                 {
                     // An exception from StartUpload counts as a failed attempt, the same as a
                     // returned error message.
-                    errorMsg = tx.Message;
-                    GHLogUtil.WriteLog($"exception StackTrace:{tx.StackTrace}");
+                    errorMsg = ex.Message;
+                    GHLogUtil.WriteLog($"exception StackTrace:{ex.StackTrace}");
                     GHLogUtil.WriteLog($"exception message:{errorMsg}");
                 }
                 if (string.IsNullOrWhiteSpace(errorMsg))

@@ -68,8 +68,7 @@ namespace FamilyExporter
             // sessions keep Revit's own failure dialogs.
             if (CommandUtility.IsSuppressFailuresMode())
             {
-                Autodesk.Revit.DB.IFailuresProcessor failureProperties = new FailUI();
-                Autodesk.Revit.ApplicationServices.Application.RegisterFailuresProcessor(failureProperties);
+                Autodesk.Revit.ApplicationServices.Application.RegisterFailuresProcessor(new FailUI());
             }
 
             try
@@ -111,60 +110,60 @@ namespace FamilyExporter
 
                 List<RibbonPanel> ribbonPanels = uiApplication.GetRibbonPanels("GLASSHOUSE");
 
-                RibbonPanel findLoginPanel = null;
+                RibbonPanel featuresPanel = null;
                 // Looking the panel up by name before creating it avoids a duplicate-name
                 // exception from CreateRibbonPanel. If several panels match, the last one wins.
                 foreach (RibbonPanel curPanel in ribbonPanels)
                     if (string.Compare(curPanel.Name, "Glasshouse Features", true) == 0)
                     {
-                        findLoginPanel = curPanel;
+                        featuresPanel = curPanel;
                     }
 
-                if (findLoginPanel == null)
-                    findLoginPanel = uiApplication.CreateRibbonPanel("GLASSHOUSE", "Glasshouse Features");
+                if (featuresPanel == null)
+                    featuresPanel = uiApplication.CreateRibbonPanel("GLASSHOUSE", "Glasshouse Features");
 
-                if (findLoginPanel == null)
+                if (featuresPanel == null)
                 {
                     System.Windows.Forms.MessageBox.Show("Panel creation failed.");
                     return false;
                 }
 
-                findLoginPanel.Enabled = true;
-                findLoginPanel.Visible = true;
+                featuresPanel.Enabled = true;
+                featuresPanel.Visible = true;
 
                 // ######-1-####### Export
-                PushButtonData buttonData_normal = new PushButtonData("advanceSync","Export\n Data to Cloud ",s_assemblyPath, "FamilyExporter.Command.CommandSynchronize");
+                PushButtonData exportButtonData = new PushButtonData("advanceSync","Export\n Data to Cloud ",s_assemblyPath, "FamilyExporter.Command.CommandSynchronize");
 
-                buttonData_normal.Image = ConvertToImageSource(Resources.File_Export);
-                buttonData_normal.LargeImage = ConvertToImageSource(Resources.File_Export);
-                buttonData_normal.ToolTip = "Exports data from Revit to Glasshouse with the option of making special settings";
-                findLoginPanel.AddItem(buttonData_normal);
+                exportButtonData.Image = ConvertToImageSource(Resources.File_Export);
+                exportButtonData.LargeImage = ConvertToImageSource(Resources.File_Export);
+                exportButtonData.ToolTip = "Exports data from Revit to Glasshouse with the option of making special settings";
+                featuresPanel.AddItem(exportButtonData);
 
                 // ######-2-###### Import
                 // Create a custom button in the panel
-                PushButton button = findLoginPanel.AddItem(new PushButtonData("importDataMap", "Import\n Data from Cloud", s_assemblyPath, "FamilyExporter.Command.CommandSynchronize_ObjectLinksImportMapData")) as PushButton;
+                PushButton importButton = featuresPanel.AddItem(new PushButtonData("importDataMap", "Import\n Data from Cloud", s_assemblyPath, "FamilyExporter.Command.CommandSynchronize_ObjectLinksImportMapData")) as PushButton;
                 // The import and web-app icons are read from files next to the assembly, not from
                 // resources. A missing file makes BitmapImage throw, and the outer catch then
                 // reports a failed ribbon.
-                Uri imageUri = new Uri(Path.GetDirectoryName(s_assemblyPath) + Path.DirectorySeparatorChar + "params_import.png");
-                Uri imageUriBig = new Uri(Path.GetDirectoryName(s_assemblyPath) + Path.DirectorySeparatorChar + "params_import.png");
-                BitmapImage image = new BitmapImage(imageUri);
-                BitmapImage imageBig = new BitmapImage(imageUriBig);
-                button.Image = image;
-                button.LargeImage = imageBig;
-                button.ToolTip = "Quick Imports data from Glasshouse then push data to Revit objects";
+                Uri importImageUri = new Uri(Path.GetDirectoryName(s_assemblyPath) + Path.DirectorySeparatorChar + "params_import.png");
+                Uri importImageUriBig = new Uri(Path.GetDirectoryName(s_assemblyPath) + Path.DirectorySeparatorChar + "params_import.png");
+                BitmapImage importImage = new BitmapImage(importImageUri);
+                BitmapImage importImageBig = new BitmapImage(importImageUriBig);
+                importButton.Image = importImage;
+                importButton.LargeImage = importImageBig;
+                importButton.ToolTip = "Quick Imports data from Glasshouse then push data to Revit objects";
 
                 // ######-3-###### Website
-                PushButton button2 = findLoginPanel.AddItem(new PushButtonData("website", "Open Glasshouse\n App", s_assemblyPath, "FamilyExporter.Command.CommandWebAppsite")) as PushButton;
-                Uri imageUri2 = new Uri(Path.GetDirectoryName(s_assemblyPath) + Path.DirectorySeparatorChar + "open_web_app.ico");
-                Uri imageUriBig2 = new Uri(Path.GetDirectoryName(s_assemblyPath) + Path.DirectorySeparatorChar + "open_web_app.ico");
-                BitmapImage image2 = new BitmapImage(imageUri2);
-                BitmapImage imageBig2 = new BitmapImage(imageUriBig2);
-                button2.Image = image2;
-                // The large image is also set from image2; imageBig2 is never assigned to the
-                // button.
-                button2.LargeImage = image2;
-                button2.ToolTip = "Opens your current project on projectportal.example website in your preferred Browser";
+                PushButton websiteButton = featuresPanel.AddItem(new PushButtonData("website", "Open Glasshouse\n App", s_assemblyPath, "FamilyExporter.Command.CommandWebAppsite")) as PushButton;
+                Uri websiteImageUri = new Uri(Path.GetDirectoryName(s_assemblyPath) + Path.DirectorySeparatorChar + "open_web_app.ico");
+                Uri websiteImageUriBig = new Uri(Path.GetDirectoryName(s_assemblyPath) + Path.DirectorySeparatorChar + "open_web_app.ico");
+                BitmapImage websiteImage = new BitmapImage(websiteImageUri);
+                BitmapImage websiteImageBig = new BitmapImage(websiteImageUriBig);
+                websiteButton.Image = websiteImage;
+                // The large image is also set from websiteImage; websiteImageBig is never assigned to
+                // the button.
+                websiteButton.LargeImage = websiteImage;
+                websiteButton.ToolTip = "Opens your current project on projectportal.example website in your preferred Browser";
 
                 // This builds a separate "Extra Features" panel, so the shared parameter button
                 // sits apart from the main features.
@@ -185,12 +184,11 @@ namespace FamilyExporter
         {
             // The icon is written into a memory stream that the converter reads from its start. The
             // stream is not disposed here.
-            MemoryStream ms1 = new MemoryStream();
-            icon.Save(ms1);
-            ms1.Position = 0;
-            ImageSourceConverter isc = new ImageSourceConverter();
-            ImageSource src = (ImageSource)isc.ConvertFrom(ms1);
-            return src;
+            MemoryStream stream = new MemoryStream();
+            icon.Save(stream);
+            stream.Position = 0;
+            ImageSourceConverter converter = new ImageSourceConverter();
+            return (ImageSource)converter.ConvertFrom(stream);
         }
 
         public static ImageSource ConvertToImageSource(Bitmap bitmap)
@@ -282,9 +280,7 @@ namespace FamilyExporter
             textBoxData.Name = "ProjectName";
             textBoxData.ToolTip = "Current project";
             textBoxData.LongDescription = "This is text that will appear next to the imagewhen the user hovers the mouse over the control";
-            var item1 = panel.AddItem(textBoxData);
-
-            var textBox = item1 as Autodesk.Revit.UI.TextBox;
+            var textBox = panel.AddItem(textBoxData) as Autodesk.Revit.UI.TextBox;
             // The text box shows the bound project's NumberName, or stays empty when no document
             // setting is loaded. It is disabled so it only displays the value.
             textBox.Value = GHSettings.Instance.CurrentDocSetting != null ? GHSettings.Instance.CurrentDocSetting.ProjectInfo.NumberName : "";
@@ -305,32 +301,32 @@ namespace FamilyExporter
 
             // Stack order matters: index 0 is Login and index 1 is Logout. The toggling below
             // relies on these positions.
-            IList<RibbonItem> fooStack1 = panel.AddStackedItems(loginButton, logoutButton);
-            IList<RibbonItem> fooStack2 = panel.AddStackedItems(selectProjButton, unlinkButton);
+            IList<RibbonItem> loginLogoutStack = panel.AddStackedItems(loginButton, logoutButton);
+            panel.AddStackedItems(selectProjButton, unlinkButton);
 
             // Exactly one of Login and Logout is visible and enabled at a time.
             if (bLoggedIn)
             {
-                fooStack1[0].Visible = false;
-                fooStack1[0].Enabled = false;
-                fooStack1[1].Visible = true;
-                fooStack1[1].Enabled = true;
+                loginLogoutStack[0].Visible = false;
+                loginLogoutStack[0].Enabled = false;
+                loginLogoutStack[1].Visible = true;
+                loginLogoutStack[1].Enabled = true;
             }
             else
             {
-                fooStack1[0].Visible = true;
-                fooStack1[0].Enabled = true;
-                fooStack1[1].Visible = false;
-                fooStack1[1].Enabled = false;
+                loginLogoutStack[0].Visible = true;
+                loginLogoutStack[0].Enabled = true;
+                loginLogoutStack[1].Visible = false;
+                loginLogoutStack[1].Enabled = false;
             }
         }
 
         private void AddLoadSharedParamButton(RibbonPanel panel)
         {
-            PushButtonData b0Data = new PushButtonData("loadSharedParams", "Load Shared\n Parameter File", s_assemblyPath, "FamilyExporter.Command.LoadSharedParamsCommand");
-            b0Data.Image = ConvertToImageSource(Resources.SharedParameter_Icon);
-            b0Data.LargeImage = ConvertToImageSource(Resources.SharedParameter_Icon);
-            PushButton pushButton = panel.AddItem(b0Data) as PushButton;
+            PushButtonData buttonData = new PushButtonData("loadSharedParams", "Load Shared\n Parameter File", s_assemblyPath, "FamilyExporter.Command.LoadSharedParamsCommand");
+            buttonData.Image = ConvertToImageSource(Resources.SharedParameter_Icon);
+            buttonData.LargeImage = ConvertToImageSource(Resources.SharedParameter_Icon);
+            PushButton pushButton = panel.AddItem(buttonData) as PushButton;
             pushButton.ToolTip = "Load project shared parameter file";
         }
 

@@ -93,8 +93,7 @@ namespace FamilyExporter
                             parameterToSet.Set(param.AsDouble());
                             break;
                         case StorageType.ElementId:
-                            Autodesk.Revit.DB.ElementId paramID = param.AsElementId();
-                            parameterToSet.Set(paramID);
+                            parameterToSet.Set(param.AsElementId());
                             break;
                         case StorageType.Integer:
                             parameterToSet.Set(param.AsInteger());

@@ -29,11 +29,10 @@ namespace FamilyExporter
 
         public override string ToString()
         {
-            var result = base.ToString();
             // Fields are joined in the order Category, FamilyName, TypeName, ID, Guid, using Split
             // as the separator. With the default, the output looks like
             // "Doors,Single,900x2100,42,abc". A null Category contributes an empty field.
-            result = Category + Split + FamilyName + Split + TypeName + Split + ID.ToString() + Split + Guid;
+            var result = Category + Split + FamilyName + Split + TypeName + Split + ID.ToString() + Split + Guid;
 
             // The editable column is added only when a value other than the "undefined" default
             // was given.

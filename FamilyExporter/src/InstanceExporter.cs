@@ -156,8 +156,8 @@ namespace FamilyExporter
             systemEleCollector = new FilteredElementCollector(doc, new ElementId(filterViewId));
             IList<ElementFilter> categoryFilters = new List<ElementFilter>();
             // The inverted filter keeps every category except cameras.
-            var ot = new ElementCategoryFilter(BuiltInCategory.OST_Cameras, true);
-            categoryFilters.Add(ot);
+            var nonCameraFilter = new ElementCategoryFilter(BuiltInCategory.OST_Cameras, true);
+            categoryFilters.Add(nonCameraFilter);
             var logicalOrFilter = new LogicalOrFilter(categoryFilters);
 
             // WherePasses narrows the collector itself, so the returned value is not needed.
@@ -529,13 +529,13 @@ namespace FamilyExporter
             m_roomAreaCategory.Add(m_doc.Settings.Categories.get_Item(BuiltInCategory.OST_Areas).Id.Value);
 
             var proEventHandler = ProgressChanged;
-            var num = 0;
+            var processedCount = 0;
 
             int rollIdx = 0;
             int secondIdx = 0;
             foreach (Element ele in systemFamilyElementList)
             {
-                num++;
+                processedCount++;
 
                 // The export rolls to a new file only when chunking is on and no view filter is
                 // set. Max_EleNumber elements go into each file, so 1201 elements become 500, 500
@@ -553,7 +553,7 @@ namespace FamilyExporter
                 // is offset by instanceCount. The total uses the counts set in
                 // AddInstanceNode(bool), so that method must run first or the totals stay 0.
                 if (proEventHandler != null)
-                    proEventHandler(this, new CustomEventArgs(instanceCount + num, instanceCount + systemFamilyCount));
+                    proEventHandler(this, new CustomEventArgs(instanceCount + processedCount, instanceCount + systemFamilyCount));
                 // DoEvents lets the UI handle a Stop request during this long loop. IsStop is read
                 // after the counters and progress step, so the element being stopped on is counted
                 // but not written.
@@ -627,12 +627,12 @@ namespace FamilyExporter
                     // Opening cut data is added only for elements that have an entry in the table.
                     if (OpeningUtils.S_hostOpeningCalculatorTable.Contains(ele.Id))
                     {
-                        var copCal = OpeningUtils.S_hostOpeningCalculatorTable[ele.Id] as OpeningCalculator;
-                        if (copCal != null)
+                        var calculator = OpeningUtils.S_hostOpeningCalculatorTable[ele.Id] as OpeningCalculator;
+                        if (calculator != null)
                         {
-                            var copNode = insValueNode.AppendChild(m_xmlDoc.CreateElement("OpeningCutting")) as XmlElement;
-                            copNode.Attributes.Append(m_xmlDoc.CreateAttribute("CuttingArea")).Value = copCal.CuttingArea.ToString();
-                            copNode.Attributes.Append(m_xmlDoc.CreateAttribute("CuttingVolume")).Value = copCal.CuttingVolume.ToString();
+                            var openingNode = insValueNode.AppendChild(m_xmlDoc.CreateElement("OpeningCutting")) as XmlElement;
+                            openingNode.Attributes.Append(m_xmlDoc.CreateAttribute("CuttingArea")).Value = calculator.CuttingArea.ToString();
+                            openingNode.Attributes.Append(m_xmlDoc.CreateAttribute("CuttingVolume")).Value = calculator.CuttingVolume.ToString();
                         }
                     }
                 }
@@ -735,12 +735,12 @@ namespace FamilyExporter
 
             if (initEventHandler != null)
                 initEventHandler(this, new CustomEventArgs(0, instanceCount + systemFamilyCount));
-            var num = 0;
+            var processedCount = 0;
 
             int rollIdx = 0;
             foreach (Element ele in familyInstanceElementList)
             {
-                num++;
+                processedCount++;
                 // This uses the same rollover rule as the system family loop. rollIdx is local to
                 // each loop, so the system family pass starts its own count of 500 in whichever
                 // file is open.
@@ -754,7 +754,7 @@ namespace FamilyExporter
                 m_objectCount++;
 
                 if (proEventHandler != null)
-                    proEventHandler(this, new CustomEventArgs(num, instanceCount + systemFamilyCount));
+                    proEventHandler(this, new CustomEventArgs(processedCount, instanceCount + systemFamilyCount));
                 System.Windows.Forms.Application.DoEvents();
 
                 if (IsStop)
@@ -816,12 +816,12 @@ namespace FamilyExporter
 
                     if (OpeningUtils.S_hostOpeningCalculatorTable.Contains(ele.Id))
                     {
-                        var copCal = OpeningUtils.S_hostOpeningCalculatorTable[ele.Id] as OpeningCalculator;
-                        if (copCal != null)
+                        var calculator = OpeningUtils.S_hostOpeningCalculatorTable[ele.Id] as OpeningCalculator;
+                        if (calculator != null)
                         {
-                            var copNode = insValueNode.AppendChild(m_xmlDoc.CreateElement("OpeningCutting")) as XmlElement;
-                            copNode.Attributes.Append(m_xmlDoc.CreateAttribute("CuttingArea")).Value = copCal.CuttingArea.ToString();
-                            copNode.Attributes.Append(m_xmlDoc.CreateAttribute("CuttingVolume")).Value = copCal.CuttingVolume.ToString();
+                            var openingNode = insValueNode.AppendChild(m_xmlDoc.CreateElement("OpeningCutting")) as XmlElement;
+                            openingNode.Attributes.Append(m_xmlDoc.CreateAttribute("CuttingArea")).Value = calculator.CuttingArea.ToString();
+                            openingNode.Attributes.Append(m_xmlDoc.CreateAttribute("CuttingVolume")).Value = calculator.CuttingVolume.ToString();
                         }
                     }
                 }
@@ -946,20 +946,20 @@ namespace FamilyExporter
             double y = 0.0;
             double z = 0.0;
 
-            XYZ TempPoint = new XYZ();
+            XYZ point = new XYZ();
             if (ele.Location is LocationPoint)
             {
                 LocationPoint locationPoint = ele.Location as LocationPoint;
-                TempPoint = locationPoint.Point;
+                point = locationPoint.Point;
             }
             else if (ele.Location is LocationCurve)
             {
                 LocationCurve locationCurve = ele.Location as LocationCurve;
-                TempPoint = locationCurve.Curve.GetEndPoint(0);
+                point = locationCurve.Curve.GetEndPoint(0);
             }
 
 
-            XYZ translatedPoint = TempPoint;
+            XYZ translatedPoint = point;
 
             ProjectLocation preProjectLocation = ele.Document.ActiveProjectLocation;
             // The inverse of the active project location's total transform maps internal
@@ -970,9 +970,9 @@ namespace FamilyExporter
 
             // projectPosition is only checked for null here. Without it, the internal point is
             // written untransformed.
-            if (projectPosition != null && TempPoint != null)
+            if (projectPosition != null && point != null)
             {
-                translatedPoint = preTransform.OfPoint(TempPoint);
+                translatedPoint = preTransform.OfPoint(point);
             }
 
             x = translatedPoint.X;
@@ -1027,14 +1027,14 @@ namespace FamilyExporter
                     IList<CompoundStructureLayer> layers = cs.GetLayers();
 
                     List<string> txtResults = new List<string>();
-                    char c2z = '|';
+                    char separator = '|';
                     List<string> txtMaterialResults = new List<string>();
-                    char cw = ' ';
+                    char space = ' ';
 
                     foreach (CompoundStructureLayer layer in layers)
                     {
-                        string txtName = string.Empty;
-                        string txtFlag = string.Empty;
+                        string materialLine = string.Empty;
+                        string structureLine = string.Empty;
 
                         string matName = null;
                         Element layMat = m_doc.GetElement(layer.MaterialId);
@@ -1057,11 +1057,11 @@ namespace FamilyExporter
                         // Each structure line has the form "|material|width|function|". The width
                         // is in project length units, and the function is the numeric enum value
                         // of the layer.
-                        txtFlag = c2z + matName + c2z;
+                        structureLine = separator + matName + separator;
 
                         string tempWidth = ConvertFeetToProjectUnitValue(layer.Width).ToString();
-                        txtFlag += tempWidth + c2z;
-                        txtFlag += Convert.ToInt32(layer.Function).ToString() + c2z;
+                        structureLine += tempWidth + separator;
+                        structureLine += Convert.ToInt32(layer.Function).ToString() + separator;
 
                         string cUnits = "mm";
                         string currProjectUnit = GetProjectUnitOfLength();
@@ -1091,17 +1091,17 @@ namespace FamilyExporter
 
                         // The readable line is width + unit + space + material + space, for
                         // example "0.2m Concrete ".
-                        txtName = tempWidth + cUnits + cw + matName + cw;
+                        materialLine = tempWidth + cUnits + space + matName + space;
 
                         //append to the result collection
-                        txtMaterialResults.Add(txtName);
-                        txtResults.Add(txtFlag);
+                        txtMaterialResults.Add(materialLine);
+                        txtResults.Add(structureLine);
                     }
 
                     //insert the label for edit
-                    txtResults.Insert(structCount, c2z + "Core Boundary Above" + c2z);
+                    txtResults.Insert(structCount, separator + "Core Boundary Above" + separator);
                     //skip if the finish count is 0
-                    string txtCoreBelow = c2z + "Core Boundary Below" + c2z;
+                    string txtCoreBelow = separator + "Core Boundary Below" + separator;
                     // With no interior shell layers, the lower boundary goes at the end of the
                     // list.
                     if (finishCount == 0)
@@ -1109,7 +1109,7 @@ namespace FamilyExporter
                     else
                         txtResults.Insert(txtResults.Count - finishCount, txtCoreBelow);
 
-                    var sb = new System.Text.StringBuilder();
+                    var structureText = new System.Text.StringBuilder();
                     int m = 0;
                     foreach (var vtxt in txtResults)
                     {
@@ -1117,9 +1117,9 @@ namespace FamilyExporter
                         // last one.
                         m++;
                         if (m < txtResults.Count)
-                            sb.Append(vtxt + "\n");
+                            structureText.Append(vtxt + "\n");
                         else
-                            sb.Append(vtxt);
+                            structureText.Append(vtxt);
                     }
 
                     structuralNode.SetAttribute("Name", "Revit_Structure");
@@ -1127,22 +1127,22 @@ namespace FamilyExporter
                     // The text is HTML-encoded here, and the XmlDocument escapes the attribute
                     // again when it is written. Readers therefore get entity-encoded text, for
                     // example "&amp;" for "&".
-                    structuralNode.SetAttribute("_Value", System.Web.HttpUtility.HtmlEncode(sb.ToString()));
+                    structuralNode.SetAttribute("_Value", System.Web.HttpUtility.HtmlEncode(structureText.ToString()));
 
-                    var sb1 = new System.Text.StringBuilder();
+                    var materialText = new System.Text.StringBuilder();
                     int n = 0;
                     foreach (var vtxt in txtMaterialResults)
                     {
                         n++;
                         if (n < txtMaterialResults.Count)
-                            sb1.Append(vtxt + "\n");
+                            materialText.Append(vtxt + "\n");
                         else
-                            sb1.Append(vtxt);
+                            materialText.Append(vtxt);
                     }
 
                     MaterialNode.SetAttribute("Name", "Object_Structure");
                     MaterialNode.SetAttribute("ParaType", "Text");
-                    MaterialNode.SetAttribute("_Value", System.Web.HttpUtility.HtmlEncode(sb1.ToString()));
+                    MaterialNode.SetAttribute("_Value", System.Web.HttpUtility.HtmlEncode(materialText.ToString()));
                 }
             }
         }
@@ -1257,8 +1257,8 @@ namespace FamilyExporter
             }
 
             //add count
-            var numtn = node.AppendChild(m_xmlDoc.CreateElement("ParaId_-1000101"));
-            AddCountNode(numtn);
+            var countNode = node.AppendChild(m_xmlDoc.CreateElement("ParaId_-1000101"));
+            AddCountNode(countNode);
 
             //add structure layer
             if (ele4Structure != null)
@@ -1408,8 +1408,7 @@ namespace FamilyExporter
             var unitSettings = m_doc.GetUnits();
             // The conversion uses the project's display unit for length. The area and volume
             // settings do not affect coordinates or layer widths.
-            double result = UnitUtils.ConvertFromInternalUnits(value, unitSettings.GetFormatOptions(SpecTypeId.Length).GetUnitTypeId());
-            return result;
+            return UnitUtils.ConvertFromInternalUnits(value, unitSettings.GetFormatOptions(SpecTypeId.Length).GetUnitTypeId());
         }
 
         /// <summary>
@@ -1419,8 +1418,7 @@ namespace FamilyExporter
         private string GetProjectUnitOfLength()
         {
             var typeId = m_doc.GetUnits().GetFormatOptions(SpecTypeId.Length).GetUnitTypeId();
-            string result = typeId.TypeId;
-            return result;
+            return typeId.TypeId;
         }
 
         /// <summary>
@@ -1430,8 +1428,7 @@ namespace FamilyExporter
         private string GetProjectUnitOfArea()
         {
             var typeId = m_doc.GetUnits().GetFormatOptions(SpecTypeId.Area).GetUnitTypeId();
-            string result = typeId.TypeId;
-            return result;
+            return typeId.TypeId;
         }
 
         /// <summary>
@@ -1441,8 +1438,7 @@ namespace FamilyExporter
         private string GetProjectUnitOfVolume()
         {
             var typeId = m_doc.GetUnits().GetFormatOptions(SpecTypeId.Volume).GetUnitTypeId();
-            string result = typeId.TypeId;
-            return result;
+            return typeId.TypeId;
         }
         #endregion
 

@@ -24,7 +24,7 @@ namespace FamilyExporter
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            CommandUtility cmdUtility = new CommandUtility(_CommandData);
+            new CommandUtility(_CommandData);
         }
     }
 }

@@ -44,10 +44,10 @@ namespace FamilyExporter
             try
             {
                 await pusher.ConnectAsync().ConfigureAwait(false);
-                Channel my_channel = await pusher.SubscribeAsync(pusher_channel_name).ConfigureAwait(false);
+                Channel channel = await pusher.SubscribeAsync(pusher_channel_name).ConfigureAwait(false);
                 // These event names must match the names the server publishes.
-                my_channel.Bind("SelectEntries", Select_ChannelListener);
-                my_channel.Bind("IsolateEntries", Isolate_ChannelListener);
+                channel.Bind("SelectEntries", Select_ChannelListener);
+                channel.Bind("IsolateEntries", Isolate_ChannelListener);
             }
             catch(Exception ex)
             {
@@ -64,12 +64,12 @@ namespace FamilyExporter
             // Elements are matched by the value of this parameter.
             ApplicationSharedInfo.parameterName = PusherControl.taggedColumnName;
 
-            var a = GUIDS(eventData);
+            var guids = EntryGuids(eventData);
             // Cleared first so only this event's GUIDs are acted on.
             ApplicationSharedInfo.parameterValueList.Clear();
-            for (var i = 0; i < a.Count; i++)
+            for (var i = 0; i < guids.Count; i++)
             {
-                ApplicationSharedInfo.parameterValueList.Add(a[i]);
+                ApplicationSharedInfo.parameterValueList.Add(guids[i]);
             }
             
             // No GUIDs (null data, no "entry_guids", or an empty array) means the external event
@@ -101,11 +101,11 @@ namespace FamilyExporter
             ApplicationSharedInfo.parameterName = PusherControl.taggedColumnName;
             
 
-            var a = GUIDS(eventData);
+            var guids = EntryGuids(eventData);
             ApplicationSharedInfo.parameterValueList.Clear();
-            for (var i = 0; i < a.Count; i++)
+            for (var i = 0; i < guids.Count; i++)
             {
-                ApplicationSharedInfo.parameterValueList.Add(a[i]);
+                ApplicationSharedInfo.parameterValueList.Add(guids[i]);
             }
 
             if (ApplicationSharedInfo.parameterValueList.Count > 0)
@@ -131,22 +131,22 @@ namespace FamilyExporter
         /// Expects JSON such as {"entry_guids": ["a","b"]}, which gives ["a","b"]. A missing key or
         /// a non-array value gives an empty list, and malformed JSON throws from DeserializeObject.
         /// </summary>
-        private  List<string> GUIDS(PusherEvent eventData)
+        private  List<string> EntryGuids(PusherEvent eventData)
         {
-            List<string> idsColln = new List<string>();
+            List<string> guids = new List<string>();
             if (eventData?.Data != null)
             {
-                JObject data_2 = JsonConvert.DeserializeObject<JObject>(eventData.Data);
-                if (data_2.TryGetValue("entry_guids", out var entryGuids) && entryGuids is JArray guidsArray)
+                JObject data = JsonConvert.DeserializeObject<JObject>(eventData.Data);
+                if (data.TryGetValue("entry_guids", out var entryGuids) && entryGuids is JArray guidsArray)
                 {
                     foreach (var entryGuid in guidsArray)
                     {
-                        idsColln.Add(entryGuid.ToString());
+                        guids.Add(entryGuid.ToString());
                     }
                 }
             }
 
-            return idsColln;
+            return guids;
         }
 
         /// <summary>

@@ -352,9 +352,7 @@ namespace CALVIRA
 
         public static bool SaveSettings()
         {
-            bool saveresult = XmlFile.Write(settingsFilePath, Instance);
-
-            return saveresult;
+            return XmlFile.Write(settingsFilePath, Instance);
         }
         #endregion
 

@@ -77,8 +77,7 @@ namespace FamilyExporter.Views
                     DisciplineInfo disc = _selectedDisc.Tag as DisciplineInfo;
                     if (disc != null)
                     {
-                        string discId = disc.id;
-                        postData.Add(new ModelFormParam { Type = ModelFormType.discipline_ids, Value = discId });
+                        postData.Add(new ModelFormParam { Type = ModelFormType.discipline_ids, Value = disc.id });
                     }
                 }
 

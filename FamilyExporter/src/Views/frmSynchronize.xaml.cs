@@ -176,12 +176,12 @@ namespace FamilyExporter.Views
 
 
             TextBoxFilePath.Text = _DocSettings.XmlFilePath;
-            string str_def_ModelName = "New Model Name";
+            string defaultModelName = "New Model Name";
             if (!string.IsNullOrEmpty(fileCentralModelPath))
             {
-                str_def_ModelName = System.IO.Path.GetFileNameWithoutExtension(fileCentralModelPath);
+                defaultModelName = System.IO.Path.GetFileNameWithoutExtension(fileCentralModelPath);
             }
-            TextBoxModelName.Text = str_def_ModelName;
+            TextBoxModelName.Text = defaultModelName;
             TextBoxModelDescription.Text = "new Model Description";
             _Initialized = true;
         }
@@ -316,16 +316,16 @@ namespace FamilyExporter.Views
                         importSourceType = 2;
                     }
 
-                    string m_xmlFile = null;
+                    string xmlFile = null;
                     // The file radio is tested before the source type. A local file path therefore
                     // wins even when the command forced type 2, and then no download happens.
                     if (ImportRadioButtonFile.IsChecked.GetValueOrDefault())// from local file
-                        m_xmlFile = ImportTextBoxFilePath.Text.Trim();
+                        xmlFile = ImportTextBoxFilePath.Text.Trim();
                     else if (1 == importSourceType)
                     {
-                        bool flag_return = ShowProgressFormWhileBackgroundWorkerRuns(false);
+                        bool downloaded = ShowProgressFormWhileBackgroundWorkerRuns(false);
 
-                        if (!flag_return)
+                        if (!downloaded)
                         {
                             return;
                         }
@@ -337,9 +337,9 @@ namespace FamilyExporter.Views
                         // links of no particular model.
                         _DocSettings.Model = ((ComboBoxModel.SelectedItem as ComboBoxItem)?.Tag as ModelInfo);
 
-                        bool flag_return = ShowProgressFormWhileBackgroundWorkerRuns(true);
+                        bool downloaded = ShowProgressFormWhileBackgroundWorkerRuns(true);
 
-                        if (!flag_return)
+                        if (!downloaded)
                         {
                             return;
                         }
@@ -347,21 +347,21 @@ namespace FamilyExporter.Views
 
                     if (5 == commandCode || 6 == commandCode)
                     {
-                        form_data2Objs getNames = new form_data2Objs();
-                        DialogResult dr = getNames.ShowDialog();
+                        form_data2Objs ruleForm = new form_data2Objs();
+                        DialogResult dr = ruleForm.ShowDialog();
                         if (dr != System.Windows.Forms.DialogResult.OK)
                         {
                             return;
                         }
 
-                        var importForm = new Importing_mapping(this, _RvtDoc, m_xmlFile, importSourceType);
+                        var importForm = new Importing_mapping(this, _RvtDoc, xmlFile, importSourceType);
 
                         importForm.ShowDialog();
                         importState = (importForm.importResult) ? 1 : -1;
                     }
                     else
                     {
-                        var importForm = new Importing(this, _RvtDoc, m_xmlFile, importSourceType);
+                        var importForm = new Importing(this, _RvtDoc, xmlFile, importSourceType);
 
                         importForm.ShowDialog();
                         importState = (importForm.importResult) ? 1 : -1;
@@ -510,12 +510,12 @@ namespace FamilyExporter.Views
                     ProjectId = project.id,
                     ModelId = _DocSettings.Model?.id
                 };
-                GlassHouseClientServiceClient _client = new GlassHouseClientServiceClient(new ServiceParam(GHSettings.Instance.Server, GHSettings.Instance.ApiVersion), false);
+                GlassHouseClientServiceClient client = new GlassHouseClientServiceClient(new ServiceParam(GHSettings.Instance.Server, GHSettings.Instance.ApiVersion), false);
                 if (fromObjectLinks)
                 {
                     try
                     {
-                        _client = new GlassHouseClientServiceClient(new ServiceParam(GHSettings.Instance.Server, GHSettings.Instance.ApiVersion), true);
+                        client = new GlassHouseClientServiceClient(new ServiceParam(GHSettings.Instance.Server, GHSettings.Instance.ApiVersion), true);
                         HttpStatusCode status = HttpStatusCode.NotFound;
                         // Command 6 (_useEmptyModel) asks for object links without a model token,
                         // so the links are not limited to one model.
@@ -523,13 +523,13 @@ namespace FamilyExporter.Views
                         // The call waits for up to 28000, passed as the fourth argument. Only an
                         // OK status counts as success; the file is written even when the status is
                         // something else.
-                        string xmlContent = _client.GetBimObjectLinks(projectToken, out status, 28000, modelToken, false);
+                        string xmlContent = client.GetBimObjectLinks(projectToken, out status, 28000, modelToken, false);
 
                         newXmlFile = System.IO.Path.Combine(baseDir, m_xmlName);
                         System.IO.File.WriteAllText(newXmlFile, xmlContent, System.Text.Encoding.UTF8);
 
-                        _client = new GlassHouseClientServiceClient(new ServiceParam(GHSettings.Instance.Server, GHSettings.Instance.ApiVersion), true);
-                        CommandUtility.property_sets = _client.GetPropertySetsObject(projectToken);
+                        client = new GlassHouseClientServiceClient(new ServiceParam(GHSettings.Instance.Server, GHSettings.Instance.ApiVersion), true);
+                        CommandUtility.property_sets = client.GetPropertySetsObject(projectToken);
 
                         result = status == HttpStatusCode.OK;
                     }
@@ -575,13 +575,13 @@ namespace FamilyExporter.Views
                     date = string.Empty;
                 }
 
-                string xmlString = Dispatcher.Invoke(() => Radio_getAllChanges.IsChecked.GetValueOrDefault()) ? _client.GetProjectChanges(projectToken, "", "") : _client.GetProjectChanges(projectToken, date, "");
+                string xmlString = Dispatcher.Invoke(() => Radio_getAllChanges.IsChecked.GetValueOrDefault()) ? client.GetProjectChanges(projectToken, "", "") : client.GetProjectChanges(projectToken, date, "");
 
                 newXmlFile = System.IO.Path.Combine(baseDir, m_xmlName);
                 System.IO.File.WriteAllText(newXmlFile, xmlString, System.Text.Encoding.UTF8);
 
-                _client = new GlassHouseClientServiceClient(new ServiceParam(GHSettings.Instance.Server, GHSettings.Instance.ApiVersion), true);//get the PropertySetsObject from cloud
-                CommandUtility.property_sets = _client.GetPropertySetsObject(projectToken);
+                client = new GlassHouseClientServiceClient(new ServiceParam(GHSettings.Instance.Server, GHSettings.Instance.ApiVersion), true);//get the PropertySetsObject from cloud
+                CommandUtility.property_sets = client.GetPropertySetsObject(projectToken);
 
                 result = true;
             }
@@ -698,13 +698,13 @@ namespace FamilyExporter.Views
 
 
                 AccessToken accessToken = GHSettings.Instance.GetAccessToken();
-                GlassHouseClientServiceClient _client = new GlassHouseClientServiceClient(new ServiceParam(GHSettings.Instance.Server, GHSettings.Instance.ApiVersion), true);
-                modelInfos = _client.GetModelInfos(projectToken);
+                GlassHouseClientServiceClient client = new GlassHouseClientServiceClient(new ServiceParam(GHSettings.Instance.Server, GHSettings.Instance.ApiVersion), true);
+                modelInfos = client.GetModelInfos(projectToken);
 
                 //get all models of this project
 
                 ComboBoxModel.Items.Clear();
-                int proj_index = -1;
+                int modelIndex = -1;
 
                 for (int i = 0; i < modelInfos.Count; i++)
                 {
@@ -713,7 +713,7 @@ namespace FamilyExporter.Views
                         // The stored model is replaced by the fresh server copy, so its name and
                         // discipline_ids are current.
                         _DocSettings.Model = modelInfos[i];
-                        proj_index = i;
+                        modelIndex = i;
                     }
 
                     var item = new ComboBoxItem();
@@ -722,12 +722,12 @@ namespace FamilyExporter.Views
                     item.Tag = modelInfos[i];
                     ComboBoxModel.Items.Add(item);
                 }
-                ComboBoxModel.SelectedIndex = proj_index;
+                ComboBoxModel.SelectedIndex = modelIndex;
 
 
                 disciplineIdsList.Clear();
                 disciplineList.Clear();
-                disciplineList.AddRange(_client.GetDisciplineInfos(projectToken));
+                disciplineList.AddRange(client.GetDisciplineInfos(projectToken));
                 // The emptiness test runs after AddRange, so the null check can never trigger. A
                 // null result would already have thrown inside AddRange.
                 if (disciplineList == null || !disciplineList.Any())
@@ -822,11 +822,11 @@ namespace FamilyExporter.Views
                             var headers = allLines[0].Split(',');
                             for (int i = 1; i < allLines.Length; i++)
                             {
-                                var D = allLines[i].Replace("\"", "").Trim().Split(',');
+                                var columns = allLines[i].Replace("\"", "").Trim().Split(',');
 
-                                if (D.Count() > 2 && D[2] == "1")
+                                if (columns.Count() > 2 && columns[2] == "1")
                                 {
-                                    _DocSettings.CategoriesList.Add(D[0]);
+                                    _DocSettings.CategoriesList.Add(columns[0]);
                                 }
                             }
                         }
@@ -912,8 +912,8 @@ namespace FamilyExporter.Views
                 string xmlFilePath;
                 // The temp file name follows the model name. The .ghzip extension is used when
                 // multi-XML mode is on, and .xml otherwise.
-                bool _supportNoXmlMode = CommandUtility.IsMultiXMLMode();
-                if(_supportNoXmlMode)
+                bool multiXmlMode = CommandUtility.IsMultiXMLMode();
+                if(multiXmlMode)
                     xmlFilePath = System.IO.Path.Combine(tmpPath, $"{modelName}.ghzip");
                 else
                     xmlFilePath = System.IO.Path.Combine(tmpPath, $"{modelName}.xml");
@@ -1093,10 +1093,10 @@ namespace FamilyExporter.Views
         /// </summary>
         private void ConvertDisciplineIdsToNames()
         {
-            ComboBoxItem oItem = ComboBoxModel.SelectedItem as ComboBoxItem;
-            if (oItem == null)
+            ComboBoxItem selectedItem = ComboBoxModel.SelectedItem as ComboBoxItem;
+            if (selectedItem == null)
                 return;
-            ModelInfo modelInfo = (oItem as ComboBoxItem).Tag as ModelInfo;
+            ModelInfo modelInfo = selectedItem.Tag as ModelInfo;
             if (modelInfo != null)
             {
                 List<String> disciplineNames = new List<String>();
