@@ -70,8 +70,7 @@ namespace FamilyExporter
                     // Only the exact string "1" makes the parameter visible; "0", blank or
                     // anything else means hidden.
                     bool visible = ("1" == itemsParam[6]);
-                    var para = new ShareParameterData(paramName, paramType, groupName, visible);
-                    revitParameters.Add(para);
+                    revitParameters.Add(new ShareParameterData(paramName, paramType, groupName, visible));
                 }
             }
             reader.Close();
@@ -130,8 +129,7 @@ namespace FamilyExporter
                 {
                     File.Delete(tempSharedParamFile);
                 }
-                var fileStream = File.Create(tempSharedParamFile);
-                fileStream.Close();
+                File.Create(tempSharedParamFile).Close();
 
                 // Remembered so the user's shared-parameter file can be restored afterwards; if
                 // the setting was empty, the temp file stays active.
@@ -166,8 +164,8 @@ namespace FamilyExporter
                         // One binding over the same category set is made per definition; Insert
                         // returns false without throwing if the definition is already bound, so
                         // such parameters are skipped quietly.
-                        InstanceBinding mapio = revitApp.Create.NewInstanceBinding(newCats);
-                        revitDoc.ParameterBindings.Insert(definition, mapio);
+                        InstanceBinding binding = revitApp.Create.NewInstanceBinding(newCats);
+                        revitDoc.ParameterBindings.Insert(definition, binding);
                     }
                     createSharedParams.Commit();
                 }
@@ -197,13 +195,13 @@ namespace FamilyExporter
             iterator.Reset();
             while (iterator.MoveNext())
             {
-                var define = iterator.Key;
+                var definition = iterator.Key;
                 // Names are matched case-insensitively, unlike the case-sensitive type lookup in
                 // the parser.
-                if (string.Compare(define.Name, paramName, true) != 0)
+                if (string.Compare(definition.Name, paramName, true) != 0)
                     continue;
 
-                var binding = bindings[define] as ElementBinding;
+                var binding = bindings[definition] as ElementBinding;
                 // Only instance bindings count; a type-bound parameter with the same name does not
                 // mark the category as having it.
                 if (binding is TypeBinding)

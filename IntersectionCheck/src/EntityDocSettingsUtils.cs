@@ -32,7 +32,7 @@ namespace IntersectionCheck
                 schemaBuilder.SetSchemaName("DocSettings");
                 schemaBuilder.SetDocumentation("DocSettings info.");
 
-                FieldBuilder fieldBuilder = schemaBuilder.AddSimpleField(DocSettingsInfoFieldName, typeof(string));
+                schemaBuilder.AddSimpleField(DocSettingsInfoFieldName, typeof(string));
 
                 return schemaBuilder.Finish();
             }

@@ -18,7 +18,7 @@ namespace IntersectionCheck
 {
     public class ElementIntersectionCheck
     {
-        static int intersetionTagStatus = -1;
+        static int intersectionTagStatus = -1;
         static string s_locationParaName = "LocationID";
         static string s_priorityParaName = "Priority";
         public static EventHandler<FamilyExporter.CustomEventArgs> checkingRequestHandler;
@@ -51,8 +51,8 @@ namespace IntersectionCheck
             }
         }
         fec.WherePasses(new ElementMulticategoryFilter(cats));
-        ElementIntersectsElementFilter ele = new ElementIntersectsElementFilter(linkedEle);
-        fec.WherePasses(ele);
+        ElementIntersectsElementFilter intersectsFilter = new ElementIntersectsElementFilter(linkedEle);
+        fec.WherePasses(intersectsFilter);
         string locStr = string.Empty;
         string priStr = string.Empty;
 
@@ -65,8 +65,8 @@ namespace IntersectionCheck
         // otherwise both stay empty.
         if (fec.Count() > 0)
         {
-            int localEleId = linkedEle.Id.IntegerValue;
-            LogUtil.WriteLog(localEleId.ToString() + " intersected with: ");
+            int linkedEleId = linkedEle.Id.IntegerValue;
+            LogUtil.WriteLog(linkedEleId.ToString() + " intersected with: ");
             Parameter linkedParaLoc = linkedEle.GetParameters(s_locationParaName).FirstOrDefault();
             if (linkedParaLoc != null)
             {
@@ -132,7 +132,7 @@ namespace IntersectionCheck
                     transaction.Commit();
                 }
                 LogUtil.WriteLog("value set: "+ existingStr);
-                intersetionTagStatus = 1;
+                intersectionTagStatus = 1;
             }
             eventArgs.Current++;
             checkingRequestHandler(null, eventArgs);
@@ -158,12 +158,12 @@ namespace IntersectionCheck
                 if (string.IsNullOrEmpty(givenPriorityStr)) { return 1; }
                 else
                 {
-                    string exstingStr = paraPriLocal.AsString();
+                    string existingStr = paraPriLocal.AsString();
                     // Textual, case-insensitive comparison, so a greater string wins: local "2"
                     // against given "1" is positive and the local value is kept, while local "1"
                     // against given "2" is negative and is overwritten. Digits compare as text, so
                     // "10" sorts before "9".
-                    return string.Compare(exstingStr, givenPriorityStr, true);
+                    return string.Compare(existingStr, givenPriorityStr, true);
                 }
             }
             else
@@ -189,7 +189,7 @@ namespace IntersectionCheck
             LogUtil.WriteLog("Command.s_settings.LinkModelName:"+Command.s_settings.LinkModelName);
             
             // 0 while checking, 1 once a value has been written, -1 when idle.
-            intersetionTagStatus = 0;
+            intersectionTagStatus = 0;
 
             //link doc
             foreach (Document linkedDoc in commandData.Application.ActiveUIDocument.Document.Application.Documents)
@@ -202,33 +202,33 @@ namespace IntersectionCheck
                 if (linkedDoc.PathName.Contains(Command.s_settings.LinkModelName))
                 {
                     LogUtil.WriteLog("linkedDoc:" + linkedDoc.PathName);
-                    ICollection<BuiltInCategory> catgories = new List<BuiltInCategory>();
+                    ICollection<BuiltInCategory> categories = new List<BuiltInCategory>();
                     foreach (Category cat in linkedDoc.Settings.Categories)
                     {
                         if (cat.CategoryType != CategoryType.Model) continue;
                         if (Command.s_avaiableCategories.Contains(cat.Name))
                         {
-                            catgories.Add((BuiltInCategory)cat.Id.IntegerValue);
+                            categories.Add((BuiltInCategory)cat.Id.IntegerValue);
                             LogUtil.WriteLog("cat.Name:" +cat.Name);
                         }
                     }
 
-                    LogUtil.WriteLog("catgories.Count:" + catgories.Count.ToString());
+                    LogUtil.WriteLog("catgories.Count:" + categories.Count.ToString());
                         
                     FilteredElementCollector fec = new FilteredElementCollector(linkedDoc);
-                    ElementMulticategoryFilter categoryFilter2 = new ElementMulticategoryFilter(catgories);
-                    fec.WherePasses(categoryFilter2);
+                    ElementMulticategoryFilter categoryFilter = new ElementMulticategoryFilter(categories);
+                    fec.WherePasses(categoryFilter);
                     fec.WhereElementIsNotElementType();
                     LogUtil.WriteLog("linked doc Count:" + fec.Count().ToString());
 
                     // The open model is filtered by the categories found in the linked model.
-                    FilteredElementCollector fec3 = new FilteredElementCollector(commandData.Application.ActiveUIDocument.Document);
-                    fec3.WherePasses(new ElementMulticategoryFilter(catgories));
-                    fec3.WhereElementIsNotElementType();
-                    LogUtil.WriteLog("model doc Count:" + fec3.Count().ToString());
+                    FilteredElementCollector localFec = new FilteredElementCollector(commandData.Application.ActiveUIDocument.Document);
+                    localFec.WherePasses(new ElementMulticategoryFilter(categories));
+                    localFec.WhereElementIsNotElementType();
+                    LogUtil.WriteLog("model doc Count:" + localFec.Count().ToString());
 
                     // Initial total is every local element against every linked element.
-                    countLocal = fec3.Count();
+                    countLocal = localFec.Count();
                     countLinked = fec.Count();
                     eventArgs.Total = countLocal * countLinked;
 
@@ -238,7 +238,7 @@ namespace IntersectionCheck
                         // check all intersection
                         try
                         {
-                            int intersected = CheckIntersectedElementsInDoc(commandData.Application.ActiveUIDocument.Document, item);
+                            CheckIntersectedElementsInDoc(commandData.Application.ActiveUIDocument.Document, item);
                         }
                         catch (Exception e)
                         {
@@ -249,7 +249,7 @@ namespace IntersectionCheck
                 }                    
 
             }
-            intersetionTagStatus = -1;
+            intersectionTagStatus = -1;
             progressWin.Close();
             return true;
         }
