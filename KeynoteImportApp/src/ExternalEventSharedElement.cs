@@ -77,14 +77,14 @@ namespace ObjectTagger
                     if (!string.IsNullOrEmpty(ApplicationSharedInfo.parameterName) && (elementIds.Count != 0))
                     {
                         ElementId firstElement = elementIds.First();
-                        Element objelm = uiDocument.Document.GetElement(firstElement);
+                        Element element = uiDocument.Document.GetElement(firstElement);
 
-                        Parameter LuParameter = objelm.LookupParameter(ApplicationSharedInfo.parameterName);
-                        if (LuParameter != null)
+                        Parameter parameter = element.LookupParameter(ApplicationSharedInfo.parameterName);
+                        if (parameter != null)
                         {
                             // AsString gives null for non-string parameters, which is then stored
                             // as the value to highlight.
-                            ApplicationSharedInfo.parameterValue = LuParameter.AsString();
+                            ApplicationSharedInfo.parameterValue = parameter.AsString();
                             ApplicationSharedInfo.actiontype = TagObjectsDialog.ActionType.HighlightEntry;
                         }
                     }
@@ -104,34 +104,34 @@ namespace ObjectTagger
         /// <summary>
         /// Copies parameter values between element types whose names match exactly (case-sensitive)
         /// across two documents, inside one transaction on the target. Returns the sum of
-        /// SychTwoTypes results, so mixed -1 and 1 results can cancel out to 0.
+        /// SyncTwoTypes results, so mixed -1 and 1 results can cancel out to 0.
         /// </summary>
-        int SychTwoFamilyParameters(IList<ElementId> sourceIds, Document sourceDoc, ICollection<ElementId> targetIds, Document targetDoc)
+        int SyncTwoFamilyParameters(IList<ElementId> sourceIds, Document sourceDoc, ICollection<ElementId> targetIds, Document targetDoc)
         {
             int copiedFlag = 0;
             Transaction tx = new Transaction(targetDoc, "CopyParameterValuess");
 
             tx.Start();
 
-            foreach (ElementId wti in sourceIds)
+            foreach (ElementId sourceId in sourceIds)
             {
-                ElementType wt1 = sourceDoc.GetElement(wti) as ElementType;
-                if (null == wt1)
+                ElementType sourceType = sourceDoc.GetElement(sourceId) as ElementType;
+                if (null == sourceType)
                 {
                     continue;
                 }
-                foreach (ElementId wti2 in targetIds)
+                foreach (ElementId targetId in targetIds)
                 {
-                    ElementType wt2 = targetDoc.GetElement(wti2) as ElementType;
-                    if (null == wt2)
+                    ElementType targetType = targetDoc.GetElement(targetId) as ElementType;
+                    if (null == targetType)
                     {
                         continue;
                     }
-                    if (string.Compare(wt1.Name, wt2.Name) != 0)
+                    if (string.Compare(sourceType.Name, targetType.Name) != 0)
                     {
                         continue;
                     }
-                    copiedFlag += SychTwoTypes(wt1, wt2);
+                    copiedFlag += SyncTwoTypes(sourceType, targetType);
 
                 }
             }
@@ -145,7 +145,7 @@ namespace ObjectTagger
         /// seen, otherwise 0; a later case overwrites an earlier one. Element-id parameters are
         /// skipped because ids do not carry across documents.
         /// </summary>
-        int SychTwoTypes(ElementType source, ElementType target)
+        int SyncTwoTypes(ElementType source, ElementType target)
         {
             int copiedFlag = 0;
             Parameter sourceP = null;
@@ -284,14 +284,14 @@ namespace ObjectTagger
         /// </summary>
         int CopyFamily(Document targetDoc, Document sourceDoc, string familyName, string symbolName, ref ElementId copiedFamilySymbolId)
         {
-            FilteredElementCollector collectorP
+            FilteredElementCollector collector
                 = new FilteredElementCollector(sourceDoc);
 
-            collectorP.OfClass(typeof(Family));
+            collector.OfClass(typeof(Family));
 
             Family familytoLoad = null;
             int copiedFlag = 0;
-            foreach (Family fm in collectorP)
+            foreach (Family fm in collector)
             {
 
                 if (string.Compare(fm.Name, familyName, true) == 0)
@@ -306,14 +306,14 @@ namespace ObjectTagger
             {
                 return copiedFlag;
             }
-            IList<ElementId> copyeds = new List<ElementId>();
+            IList<ElementId> symbolIds = new List<ElementId>();
             ICollection<ElementId> newIds = null;
-            foreach (ElementId fltypeID in familytoLoad.GetFamilySymbolIds())
+            foreach (ElementId symbolId in familytoLoad.GetFamilySymbolIds())
             {
-                copyeds.Add(fltypeID);
+                symbolIds.Add(symbolId);
                 if (copiedFlag != 1)
                 {
-                    if (string.Compare(sourceDoc.GetElement(fltypeID).Name, symbolName, true) == 0)
+                    if (string.Compare(sourceDoc.GetElement(symbolId).Name, symbolName, true) == 0)
                     {
                         copiedFlag = 1;
                     }
@@ -328,7 +328,7 @@ namespace ObjectTagger
             currentTx.Start();
             newIds = ElementTransformUtils.CopyElements(
                 sourceDoc,
-                copyeds,
+                symbolIds,
                 targetDoc,
                 null,
                 new CopyPasteOptions());
@@ -352,18 +352,17 @@ namespace ObjectTagger
         /// </summary>
         int PlaceFamilyInstance(UIDocument uiDoc, ElementType familyType)
         {
-            int flag = 0;
-            Document doc = uiDoc.Document;
+            int placedFlag = 0;
             if (uiDoc.CanPlaceElementType(familyType))
             {
-                FamilySymbol iFamilySymbol = familyType as FamilySymbol;
-                if (null != iFamilySymbol)
+                FamilySymbol symbol = familyType as FamilySymbol;
+                if (null != symbol)
                 {
-                    uiDoc.PromptForFamilyInstancePlacement(iFamilySymbol);
-                    flag = 1;
+                    uiDoc.PromptForFamilyInstancePlacement(symbol);
+                    placedFlag = 1;
                 }
             }
-            return flag;
+            return placedFlag;
         }
 
         /**
@@ -374,15 +373,15 @@ namespace ObjectTagger
 
         public int LoadSystemFamily(UIApplication uiApp)
         {
-            FilteredElementCollector collectorc
+            FilteredElementCollector collector
                 = new FilteredElementCollector(uiApp.ActiveUIDocument.Document);
 
 
-            collectorc.OfClass(typeof(ElementType));
-            int aa = 0;
+            collector.OfClass(typeof(ElementType));
+            int typeCount = 0;
             ElementType targetElementType = null;
             bool existing = false;
-            foreach (ElementType et in collectorc)
+            foreach (ElementType et in collector)
             {
                 if (et.Category == null)
                 {
@@ -393,7 +392,7 @@ namespace ObjectTagger
                     continue;
                 }
                 string familyTypeName = et.Name;
-                Debug.Print("  {0} {1}", ++aa, familyTypeName);
+                Debug.Print("  {0} {1}", ++typeCount, familyTypeName);
 
                 if (familyTypeName.Equals(ApplicationSharedInfo.familyType))
                 {
@@ -413,8 +412,8 @@ namespace ObjectTagger
             {
                 if (0 == string.Compare(".rvt", Path.GetExtension(directory), true))
                 {
-                    Document dd = uiApp.Application.OpenDocumentFile(directory);
-                    if (null == dd)
+                    Document libraryDoc = uiApp.Application.OpenDocumentFile(directory);
+                    if (null == libraryDoc)
                     {
                         Debug.WriteLine(string.Format("Open rvt {0} failed.", directory));
                         continue;
@@ -422,8 +421,8 @@ namespace ObjectTagger
                     ElementId copiedFamilySymbolId = ElementId.InvalidElementId;
 
 
-                    int flag = CopyTypes(uiApp.ActiveUIDocument.Document, dd, ApplicationSharedInfo.familyName, ApplicationSharedInfo.familyType, ref copiedFamilySymbolId);
-                    if (1 != flag || ElementId.InvalidElementId == copiedFamilySymbolId)
+                    int copiedFlag = CopyTypes(uiApp.ActiveUIDocument.Document, libraryDoc, ApplicationSharedInfo.familyName, ApplicationSharedInfo.familyType, ref copiedFamilySymbolId);
+                    if (1 != copiedFlag || ElementId.InvalidElementId == copiedFamilySymbolId)
                     {
                         Debug.WriteLine(string.Format("Copy Type {0} failed.", ApplicationSharedInfo.familyName));
                         continue;
@@ -515,8 +514,8 @@ namespace ObjectTagger
                     // every other entry is treated as a folder of .rfa files.
                     if (0 == string.Compare(".rvt", Path.GetExtension(directory),true))
                     {
-                        Document dd = uiApp.Application.OpenDocumentFile(directory);
-                        if (null == dd)
+                        Document libraryDoc = uiApp.Application.OpenDocumentFile(directory);
+                        if (null == libraryDoc)
                         {
                             Debug.WriteLine(string.Format("Open rvt {0} failed.", directory));
                             continue; ;
@@ -524,11 +523,11 @@ namespace ObjectTagger
                         ElementId copiedFamilySymbolId = ElementId.InvalidElementId;
 
 
-                        int flag = CopyTypes(uiApp.ActiveUIDocument.Document, dd, ApplicationSharedInfo.familyName, ApplicationSharedInfo.familyType, ref copiedFamilySymbolId);
+                        int copiedFlag = CopyTypes(uiApp.ActiveUIDocument.Document, libraryDoc, ApplicationSharedInfo.familyName, ApplicationSharedInfo.familyType, ref copiedFamilySymbolId);
                         // The library project is closed without saving right after the copy, so
                         // copied element ids refer only to the active document.
-                        dd.Close(false);
-                        if (1 != flag || ElementId.InvalidElementId == copiedFamilySymbolId)
+                        libraryDoc.Close(false);
+                        if (1 != copiedFlag || ElementId.InvalidElementId == copiedFamilySymbolId)
                         {
                             Debug.WriteLine(string.Format("Copy family {0} failed.", ApplicationSharedInfo.familyName));
                             continue;
@@ -573,7 +572,7 @@ namespace ObjectTagger
                                 continue;
                             }
 
-                            bool loaded = uiDoc.Document.LoadFamily(filepath, new FamilyOptionalLoader1(), out targetFamily);
+                            bool loaded = uiDoc.Document.LoadFamily(filepath, new FamilyOptionalLoader(), out targetFamily);
                             if (null == targetFamily || !loaded)
                             {
                                 MessageBox.Show(
@@ -590,12 +589,12 @@ namespace ObjectTagger
                         }
                         // Re-scans the whole model after loading, so a matching type that was
                         // already present before the load also counts as success here.
-                        FilteredElementCollector collectorB
+                        FilteredElementCollector collector
                             = new FilteredElementCollector(uiDoc.Document);
 
-                        collectorB.OfClass(typeof(ElementType));
+                        collector.OfClass(typeof(ElementType));
 
-                        foreach (ElementType et in collectorB)
+                        foreach (ElementType et in collector)
                         {
 
                             if (string.Compare(et.FamilyName, ApplicationSharedInfo.familyName, true) == 0)
@@ -619,8 +618,8 @@ namespace ObjectTagger
                         }
                         else
                         {
-                            TransactionStatus tranS = loadTran.Commit();
-                            if (TransactionStatus.Committed == tranS)
+                            TransactionStatus status = loadTran.Commit();
+                            if (TransactionStatus.Committed == status)
                             {
                                 MessageBox.Show(
                                     string.Format(
@@ -647,8 +646,8 @@ namespace ObjectTagger
             // whether or not placement happened.
             if (targetElementType != null)
             {
-                int PlaceFlag = PlaceFamilyInstance(uiDoc, targetElementType);
-                if (0 == PlaceFlag)
+                int placedFlag = PlaceFamilyInstance(uiDoc, targetElementType);
+                if (0 == placedFlag)
                 {
                     MessageBox.Show(
                         string.Format(
@@ -685,12 +684,12 @@ namespace ObjectTagger
                 loadTran.Start();
 
                 // The built-in resource type of keynote tables.
-                ExternalResourceType KeynoteType = ExternalResourceTypes.BuiltInExternalResourceTypes.KeynoteTable;
+                ExternalResourceType keynoteType = ExternalResourceTypes.BuiltInExternalResourceTypes.KeynoteTable;
                 KeyBasedTreeEntriesLoadResults results = new KeyBasedTreeEntriesLoadResults();
                 // The keynote path is given as relative to the model. Entries are loaded inside
                 // the transaction, and the reported count is the table's full entry count after
                 // loading, not only the new ones.
-                kTable.LoadFrom(ExternalResourceReference.CreateLocalResource(uiDoc.Document, KeynoteType, ModelPathUtils.ConvertUserVisiblePathToModelPath(keynoteFile), PathType.Relative), results);
+                kTable.LoadFrom(ExternalResourceReference.CreateLocalResource(uiDoc.Document, keynoteType, ModelPathUtils.ConvertUserVisiblePathToModelPath(keynoteFile), PathType.Relative), results);
 
 
                 loadTran.Commit();
@@ -705,14 +704,14 @@ namespace ObjectTagger
         }
         public string GetFamilyVersionValue(Document familyDoc)
         {
-            string rStr = string.Empty;
+            string version = string.Empty;
             if (!familyDoc.IsFamilyDocument)
-                return rStr; //not family
+                return version; //not family
 
             // When the version parameter is not defined in this family, there is no version to read.
             FamilyParameter famparameter = familyDoc.FamilyManager.get_Parameter(GHSettings.Instance.CurrentDocSetting.familyVersionParameter);
             if (null == famparameter)
-                return rStr;
+                return version;
 
             foreach (FamilyType ft in familyDoc.FamilyManager.Types)
             {
@@ -720,23 +719,23 @@ namespace ObjectTagger
                 {
                     if (ft.HasValue(famparameter))
                     {
-                        rStr = ft.AsValueString(famparameter);
+                        version = ft.AsValueString(famparameter);
                         // The formatted value string is replaced by the raw stored value, so
                         // comparisons use internal units for doubles and the id number for element
                         // ids.
                         switch (famparameter.StorageType)
                         {
                             case StorageType.Double:
-                                rStr = ft.AsDouble(famparameter).ToString();
+                                version = ft.AsDouble(famparameter).ToString();
                                 break;
                             case StorageType.Integer:
-                                rStr = ft.AsInteger(famparameter).ToString();
+                                version = ft.AsInteger(famparameter).ToString();
                                 break;
                             case StorageType.ElementId:
-                                rStr = ft.AsElementId(famparameter).IntegerValue.ToString();
+                                version = ft.AsElementId(famparameter).IntegerValue.ToString();
                                 break;
                             case StorageType.String:
-                                rStr = ft.AsString(famparameter);
+                                version = ft.AsString(famparameter);
                                 break;
                             default:
                                 break;
@@ -745,7 +744,7 @@ namespace ObjectTagger
                     }
                 }
             }
-            return rStr;
+            return version;
         }
         public int CheckFamilyVersion(UIApplication uiApp, bool checkAll = false)
         {
@@ -785,24 +784,24 @@ namespace ObjectTagger
                         targetElementType = et;
                         // Read the same way as the library copy in GetFamilyVersionValue, so both
                         // sides compare raw values in the same form.
-                        Parameter luP = et.LookupParameter(GHSettings.Instance.CurrentDocSetting.familyVersionParameter);
+                        Parameter parameter = et.LookupParameter(GHSettings.Instance.CurrentDocSetting.familyVersionParameter);
                         hasloaded = true;
-                        if (null != luP)
+                        if (null != parameter)
                         {
-                            inprojectVersion = luP.AsValueString();
-                            switch (luP.StorageType)
+                            inprojectVersion = parameter.AsValueString();
+                            switch (parameter.StorageType)
                             {
                                 case StorageType.Double:
-                                    inprojectVersion = luP.AsDouble().ToString();
+                                    inprojectVersion = parameter.AsDouble().ToString();
                                     break;
                                 case StorageType.Integer:
-                                    inprojectVersion = luP.AsInteger().ToString();
+                                    inprojectVersion = parameter.AsInteger().ToString();
                                     break;
                                 case StorageType.ElementId:
-                                    inprojectVersion = luP.AsElementId().IntegerValue.ToString();
+                                    inprojectVersion = parameter.AsElementId().IntegerValue.ToString();
                                     break;
                                 case StorageType.String:
-                                    inprojectVersion = luP.AsString();
+                                    inprojectVersion = parameter.AsString();
                                     break;
                                 default:
                                     break;
@@ -853,15 +852,15 @@ namespace ObjectTagger
                     }
                     // Each matching file is opened, read and closed unsaved; the first non-empty
                     // version found stops both loops.
-                    Document dccc = uiApp.Application.OpenDocumentFile(filepath);
-                    if (null == dccc)
+                    Document familyDoc = uiApp.Application.OpenDocumentFile(filepath);
+                    if (null == familyDoc)
                     {
-                        Debug.WriteLine(string.Format("Open rfa {0} failed.", dccc));
+                        Debug.WriteLine(string.Format("Open rfa {0} failed.", familyDoc));
                     }
                     else
                     {
-                        inLibraryVersion = GetFamilyVersionValue(dccc);
-                        dccc.Close(false);
+                        inLibraryVersion = GetFamilyVersionValue(familyDoc);
+                        familyDoc.Close(false);
                         if (!string.IsNullOrEmpty(inLibraryVersion))
                         {
                             break;
@@ -893,20 +892,20 @@ namespace ObjectTagger
             double projectNumber, libraryNumber;
             versionFlag = double.TryParse(inprojectVersion, out projectNumber) && double.TryParse(inLibraryVersion, out libraryNumber)
                 ? projectNumber.CompareTo(libraryNumber) : string.Compare(inprojectVersion, inLibraryVersion, true);
-            string versionCmp = string.Format("Versions of family {0}, {1} \n", ApplicationSharedInfo.familyName, ApplicationSharedInfo.familyType);
-            string versionCmp2 = string.Format(versionCmp + "In Project: {0}\nIn Library: {1} \n", inprojectVersion, inLibraryVersion);
-            string VerAf = "\nIt is updated";
+            string versionTitle = string.Format("Versions of family {0}, {1} \n", ApplicationSharedInfo.familyName, ApplicationSharedInfo.familyType);
+            string versionText = string.Format(versionTitle + "In Project: {0}\nIn Library: {1} \n", inprojectVersion, inLibraryVersion);
+            string updateStatus = "\nIt is updated";
             if (versionFlag < 0)
             {
-                VerAf = "It is not updated";
+                updateStatus = "It is not updated";
                 if (null == ApplicationSharedInfo.IndexVersionInfo)
                 {
                     ApplicationSharedInfo.IndexVersionInfo = new Hashtable();
                 }
                 // A row checked again keeps its latest comparison.
-                ApplicationSharedInfo.IndexVersionInfo[ApplicationSharedInfo.rowIndex] = versionCmp2;
+                ApplicationSharedInfo.IndexVersionInfo[ApplicationSharedInfo.rowIndex] = versionText;
             }
-            MessageBox.Show(versionCmp2 + VerAf,
+            MessageBox.Show(versionText + updateStatus,
                     "Plugin", MessageBoxButtons.OK);
             return versionFlag;
         }
@@ -923,7 +922,7 @@ namespace ObjectTagger
     /// <summary>
     ///   Handle family (re)loading and overriding
     /// </summary>
-    public class FamilyOptionalLoader1 : IFamilyLoadOptions
+    public class FamilyOptionalLoader : IFamilyLoadOptions
     {
         /// <summary>
         ///   After a prompt to the user this overrides the 

@@ -25,7 +25,7 @@ namespace ObjectTagger
 
     public class KeynoteImportApp : IExternalApplication
     {
-        UpdaterId m_dimUpdaterId = null;
+        UpdaterId m_updaterId = null;
 
         // Add in only has a delegate for on start up
         // We use this to declare our tab
@@ -42,8 +42,8 @@ namespace ObjectTagger
             // success.
             try
             {
-                if (m_dimUpdaterId != null)
-                    UpdaterRegistry.RemoveAllTriggers(m_dimUpdaterId);
+                if (m_updaterId != null)
+                    UpdaterRegistry.RemoveAllTriggers(m_updaterId);
             }
             catch (Exception)
             {
@@ -59,7 +59,6 @@ namespace ObjectTagger
         {
             // Get the iconName
             string icon_path = GetAssemblyPath + @"\keynote_tag.ico";
-            string icon2_path = GetAssemblyPath + @"\tag_settings.ico";
             string addin_path = GetAssemblyPath + @"\KeynoteImport.dll";
 
             // addin formatting
@@ -73,28 +72,28 @@ namespace ObjectTagger
             { }
 
             // panel
-            List<RibbonPanel> Panels = application.GetRibbonPanels("NORTHWIND");
-            RibbonPanel Ribbon = null;
+            List<RibbonPanel> panels = application.GetRibbonPanels("NORTHWIND");
+            RibbonPanel panel = null;
             // Before we create a panel, lets check to see if another plugin has already created it
-            foreach (RibbonPanel RP in Panels)
+            foreach (RibbonPanel RP in panels)
             {
 
                 // The match ignores case; if several panels match, the last one in the list is
                 // used.
                 if (string.Compare(RP.Name, "Extra Features", true) == 0)
                 {
-                    Ribbon = RP;
+                    panel = RP;
                 }
             }
 
             // if panel doesn't exist, create panel
-            if (Ribbon == null)
+            if (panel == null)
             {
-                Ribbon = application.CreateRibbonPanel("NORTHWIND", "Extra Features");
+                panel = application.CreateRibbonPanel("NORTHWIND", "Extra Features");
             }
             // This is a guard in case creation gave back no panel; startup then reports failure
             // and no button is added.
-            if (Ribbon == null)
+            if (panel == null)
             {
                 System.Windows.Forms.MessageBox.Show("Panel creation failed.");
                 return Result.Failed;
@@ -102,36 +101,35 @@ namespace ObjectTagger
             #region Button 1 setup
 
             // Create button
-            PushButtonData ButtonData = new PushButtonData("KeynoteImport",
+            PushButtonData buttonData = new PushButtonData("KeynoteImport",
                 "  Keynote Importer ", addin_path, typeof(KeynoteImport).FullName);
 
             // AddItem returns a RibbonItem, so it is cast to reach the PushButton image and
             // tooltip properties.
-            PushButton pb1 = Ribbon.AddItem(ButtonData) as PushButton;
+            PushButton button = panel.AddItem(buttonData) as PushButton;
             #endregion
 
             #region Button formatting
             // icon path
             Uri uriImageTag = new Uri(icon_path);
             BitmapImage largeImageTag = new BitmapImage(uriImageTag);
-            BitmapImage smallImageTag = new BitmapImage(uriImageTag);
 
             // The same bitmap serves as both the small and the large button image.
-            pb1.Image = largeImageTag;
-            pb1.LargeImage = largeImageTag;//size of image for ribbon, such as large/small addin button image
+            button.Image = largeImageTag;
+            button.LargeImage = largeImageTag;//size of image for ribbon, such as large/small addin button image
 
             //tag addin description
-            pb1.ToolTip = "Opens dialogue for quickly importing the chosen Northwind" +
+            button.ToolTip = "Opens dialogue for quickly importing the chosen Northwind" +
                     " Journal View as keynotes in your Revit project";
             #endregion
 
             // register the selection changed updater
-            SelectionChangedWatcher dimUpdater =
+            SelectionChangedWatcher watcher =
               new SelectionChangedWatcher(application.ActiveAddInId);
-            m_dimUpdaterId = dimUpdater.GetUpdaterId();
+            m_updaterId = watcher.GetUpdaterId();
             // No triggers are added here, so registering alone does not make Execute run on any
             // model change.
-            UpdaterRegistry.RegisterUpdater(dimUpdater);
+            UpdaterRegistry.RegisterUpdater(watcher);
 
             // The keynote dialog (KeynoteImport.dll) sends its requests to the model through this event.
             TagObjectsDialog.ApplicationSharedInfo.s_exEvent = ExternalEvent.Create(new ExternalEventSharedElement());
@@ -151,20 +149,20 @@ namespace ObjectTagger
             get
             {
                 // fullname of the current assembly
-                string assembly_path = Assembly.GetExecutingAssembly().CodeBase;
+                string codeBase = Assembly.GetExecutingAssembly().CodeBase;
                 // CodeBase is a file URI, so it is parsed to get the path part.
-                UriBuilder u = new UriBuilder(assembly_path);
+                UriBuilder uri = new UriBuilder(codeBase);
                 // The URI path keeps escapes, for example "My%20Addins" becomes "My Addins" here.
-                string assembly_building_unescaped = Uri.UnescapeDataString(u.Path);
+                string path = Uri.UnescapeDataString(uri.Path);
                 // check to see if the directory exists (may not if opening an old version in which ribbon is initialized first). if not, create
-                if (!Directory.Exists(Path.GetDirectoryName(assembly_building_unescaped)))
+                if (!Directory.Exists(Path.GetDirectoryName(path)))
                 {
                     // If the directory is missing it is created, so the caller always gets a path
                     // that exists.
-                    Directory.CreateDirectory(Path.GetDirectoryName(assembly_building_unescaped));
+                    Directory.CreateDirectory(Path.GetDirectoryName(path));
                 }
                 // Directory of the assembly
-                return Path.GetDirectoryName(assembly_building_unescaped);
+                return Path.GetDirectoryName(path);
             }
         }
         #endregion
