@@ -22,7 +22,7 @@ namespace ObjectTagger
     public class ObjectTaggerApp : IExternalApplication
     {
         // Updater
-        private UpdaterId m_dimUpdaterId = null;
+        private UpdaterId m_updaterId = null;
 
         /// <summary>
         /// Called when the external application is shut down.
@@ -33,8 +33,8 @@ namespace ObjectTagger
             try
             {
                 // Exceptions are ignored so that shutdown always reports success.
-                if (null != m_dimUpdaterId)
-                    UpdaterRegistry.RemoveAllTriggers(m_dimUpdaterId);
+                if (null != m_updaterId)
+                    UpdaterRegistry.RemoveAllTriggers(m_updaterId);
             }
             catch (System.Exception)
             {
@@ -66,12 +66,9 @@ namespace ObjectTagger
         {
             // All paths are built by appending a backslash and a file name, so icons and DLLs are
             // expected beside this assembly.
-            string iconPath1 = GetAssemblyPath + @"\gh_journal_icon.ico";
-            string iconPath2 = GetAssemblyPath + @"\gh_journal_icon.ico";
-            string iconPath3 = GetAssemblyPath + @"\glasshouse_web_logo.ico";
-            string iconPath4 = GetAssemblyPath + @"\glasshouse_web_logo.ico";
+            string journalIconPath = GetAssemblyPath + @"\gh_journal_icon.ico";
+            string websiteIconPath = GetAssemblyPath + @"\glasshouse_web_logo.ico";
             string assemblyPath = GetAssemblyPath + @"\ObjectTagger.dll";
-            string assemblyPath2 = GetAssemblyPath + @"\FamilyExporter.dll";
 
             try
             {
@@ -87,110 +84,100 @@ namespace ObjectTagger
 
             // Add Buttons to the ribbon panel
             List<RibbonPanel> ribbonPanels = application.GetRibbonPanels("GLASSHOUSE");
-            RibbonPanel ribbonPanelZero = null;
-            RibbonPanel ribbonPanelOne = null;
-            RibbonPanel ribbonpanelTwo = null;
+            RibbonPanel journalPanel = null;
+            RibbonPanel websitePanel = null;
+            RibbonPanel extraFeaturesPanel = null;
             // Panel names are matched case-insensitively. A panel already on the shared tab is
             // reused, because creating a second panel with the same name on a tab throws.
-            foreach (RibbonPanel tab in ribbonPanels)
+            foreach (RibbonPanel panel in ribbonPanels)
             {
-                if (string.Compare(tab.Name, "Website", true) == 0) { ribbonPanelOne = tab; }
-                if (string.Compare(tab.Name, "Journal", true) == 0) { ribbonPanelZero = tab; }
-                if (string.Compare(tab.Name, "Extra Features", true) == 0) { ribbonpanelTwo = tab; }
+                if (string.Compare(panel.Name, "Website", true) == 0) { websitePanel = panel; }
+                if (string.Compare(panel.Name, "Journal", true) == 0) { journalPanel = panel; }
+                if (string.Compare(panel.Name, "Extra Features", true) == 0) { extraFeaturesPanel = panel; }
             }
 
 
 
-            if (null == ribbonPanelOne) // Could also be if the panel already exsit then we dont need to recreate it
+            if (null == websitePanel) // Could also be if the panel already exsit then we dont need to recreate it
             {
-                ribbonPanelOne = application.CreateRibbonPanel("GLASSHOUSE", "Website");
+                websitePanel = application.CreateRibbonPanel("GLASSHOUSE", "Website");
             }
 
-            if (null == ribbonPanelZero) // Could also be if the panel already exsit then we dont need to recreate it
+            if (null == journalPanel) // Could also be if the panel already exsit then we dont need to recreate it
             {
-                ribbonPanelZero = application.CreateRibbonPanel("GLASSHOUSE", "Journal");
+                journalPanel = application.CreateRibbonPanel("GLASSHOUSE", "Journal");
             }
 
-            if (null == ribbonpanelTwo) // Could also be if the panel already exsit then we dont need to recreate it
+            if (null == extraFeaturesPanel) // Could also be if the panel already exsit then we dont need to recreate it
             {
-                ribbonpanelTwo = application.CreateRibbonPanel("GLASSHOUSE","Extra Features");
+                extraFeaturesPanel = application.CreateRibbonPanel("GLASSHOUSE","Extra Features");
             }
-            if (ribbonPanelZero != null && ribbonPanelOne != null && ribbonpanelTwo != null)
+            if (journalPanel != null && websitePanel != null && extraFeaturesPanel != null)
             {
                 #region Website Buttons
-                ribbonPanelOne.Enabled = true;
-
-                ribbonPanelOne.Enabled = true;
+                websitePanel.Enabled = true;
 
                 // The class name string is resolved against assemblyPath only when the button is
                 // clicked. A typo here still loads the ribbon and fails later.
-                PushButton buttonsOne = ribbonPanelOne.AddItem(new PushButtonData("website", "Open Brightvale", assemblyPath, "ObjectTagger.CommandWebsite")) as PushButton;
+                PushButton websiteButton = websitePanel.AddItem(new PushButtonData("website", "Open Brightvale", assemblyPath, "ObjectTagger.CommandWebsite")) as PushButton;
                 // new Uri needs an absolute path, which GetAssemblyPath supplies. A missing icon
                 // file can throw here and abort startup before Result.Succeeded.
-                Uri uriImagewebA = new Uri(iconPath3);
-                Uri uriImagewebB = new Uri(iconPath4);
-                BitmapImage largeImagewebA = new BitmapImage(uriImagewebA);
-                BitmapImage largeImagewebB = new BitmapImage(uriImagewebB);
-                buttonsOne.Image = largeImagewebA;
-                buttonsOne.LargeImage = largeImagewebA;
-                buttonsOne.ToolTip = "Opens the brightvale.example website in your preferred Browser";
+                Uri websiteIconUri = new Uri(websiteIconPath);
+                BitmapImage websiteImage = new BitmapImage(websiteIconUri);
+                websiteButton.Image = websiteImage;
+                websiteButton.LargeImage = websiteImage;
+                websiteButton.ToolTip = "Opens the brightvale.example website in your preferred Browser";
                 #endregion
 
                 #region  Journal buttons
                 // typeof keeps the command class name in step with renames, unlike the string
                 // names used for the other buttons.
-                PushButton buttonZeroA = ribbonPanelZero.AddItem(new PushButtonData("ObjectTagger", "     Journal     ", assemblyPath, typeof(ObjectTagger).FullName)) as PushButton;
-                Uri uriImageA = new Uri(iconPath1);
-                Uri uriImageB = new Uri(iconPath2);
-                BitmapImage largeImageA = new BitmapImage(uriImageA);
-                BitmapImage largeImageB = new BitmapImage(uriImageB);
-                buttonZeroA.Image = largeImageA;
-                buttonZeroA.LargeImage = largeImageA;
-                buttonZeroA.ToolTip = "Opens the Brightvale Journal in a new window";
+                PushButton journalButton = journalPanel.AddItem(new PushButtonData("ObjectTagger", "     Journal     ", assemblyPath, typeof(ObjectTagger).FullName)) as PushButton;
+                Uri journalIconUri = new Uri(journalIconPath);
+                BitmapImage journalImage = new BitmapImage(journalIconUri);
+                journalButton.Image = journalImage;
+                journalButton.LargeImage = journalImage;
+                journalButton.ToolTip = "Opens the Brightvale Journal in a new window";
                
                 #endregion
 
                 #region Extra Features
-                PushButtonData buttonextraxA = new PushButtonData("webviewer", "Open\nLive Link", assemblyPath, "ObjectTagger.CommandWebView");
-                Uri uriImageexA = new Uri(iconPath1);
-                Uri uriImageexB = new Uri(iconPath2);
-                BitmapImage largeImageExA = new BitmapImage(uriImageexA);
-                BitmapImage largeImageExB = new BitmapImage(uriImageexB);
-                buttonextraxA.Image = largeImageExA;
-                buttonextraxA.LargeImage = largeImageExA;
-                buttonextraxA.ToolTip = "Opens Live Link";
+                PushButtonData openLiveLinkData = new PushButtonData("webviewer", "Open\nLive Link", assemblyPath, "ObjectTagger.CommandWebView");
+                Uri openIconUri = new Uri(journalIconPath);
+                BitmapImage openImage = new BitmapImage(openIconUri);
+                openLiveLinkData.Image = openImage;
+                openLiveLinkData.LargeImage = openImage;
+                openLiveLinkData.ToolTip = "Opens Live Link";
 
 
 
-                PushButtonData buttonextraxB = new PushButtonData("closeconn", "Close\n Live Link", assemblyPath, "ObjectTagger.CommandDisconnect");
-                Uri uriImageb = new Uri(iconPath1);
-                Uri uriImageebb = new Uri(iconPath2);
-                BitmapImage largeImageExb = new BitmapImage(uriImageb);
-                BitmapImage largeImageExbb = new BitmapImage(uriImageebb);
-                buttonextraxB.Image = largeImageExb;
-                buttonextraxB.LargeImage = largeImageExbb;
-                buttonextraxB.ToolTip = "Closes all Pusher connections";
+                PushButtonData closeLiveLinkData = new PushButtonData("closeconn", "Close\n Live Link", assemblyPath, "ObjectTagger.CommandDisconnect");
+                Uri closeIconUri = new Uri(journalIconPath);
+                BitmapImage closeImage = new BitmapImage(closeIconUri);
+                BitmapImage closeLargeImage = new BitmapImage(closeIconUri);
+                closeLiveLinkData.Image = closeImage;
+                closeLiveLinkData.LargeImage = closeLargeImage;
+                closeLiveLinkData.ToolTip = "Closes all Pusher connections";
 
                 // The split button shows the first push button added as its default action, so the
                 // order of the two AddPushButton calls matters.
                 SplitButtonData splitButtonData = new SplitButtonData("splitButton1", "Split");
-                SplitButton splitButton = ribbonpanelTwo.AddItem(splitButtonData) as SplitButton;
-                splitButton.AddPushButton(buttonextraxA);
-                splitButton.AddPushButton(buttonextraxB);
+                SplitButton splitButton = extraFeaturesPanel.AddItem(splitButtonData) as SplitButton;
+                splitButton.AddPushButton(openLiveLinkData);
+                splitButton.AddPushButton(closeLiveLinkData);
                 #endregion
                 // The filter button goes on the same panel as the journal button and is only added
                 // when this mode check returns true.
                 if (CommandUtility.IsFilterAppMode())
                 {
-                    PushButtonData buttonextraxC = new PushButtonData("filterapp", "     Filter App     ", assemblyPath, "ObjectTagger.CommandFilterApp");
-                    PushButton buttonZeroB = ribbonPanelZero.AddItem(buttonextraxC) as PushButton;
-                    Uri uriImageexC = new Uri(iconPath1);
-                    Uri uriImageexD = new Uri(iconPath2);
-                    BitmapImage largeImageC = new BitmapImage(uriImageexC);
-                    BitmapImage largeImageD = new BitmapImage(uriImageexD);
-                    buttonZeroB.Image = largeImageC;
-                    buttonZeroB.LargeImage = largeImageD;
-                    buttonZeroB.ToolTip = "Opens Filter App";
+                    PushButtonData filterAppData = new PushButtonData("filterapp", "     Filter App     ", assemblyPath, "ObjectTagger.CommandFilterApp");
+                    PushButton filterAppButton = journalPanel.AddItem(filterAppData) as PushButton;
+                    Uri filterAppIconUri = new Uri(journalIconPath);
+                    BitmapImage filterAppImage = new BitmapImage(filterAppIconUri);
+                    BitmapImage filterAppLargeImage = new BitmapImage(filterAppIconUri);
+                    filterAppButton.Image = filterAppImage;
+                    filterAppButton.LargeImage = filterAppLargeImage;
+                    filterAppButton.ToolTip = "Opens Filter App";
 
 
                 }
