@@ -62,8 +62,7 @@ namespace GlassHouseClient
             string body = string.Format("email={0}&password={1}", email, password);
 
             var result = GetResponse("/users/sign_in.json", "POST", body: body, contentType: "application/x-www-form-urlencoded");
-            var userProduct = GetObjectFromJSON<LoginUserProfile_Json>(result);
-            return userProduct;
+            return GetObjectFromJSON<LoginUserProfile_Json>(result);
         }
 
         /// <summary> 
@@ -204,7 +203,7 @@ namespace GlassHouseClient
                 foreach (var paraFileItem in parasWithFiles)
                 {
                     var strBody2 = new StringBuilder();
-                    string fileName = Path.GetFileName(paraFileItem.Value as string);
+                    string fileName = Path.GetFileName(paraFileItem.Value);
                     string strFileType = null;
                     // The extension compare is case-sensitive, so "MODEL.XML" matches neither
                     // branch and the file is skipped.
@@ -220,7 +219,7 @@ namespace GlassHouseClient
                                               string.Format("{0}[{1}]", Model_Container, paraFileItem.Type),
                                               fileName);
                         var bodyPart2 = Encoding.UTF8.GetBytes(strBody2.ToString());
-                        var bodyPart3 = File.ReadAllBytes(paraFileItem.Value as string);
+                        var bodyPart3 = File.ReadAllBytes(paraFileItem.Value);
                         bodyStream.Write(bodyPart2, 0, bodyPart2.Length);
                         bodyStream.Write(bodyPart3, 0, bodyPart3.Length);
                     }
@@ -246,7 +245,7 @@ namespace GlassHouseClient
             {
                 foreach (var paraFileItem in parasWithFiles)
                 {
-                    string fileName = Path.GetFileName(paraFileItem.Value as string);
+                    string fileName = Path.GetFileName(paraFileItem.Value);
                     if (fileName.Contains(".ghzip"))
                     {
                         isZipFile = true;
@@ -620,8 +619,8 @@ namespace GlassHouseClient
                 bodyStream.Append(formItemDeliminator);
                 bodyStream.AppendFormat("Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: text/xml\r\n\r\n",
                                         string.Format("{0}[{1}]", Model_Container, paraFileItem.Type),
-                                        Path.GetFileName(paraFileItem.Value as string));
-                bodyStream.Append(File.ReadAllText(paraFileItem.Value as string, Encoding.UTF8));
+                                        Path.GetFileName(paraFileItem.Value));
+                bodyStream.Append(File.ReadAllText(paraFileItem.Value, Encoding.UTF8));
             }
 
             bodyStream.Append(formItemLast);
@@ -800,20 +799,20 @@ namespace GlassHouseClient
         /// </summary>
         public string downloadSharedParametersFile(string path, ProjectToken projToken, string spFileName = null)
         {
-            String _spFileName = "revit_shared_parameters.txt";
+            String defaultSpFileName = "revit_shared_parameters.txt";
             string result = null;
             try
             {
-                string urlString = string.Format("{0}{1}/{2}/{3}", glhUrl, projToken.ProjectId, "metadata", _spFileName);
+                string urlString = string.Format("{0}{1}/{2}/{3}", glhUrl, projToken.ProjectId, "metadata", defaultSpFileName);
                 WebClient webClient = new WebClient();
                 webClient.Headers.Add("access-token", projToken.Token);
                 webClient.Encoding = System.Text.Encoding.UTF8;
                 string spFileContent = webClient.DownloadString(urlString);
-                string spFileName2 = Path.Combine(path,
-                    string.IsNullOrEmpty(spFileName) ? _spFileName : spFileName);
-                File.WriteAllText(spFileName2, spFileContent, Encoding.Unicode);
+                string spFilePath = Path.Combine(path,
+                    string.IsNullOrEmpty(spFileName) ? defaultSpFileName : spFileName);
+                File.WriteAllText(spFilePath, spFileContent, Encoding.Unicode);
 
-                result = spFileName2;
+                result = spFilePath;
             }
             catch (Exception e)
             {
