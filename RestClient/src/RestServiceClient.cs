@@ -472,8 +472,7 @@ namespace RestClient
             DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(T));
             // The direct cast throws InvalidCastException when the JSON value does not deserialize
             // to T.
-            T returnObject = (T)ser.ReadObject(stream);
-            return returnObject;
+            return (T)ser.ReadObject(stream);
         }
 
         /// <summary>
@@ -513,9 +512,7 @@ namespace RestClient
             // Any non-success status arrives as an Exception carrying the server's reply text and
             // status.
             string strResponse = GetResponse(strRelativeUri, "POST", null, GetJSONFromObject(putObj));
-            T retObject = default(T);
-            retObject = GetObjectFromJSON<T>(strResponse);
-            return retObject;
+            return GetObjectFromJSON<T>(strResponse);
         }
 
         /// <summary>
