@@ -24,19 +24,18 @@ namespace Help
     [Journaling(JournalingMode.UsingCommandData)]
     public class ExternalApp : IExternalApplication
     {
-        public static string s_assmeblyDirectory = string.Empty;
-        public static string s_assmeblyDirectory2 = string.Empty;
+        public static string s_assemblyPath = string.Empty;
+        public static string s_exporterAssemblyPath = string.Empty;
         public Result OnStartup(UIControlledApplication application)
         {
             try
             {
-                string s_strAssemblyPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 // Both paths are full assembly file paths, not directories; PushButtonData needs
                 // the file, and icon folders come from Path.GetDirectoryName.
-                s_assmeblyDirectory = typeof(CommandHelp).Assembly.Location;
+                s_assemblyPath = typeof(CommandHelp).Assembly.Location;
                 // Resolving this type loads the exporter assembly, so startup throws and returns
                 // Failed if it is not beside this add-in.
-                s_assmeblyDirectory2 = typeof(CommandExport).Assembly.Location;
+                s_exporterAssemblyPath = typeof(CommandExport).Assembly.Location;
                 if (!AddRibbonButtons(application))
                     return Result.Failed;
 
@@ -97,14 +96,14 @@ namespace Help
                 // settings button
                 PushButton btnSetting = panelSetting.AddItem(new PushButtonData("ParametersSetting",
                     "     Settings    ",
-                    s_assmeblyDirectory2,
+                    s_exporterAssemblyPath,
                     "FamilyExporter.Command.CommandSetting")) as PushButton;
 
                 // Both icons are read from the exporter's folder, so the png must ship beside that
                 // assembly, not this one.
-                Uri uriimagesmall = new Uri(Path.GetDirectoryName(s_assmeblyDirectory2) +
+                Uri uriimagesmall = new Uri(Path.GetDirectoryName(s_exporterAssemblyPath) +
                     Path.DirectorySeparatorChar + "params_setting.png");
-                Uri uriimage = new Uri(Path.GetDirectoryName(s_assmeblyDirectory2) + 
+                Uri uriimage = new Uri(Path.GetDirectoryName(s_exporterAssemblyPath) + 
                     Path.DirectorySeparatorChar + "params_setting.png");
                 btnSetting.Image = new BitmapImage(uriimagesmall);
                 btnSetting.LargeImage = new BitmapImage(uriimagesmall);
@@ -120,18 +119,18 @@ namespace Help
                 PushButtonData pbdHelp = new PushButtonData(
                     "Help",
                     "Help Site",
-                    s_assmeblyDirectory,
+                    s_assemblyPath,
                     "Help.Command.CommandHelp");
                 // The help icon also comes from the exporter's folder, even though the command
                 // lives in this assembly.
                 pbdHelp.Image = new BitmapImage(
-                    new Uri(Path.GetDirectoryName(s_assmeblyDirectory2) +
+                    new Uri(Path.GetDirectoryName(s_exporterAssemblyPath) +
                     Path.DirectorySeparatorChar + "help_bulp.ico"));
                 pbdHelp.LargeImage = new BitmapImage(
-                    new Uri(Path.GetDirectoryName(s_assmeblyDirectory2) +
+                    new Uri(Path.GetDirectoryName(s_exporterAssemblyPath) +
                     Path.DirectorySeparatorChar + "help_bulp.ico"));
                 pbdHelp.ToolTip = "Opens the Glasshouse help page for Revit users in your preferred Browser";
-                PushButton btnCheckAndUpdate = panelHelp.AddItem(pbdHelp) as PushButton;
+                panelHelp.AddItem(pbdHelp);
             }
             catch (Exception exc)
             {
