@@ -184,9 +184,3 @@ namespace UploadProcess.Properties
         }
     }
 }
-namespace WpfApp1
-{
-    public partial class App : System.Windows.Application
-    {
-    }
-}

@@ -1,0 +1,6 @@
+namespace UploadProcess
+{
+    public partial class App : System.Windows.Application
+    {
+    }
+}
