@@ -24,8 +24,7 @@ namespace ProgressIndicator
 
         public static void RegisterProgressIndicator()
         {
-            ICacheStorage cacheStorage = new MSSqlCacheStorage(CONNECTSTRING); ;
-            Register(cacheStorage);
+            Register(new MSSqlCacheStorage(CONNECTSTRING));
         }
 
         #endregion
@@ -48,7 +47,7 @@ namespace ProgressIndicator
         /// </summary>
         private static Task m_lastTask = Task.CompletedTask;
         private static readonly object m_taskLockobj = new object();
-        private readonly string m_routKey;
+        private readonly string m_routeKey;
         private readonly int m_durationMinute;
         private string m_stageName;
 
@@ -110,7 +109,7 @@ namespace ProgressIndicator
         #region Ctr
         public ProgressIndicator(string routeKey, int durationMinute, string stageName = null)
         {            
-            m_routKey = routeKey;
+            m_routeKey = routeKey;
 
             m_durationMinute = durationMinute;
             if (!string.IsNullOrEmpty(stageName))
@@ -122,12 +121,12 @@ namespace ProgressIndicator
 
 
         //初始化的进度
-        private List<StagProgress> m_stages = null;
+        private List<StageProgress> m_stages = null;
 
-        public List<StagProgress> Get()
+        public List<StageProgress> Get()
         {
             CheckCacheStorage();
-            m_stages = m_cacheStorage.Get<List<StagProgress>>(m_routKey);
+            m_stages = m_cacheStorage.Get<List<StageProgress>>(m_routeKey);
             return m_stages;
         }
 
@@ -146,17 +145,17 @@ namespace ProgressIndicator
                     {
                         // Removes any earlier run under the same key so the list starts again with
                         // the first stage.
-                        if (m_cacheStorage.HasKey(m_routKey))
-                            m_cacheStorage.Delete(m_routKey);
+                        if (m_cacheStorage.HasKey(m_routeKey))
+                            m_cacheStorage.Delete(m_routeKey);
 
                         if (m_stages == null)
-                            m_stages = new List<StagProgress>();
+                            m_stages = new List<StageProgress>();
                         else
                             m_stages.Clear();                            
 
-                        m_stages.Add(new StagProgress(firstStageName));
+                        m_stages.Add(new StageProgress(firstStageName));
                         //3. 保存
-                        m_cacheStorage.Add<List<StagProgress>>(m_routKey, m_stages, m_durationMinute);
+                        m_cacheStorage.Add<List<StageProgress>>(m_routeKey, m_stages, m_durationMinute);
                     }
                 }
                 catch (Exception ex)
@@ -231,7 +230,7 @@ namespace ProgressIndicator
                         // not lost; with no stored row Get<T> yields an empty list.
                         m_stages = Get();
                         //1. 获取当前节点
-                        StagProgress CurrentStageData = null;
+                        StageProgress CurrentStageData = null;
                         if (string.IsNullOrEmpty(stageName))
                         {
                             // Last() throws on an empty list; the catch below prints the error and
@@ -247,7 +246,7 @@ namespace ProgressIndicator
                         if (CurrentStageData == null)
                         {
                             // An unknown stage name is appended as a new stage.
-                            CurrentStageData = new StagProgress(stageName);
+                            CurrentStageData = new StageProgress(stageName);
                             CurrentStageData.CurrentCountStr = currentCountStr;
                             CurrentStageData.CurrentCount = currentCount;
                             m_stages.Add(CurrentStageData);
@@ -259,10 +258,10 @@ namespace ProgressIndicator
                         }
 
                         //3. 保存
-                        if (m_cacheStorage.HasKey(m_routKey))
-                            m_cacheStorage.Update<List<StagProgress>>(m_routKey, m_stages);
+                        if (m_cacheStorage.HasKey(m_routeKey))
+                            m_cacheStorage.Update<List<StageProgress>>(m_routeKey, m_stages);
                         else
-                            m_cacheStorage.Add<List<StagProgress>>(m_routKey, m_stages, m_durationMinute);
+                            m_cacheStorage.Add<List<StageProgress>>(m_routeKey, m_stages, m_durationMinute);
                     }
                 }
                 catch (Exception ex)
@@ -284,15 +283,15 @@ namespace ProgressIndicator
                         // Appends to the list held in memory, not a reloaded one; if this instance
                         // never loaded or started, the stored stages are replaced by just the end
                         // mark.
-                        m_stages = m_stages ?? new List<StagProgress>();
+                        m_stages = m_stages ?? new List<StageProgress>();
                         // The end mark is created with total 0 and count 0, so its state stays
                         // Not_Start.
-                        m_stages.Add(new StagProgress("#END#" + (string.IsNullOrEmpty(errorMsg) ? "SUCCESS" : "ERROR:" + errorMsg), 0));
+                        m_stages.Add(new StageProgress("#END#" + (string.IsNullOrEmpty(errorMsg) ? "SUCCESS" : "ERROR:" + errorMsg), 0));
                         //3. 保存
-                        if (m_cacheStorage.HasKey(m_routKey))
-                            m_cacheStorage.Update<List<StagProgress>>(m_routKey, m_stages);
+                        if (m_cacheStorage.HasKey(m_routeKey))
+                            m_cacheStorage.Update<List<StageProgress>>(m_routeKey, m_stages);
                         else
-                            m_cacheStorage.Add<List<StagProgress>>(m_routKey, m_stages, m_durationMinute);
+                            m_cacheStorage.Add<List<StageProgress>>(m_routeKey, m_stages, m_durationMinute);
                     }
                 }
                 catch (Exception ex)

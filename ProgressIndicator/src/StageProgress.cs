@@ -4,7 +4,7 @@ namespace ProgressIndicator
     /// One stage of a job: its name, a numeric percentage with a display string, and a state worked
     /// out from the percentage.
     /// </summary>
-    public class StagProgress
+    public class StageProgress
     {
         #region Fields and Properties
         private int m_currentCount = 0;
@@ -74,7 +74,7 @@ namespace ProgressIndicator
         #endregion
 
         #region Init Instance
-        public StagProgress(string stageName, int total = 100)
+        public StageProgress(string stageName, int total = 100)
         {
             m_currentCount = 0;
             m_currentCountStr = string.Empty;
