@@ -185,13 +185,13 @@ namespace System
         /// <summary>
         /// 将时间的整数格式化为时间
         /// </summary>
-        /// <param name="ii"></param>
+        /// <param name="date"></param>
         /// <returns></returns>
-        public static DateTime ToDate(this Int32 ii)
+        public static DateTime ToDate(this Int32 date)
         {
-            Int32 year = ii / 10000;
-            Int32 month = (ii % 10000) / 100;
-            Int32 day = (ii % 100);
+            Int32 year = date / 10000;
+            Int32 month = (date % 10000) / 100;
+            Int32 day = (date % 100);
             return new DateTime(year, month, day);
         }
 
@@ -382,7 +382,7 @@ namespace System
         /// <returns></returns>
         public static Double HalfAdjust(this Double target, Int32 multiple = 1)
         {
-            Double result = target / multiple; ;
+            Double result = target / multiple;
             // Truncates toward zero so the fraction is measured the same way for both signs.
             Double value = result < 0.0 ? Math.Ceiling(result) : Math.Floor(result);
             Double split = Math.Abs(result - value);

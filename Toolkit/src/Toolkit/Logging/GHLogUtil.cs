@@ -14,11 +14,11 @@ namespace Toolkit.Logging
       {
          DateTime mydate = DateTime.Now;
          mydate = mydate.ToUniversalTime();
-         var format = mydate.ToString("yyyy_MM_dd HHmmss");
-         var logs = new string[] { format + " : " + msg };
+         var timestamp = mydate.ToString("yyyy_MM_dd HHmmss");
+         var logs = new string[] { timestamp + " : " + msg };
          if (LogPath == null)
          {
-            LogPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Brightfield", "BrightfieldRevitPlugin_log_" + format + ".txt");
+            LogPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Brightfield", "BrightfieldRevitPlugin_log_" + timestamp + ".txt");
          }
          Directory.CreateDirectory(Path.GetDirectoryName(LogPath));
          File.AppendAllLines(LogPath, logs);

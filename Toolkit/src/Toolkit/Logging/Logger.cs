@@ -141,14 +141,14 @@ namespace Toolkit.Logging
 
         private static ILog GetLogger(string loggerName, string loggerConfigFilePath)
         {
-            string _configFilePath = loggerConfigFilePath;
+            string configFilePath = loggerConfigFilePath;
             if (string.IsNullOrWhiteSpace(loggerConfigFilePath))
             {
-                var logFilePath = new Uri(Assembly.GetCallingAssembly().CodeBase).LocalPath;
-                var directory = Path.GetDirectoryName(logFilePath);
-                _configFilePath = Path.Combine(directory, "Logger.config");
+                var assemblyPath = new Uri(Assembly.GetCallingAssembly().CodeBase).LocalPath;
+                var directory = Path.GetDirectoryName(assemblyPath);
+                configFilePath = Path.Combine(directory, "Logger.config");
             }
-            FileInfo configFile = new FileInfo(_configFilePath);
+            FileInfo configFile = new FileInfo(configFilePath);
             if (!configFile.Exists)
             {
                 throw new Exception(string.Format(
@@ -601,7 +601,7 @@ namespace Toolkit.Logging
         /// <summary>
         /// Writes at Debug level only, and any failure, including a missing config, is swallowed.
         /// </summary>
-        public static void LogBockTimer(string strBlockTimer, bool bStart)
+        public static void LogBlockTimer(string strBlockTimer, bool bStart)
         {
             try
             {

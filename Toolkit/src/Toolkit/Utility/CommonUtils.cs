@@ -53,8 +53,8 @@ namespace Toolkit.Utility
 
         private static bool HasProperty(Type type, PropertyInfo inputPropertyInfo)
         {
-            var propeties = type.GetProperties();
-            foreach (var p in propeties)
+            var properties = type.GetProperties();
+            foreach (var p in properties)
             {
                 if (p.Name == inputPropertyInfo.Name &&
                     p.PropertyType == inputPropertyInfo.PropertyType

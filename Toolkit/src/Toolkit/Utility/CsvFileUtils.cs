@@ -209,18 +209,18 @@ namespace Toolkit.Utility
         /// </summary>
         public IEnumerable<T> Read<T>() where T : class, new()
         {
-            var dtResut = CsvFileToDataTable(_CsvFilePath);
-            if (dtResut == null)
+            var dtResult = CsvFileToDataTable(_CsvFilePath);
+            if (dtResult == null)
                 return null;
             var properties = TypeDescriptor.GetProperties(typeof(T));
 
             var records = new List<T>();
-            for (int i = 0; i < dtResut.Rows.Count; i++)
+            for (int i = 0; i < dtResult.Rows.Count; i++)
             {
                 records.Add(new T());
             }
 
-            foreach (DataColumn column in dtResut.Columns)
+            foreach (DataColumn column in dtResult.Columns)
             {
                 PropertyDescriptor currentProperty = null;
                 foreach (PropertyDescriptor property in properties)
@@ -243,11 +243,11 @@ namespace Toolkit.Utility
                     continue;
                 }
 
-                for (int i = 0; i < dtResut.Rows.Count; i++)
+                for (int i = 0; i < dtResult.Rows.Count; i++)
                 {
                     // A quoted field loses its outer pair of quotes, and doubled quotes inside it
                     // become single ones.
-                    var field = (string)dtResut.Rows[i][column];
+                    var field = (string)dtResult.Rows[i][column];
                     if (field.Length > 1 && field.StartsWith("\"") && field.EndsWith("\""))
                         field = field.Substring(1, field.Length - 2);
                     var newValue = Parse(currentProperty.PropertyType, field.Replace("\"\"", "\""));
@@ -393,22 +393,22 @@ namespace Toolkit.Utility
         public static string ConvertExcelFile(string csvFilePath, string excelFilePath = null)
         {
             ExcelApp.Application excel = null;
-            ExcelApp.Workbook worKbooK = null;
+            ExcelApp.Workbook workbook = null;
             var excelFileNameToSave = string.IsNullOrWhiteSpace(excelFilePath) ? Path.ChangeExtension(csvFilePath, "xlsx") : excelFilePath;
             try
             {
                 FileUtils.PrepareFileForWrite(excelFileNameToSave, true);
 
                 excel = (ExcelApp.Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
-                worKbooK = excel.Workbooks.Open(csvFilePath, Type.Missing, true, Type.Missing, Type.Missing, Type.Missing,
+                workbook = excel.Workbooks.Open(csvFilePath, Type.Missing, true, Type.Missing, Type.Missing, Type.Missing,
                                                 Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                                                 Type.Missing, Type.Missing, Type.Missing);
-                worKbooK.SaveAs(excelFileNameToSave, ExcelApp.XlFileFormat.xlOpenXMLWorkbook, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
+                workbook.SaveAs(excelFileNameToSave, ExcelApp.XlFileFormat.xlOpenXMLWorkbook, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                                 ExcelApp.XlSaveAsAccessMode.xlNoChange, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
 
                 // Closing without saving avoids a prompt, because the xlsx has already been
                 // written by SaveAs.
-                worKbooK.Close(false, Type.Missing, Type.Missing);
+                workbook.Close(false, Type.Missing, Type.Missing);
                 return excelFileNameToSave;
             }
             catch (Exception ex)
@@ -418,9 +418,9 @@ namespace Toolkit.Utility
             }
             finally
             {
-                if (worKbooK != null)
+                if (workbook != null)
                 {
-                    ExcelUtils.ReleaseObject(worKbooK);
+                    ExcelUtils.ReleaseObject(workbook);
                 }
                 if (excel != null)
                 {

@@ -160,7 +160,7 @@ namespace Toolkit.Utility
                     // Each source file gets its own column of charts, one chart width apart and
                     // shifted 50 points right. With a chart width of 400, the third file starts at
                     // 2 * 400 + 50 = 850.
-                    double[] Point = new double[2] { (i - 2) * _GraphWidth + 50, 0 };
+                    double[] point = new double[2] { (i - 2) * _GraphWidth + 50, 0 };
                     int j = 1;
                     foreach (var column in newColumns)
                     {
@@ -170,13 +170,13 @@ namespace Toolkit.Utility
                         // A sheet with only a header row has no data to plot, so its blocks are
                         // skipped.
                         if (sheetActiveRowCount < 2) continue;
-                        int GetToRowIndex = column + Parameter.GraphData_EndOffset;
-                        Point[1] = GetDrawingPoint(j);
+                        int endCol = column + Parameter.GraphData_EndOffset;
+                        point[1] = GetDrawingPoint(j);
                         // Read from the label row of the block. A blank label cell makes Value
                         // null, and ToString then throws.
                         string value = desSheet.Cells[Parameter.RowIndexOfLabel, column + Parameter.ColumnIndexOfLabel - 1].Value.ToString();
                         Console.WriteLine("{0}-{1}-{2}", copiedSheetStorage[desSheetName], j, value);
-                        GenerateGraph(desSheet, graphSheet, startRowIndex, startCol, sheetActiveRowCount, GetToRowIndex, value, Point);
+                        GenerateGraph(desSheet, graphSheet, startRowIndex, startCol, sheetActiveRowCount, endCol, value, point);
                         j++;
                     }
                 }
@@ -261,9 +261,9 @@ namespace Toolkit.Utility
             return value;
         }
 
-        private void GenerateGraph(Worksheet workSheet, Worksheet graphSheet, int startRow, int starColumn, int endRow, int endColumn, string title, double[] point)
+        private void GenerateGraph(Worksheet workSheet, Worksheet graphSheet, int startRow, int startColumn, int endRow, int endColumn, string title, double[] point)
         {
-            Range startRange = workSheet.Cells[startRow, starColumn];
+            Range startRange = workSheet.Cells[startRow, startColumn];
             Range endRange = workSheet.Cells[endRow, endColumn];
             Range range = workSheet.Range[startRange, endRange];
 

@@ -128,7 +128,7 @@ namespace Toolkit.Utility
                 excelApp = new Excel.Application();
                 int rowIndex = 1;
                 int colIndex = 0;
-                Excel.Workbook xBk = excelApp.Workbooks.Add(Excel.XlWBATemplate.xlWBATWorksheet);
+                excelApp.Workbooks.Add(Excel.XlWBATemplate.xlWBATWorksheet);
                 //循环输出列名
                 foreach (DataColumn dc in table.Columns)
                 {
@@ -228,7 +228,7 @@ namespace Toolkit.Utility
         /// Produces a tab-separated Unicode text file with a .csv extension and returns its path.
         /// The file is not deleted here; the caller owns it.
         /// </summary>
-        public string ConvetToCsvFile()
+        public string ConvertToCsvFile()
         {
             Excel.Application excelApp = null;
             Excel.Workbook workbook = null;
@@ -269,7 +269,7 @@ namespace Toolkit.Utility
         public static string ConvertCsvFile(string excelFilePath, string sheetName = "")
         {
             var util = new ExcelUtils(excelFilePath, sheetName);
-            return util.ConvetToCsvFile();
+            return util.ConvertToCsvFile();
         }
 
         public static IEnumerable<T> Read<T>(string excelFilePath, string sheetName = "") where T : class, new()
@@ -669,7 +669,7 @@ namespace Toolkit.Utility
         /// Creates a pivot table named "TableName_SheetName", so each name must be unique within
         /// the workbook. Returns the table's total row count plus 4, e.g. 10 rows gives 14.
         /// </summary>
-        public static int InsertPivotTable(Excel.Workbook book, PivotTableParam param, string sheetName, Excel.Range leftTopCell, Excel.Range rightBottonCell, Excel.Range locationRange)
+        public static int InsertPivotTable(Excel.Workbook book, PivotTableParam param, string sheetName, Excel.Range leftTopCell, Excel.Range rightBottomCell, Excel.Range locationRange)
         {
             try
             {
@@ -677,7 +677,7 @@ namespace Toolkit.Utility
                 // Relative A1 addresses are taken so the ranges can be rebuilt on the target
                 // sheet.
                 string topLeft = leftTopCell.get_Address(false, false, Excel.XlReferenceStyle.xlA1);
-                string bottomRight = rightBottonCell.get_Address(false, false, Excel.XlReferenceStyle.xlA1);
+                string bottomRight = rightBottomCell.get_Address(false, false, Excel.XlReferenceStyle.xlA1);
                 string locationAddress = locationRange.get_Address(false, false, Excel.XlReferenceStyle.xlA1);
                 Excel.Range sourceRange = dataSheet.Range[topLeft, bottomRight];
                 Excel.Range destinationRange = dataSheet.Range[locationAddress];

@@ -54,8 +54,7 @@ namespace Toolkit.Utility
             // A missing section or key yields the empty default; a value longer than size minus
             // one characters comes back truncated.
             GetPrivateProfileString(section, key, "", temp, size, _IniFile);
-            string result = temp.ToString();
-            return result;
+            return temp.ToString();
         }
     }
 }

@@ -25,10 +25,9 @@ namespace Toolkit.Utility {
                     Logger.Error(string.Format("Not found the xml file = {0}", xmlFilePath));
                     return default(T);
                 }
-                XmlSerializer syDeserialize = new XmlSerializer(typeof(T));
+                XmlSerializer serializer = new XmlSerializer(typeof(T));
                 using (FileStream fs = new FileStream(xmlFilePath, FileMode.Open, FileAccess.Read, FileShare.Read)) {
-                    T inst = new T();
-                    return syDeserialize.Deserialize(fs) as T;
+                    return serializer.Deserialize(fs) as T;
                 }
             } catch (System.Exception ex) {
                 Logger.Info(ex.GetBaseException().ToString());
@@ -48,14 +47,14 @@ namespace Toolkit.Utility {
             // Called outside the try, so a bad path throws here instead of returning false.
             FileUtils.PrepareFileForWrite(xmlFilePath);
             try {
-                XmlSerializer syDeserialize = new XmlSerializer(typeof(T));
+                XmlSerializer serializer = new XmlSerializer(typeof(T));
 
                 using (FileStream writer = new FileStream(xmlFilePath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read)) {
                     // Truncates again because OpenOrCreate keeps the old length, and a shorter XML
                     // would otherwise leave trailing bytes.
                     writer.SetLength(0);
                     // append content                    
-                    syDeserialize.Serialize(writer, t);
+                    serializer.Serialize(writer, t);
                 }
             } catch (System.Exception ex) {
                 Logger.ErrorFormat(ex, "Failed to write {0} to {1}", t, xmlFilePath);
@@ -74,12 +73,12 @@ namespace Toolkit.Utility {
             try {
                 // Uses the runtime type, so a derived instance is serialized with all its own
                 // members; a null t lands in the catch and yields an empty string.
-                XmlSerializer syDeserialize = new XmlSerializer(t.GetType());
+                XmlSerializer serializer = new XmlSerializer(t.GetType());
 
                 using (var ms = new MemoryStream()) {
                     ms.SetLength(0);
                     // append content                    
-                    syDeserialize.Serialize(ms, t);
+                    serializer.Serialize(ms, t);
 
                     // The serializer leaves the position at the end, so the stream is rewound
                     // before reading.
@@ -99,13 +98,12 @@ namespace Toolkit.Utility {
 
         public static T ReadFromContent<T>(string xml) where T : class, new() {
             try {
-                XmlSerializer syDeserialize = new XmlSerializer(typeof(T));
+                XmlSerializer serializer = new XmlSerializer(typeof(T));
                 XmlTextReader reader = new XmlTextReader(new StringReader(xml));
                 // With no resolver, external entities and DTD references in the input are not
                 // fetched.
                 reader.XmlResolver = null;
-                T t = syDeserialize.Deserialize(reader) as T;
-                return t;
+                return serializer.Deserialize(reader) as T;
             } catch (System.Exception ex) {
                 Logger.Info(ex.GetBaseException().ToString());
                 Logger.Error(ex, string.Format("Failed to read {0}", xml));
@@ -122,9 +120,9 @@ namespace Toolkit.Utility {
 
             try {
                 StringBuilder sb = new StringBuilder();
-                XmlSerializer syDeserialize = new XmlSerializer(typeof(T));
+                XmlSerializer serializer = new XmlSerializer(typeof(T));
                 XmlTextWriter writer = new XmlTextWriter(new StringWriter(sb));
-                syDeserialize.Serialize(writer, t);
+                serializer.Serialize(writer, t);
 
                 content = sb.ToString();
             } catch (System.Exception ex) {
