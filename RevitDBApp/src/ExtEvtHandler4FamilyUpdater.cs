@@ -12,7 +12,7 @@ namespace RevitDBApp
         {
             if (RevitApplicationDBLoader.requestQueue.Count() > 0)
             {
-                bool b = RevitApplicationDBLoader.requestQueue.TryDequeue(out string folder);
+                RevitApplicationDBLoader.requestQueue.TryDequeue(out string folder);
                 string exportInfo = "No .rvt file exists in folder.\n";
                 // The outcomes of the models that failed; they make the reply when there are any.
                 string failures = string.Empty;

@@ -59,8 +59,7 @@ namespace RevitDBApp
             _app = sender as Autodesk.Revit.ApplicationServices.Application;
 
             //for updating family only
-            ExtEvtHandler4FamilyUpdater FamilyUpdater = new ExtEvtHandler4FamilyUpdater();
-            s_extEvt4FamilyUpdater = ExternalEvent.Create(FamilyUpdater);
+            s_extEvt4FamilyUpdater = ExternalEvent.Create(new ExtEvtHandler4FamilyUpdater());
 
             StartProcessing();
         }
@@ -105,7 +104,6 @@ namespace RevitDBApp
             TcpListener tcpServerSocket = new TcpListener(localhostIP, port);
             tcpServerSocket.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 
-            int i = 0;
             TcpClient client = null;
 
             tcpServerSocket.Start();
@@ -121,8 +119,6 @@ namespace RevitDBApp
                     client = tcpServerSocket.AcceptTcpClient();
                     System.Console.WriteLine(" >> Accept connection from client");
 
-                    i = 0;
-                    i++;
                     networkStream = client.GetStream();
                     byte[] buffer = new byte[client.ReceiveBufferSize];
                     networkStream.Read(buffer, 0, client.ReceiveBufferSize);
@@ -140,7 +136,7 @@ namespace RevitDBApp
                         //blocking
                         while (responseQueue.Count() == 0)
                             System.Threading.Thread.Sleep(1000);
-                        bool b = responseQueue.TryDequeue(out string response);
+                        responseQueue.TryDequeue(out string response);
                         Reply2Client(dataReceived, response);
                     }
                     else
@@ -178,20 +174,20 @@ namespace RevitDBApp
         /// <summary>
         /// Start to export selected revit model.      
         /// </summary>
-        public static string RunFamilyExporter(string rvtPath, string ghPrjoect = "")
+        public static string RunFamilyExporter(string rvtPath, string ghProject = "")
         {
             string exportInfo = "FamilyExporter ran successful.";
 
             try
             {
-                string sInfor = string.Empty;
+                string message = string.Empty;
                 ElementSet set = new ElementSet();
 
-                Result result = FamilyExporter.Command.CommandSynchronize_QuickSync.Execute_App(_app, ref sInfor, set, rvtPath, ghPrjoect);
+                Result result = FamilyExporter.Command.CommandSynchronize_QuickSync.Execute_App(_app, ref message, set, rvtPath, ghProject);
                 if (result != Result.Succeeded)
                 {
                     exportInfo = "FamilyExporter did not run successful.";
-                    exportInfo += Environment.NewLine + sInfor;
+                    exportInfo += Environment.NewLine + message;
                 }
 
 
