@@ -99,12 +99,11 @@ namespace UILessExporter
         public int ReadRouteKey ()
         {
             int routeKey = -1;
-            var inputFilePath = configPath;
 
             try
             {
                 // Read the value encoded in the last line of the config file
-                var lastLine = File.ReadLines(inputFilePath).Last();
+                var lastLine = File.ReadLines(configPath).Last();
                 
                 // Any non-numeric last line leaves routeKey at -1, which Execute treats as "no
                 // progress reporting" rather than as an error.
@@ -176,7 +175,7 @@ namespace UILessExporter
             }
 
             // activate the placeholder document
-            UIDocument placeholderDoc = commandData.Application.OpenAndActivateDocument(placeholder);
+            commandData.Application.OpenAndActivateDocument(placeholder);
             if (commandData.Application.ActiveUIDocument == null)
             {
                 expResult.resultStr = "Canceled";
@@ -300,8 +299,7 @@ namespace UILessExporter
             modelFormParams.Add(new ModelFormParam { Type = ModelFormType.file, Value = filePath });
 
             var discipline = new DisciplineInfo { created_at = "", id = "test", name = "test", is_all = true };
-            var disciplineId = discipline.id;
-            modelFormParams.Add(new ModelFormParam { Type = ModelFormType.discipline_ids, Value = disciplineId });
+            modelFormParams.Add(new ModelFormParam { Type = ModelFormType.discipline_ids, Value = discipline.id });
 
             // Create a new model
             CreateModelResponse response = client.CreateModel_S3(GetProjectToken(project), modelFormParams);
@@ -400,8 +398,7 @@ namespace UILessExporter
             filePath = baseDir + Path.DirectorySeparatorChar + filePath;
             using (System.IO.StreamWriter file = System.IO.File.CreateText(filePath))
             {
-                string json_res = RestServiceClient.GetJSONFromObject(res);
-                file.Write(json_res);
+                file.Write(RestServiceClient.GetJSONFromObject(res));
             }
         }
 

@@ -45,16 +45,16 @@ namespace UILessExporter
                 return;
             }
 
-            PushButtonData button1 = new PushButtonData(
+            PushButtonData exportButton = new PushButtonData(
                 "ExportXML_Command",
                 "Export\n XML",
                 thisAssemblyPath,
                 "UILessExporter.UILessExport");
             // The command class also serves as its availability class, so its IsCommandAvailable
             // decides whether the button is enabled.
-            button1.AvailabilityClassName = typeof(UILessExport).FullName;
-            button1.ToolTip = "Export and Upload XML";
-            ribbonPanel.AddItem(button1);
+            exportButton.AvailabilityClassName = typeof(UILessExport).FullName;
+            exportButton.ToolTip = "Export and Upload XML";
+            ribbonPanel.AddItem(exportButton);
         }
 
         public Result OnStartup(UIControlledApplication a)
