@@ -30,7 +30,7 @@ namespace SystemFamilyGeneratorArranger
         private ElementType starttype = null;
         private Autodesk.Revit.DB.Element startobject = null;
         // Save all the modified system family types
-        private List<ElementType> ceilingtypes = new List<ElementType>();
+        private List<ElementType> createdTypes = new List<ElementType>();
 
         private Dictionary<string, List<string>> arrangedtypes1 = new Dictionary<string, List<string>>();
         private Dictionary<string, List<string>> arrangedtypes2 = new Dictionary<string, List<string>>();
@@ -120,7 +120,6 @@ namespace SystemFamilyGeneratorArranger
 
                     foreach (ElementId id in copiedIds)
                     {
-                        Element elem = m_commandData.Application.ActiveUIDocument.Document.GetElement(id);
                         return id;
                     }
                 }
@@ -240,8 +239,7 @@ namespace SystemFamilyGeneratorArranger
 
                 cs.EndCap = Autodesk.Revit.DB.EndCapCondition.Adjust_From_Both;
                 Debug.WriteLine("IsVerticallyCompound: " + cs.IsVerticallyCompound.ToString());
-                string sz = "IsVerticallyCompound: " + cs.IsVerticallyCompound.ToString();
-                MessageManager.appendLogMessage(DataManagementUtils.S_currentVersion, "NA", "NA", "NA", sz);
+                MessageManager.appendLogMessage(DataManagementUtils.S_currentVersion, "NA", "NA", "NA", "IsVerticallyCompound: " + cs.IsVerticallyCompound.ToString());
 
                 // With no usable layers the type keeps its existing structure.
                 if (layers.Count > 0)
@@ -376,8 +374,7 @@ namespace SystemFamilyGeneratorArranger
         {
             // Shared parameters are bound only to the ceiling and wall categories.
             List<BuiltInCategory> catSet = new List<BuiltInCategory>() { BuiltInCategory.OST_Ceilings, BuiltInCategory.OST_Walls };
-            bool bres = DataManagement.Utils.CreateRebindingSharedParameter(m_commandData.Application.ActiveUIDocument.Document, catSet, sharedParaData.GroupName, sharedParaData, tran_AddSharedParameter);
-            return bres;
+            return DataManagement.Utils.CreateRebindingSharedParameter(m_commandData.Application.ActiveUIDocument.Document, catSet, sharedParaData.GroupName, sharedParaData, tran_AddSharedParameter);
         }
 
         private string[] noteParas = new[]
@@ -426,7 +423,6 @@ namespace SystemFamilyGeneratorArranger
         /// </summary>
         public Result Run(ExternalCommandData commandData, string rvtPath, ref string message, string OutputPath, IEnumerable<DataRow> allRecordsForOutName, string materialFilePath, List<DataColumn> columns)
         {
-            string fullPath = rvtPath;
             m_materialFilePath = materialFilePath;
             MessageManager.appendLogMessage("NA", "NA", "NA", "NA", string.Format("Open {0} ", OutputPath));
 
@@ -518,9 +514,9 @@ namespace SystemFamilyGeneratorArranger
             // Later categories are not checked once a sample is found.
             Transaction txGetStartInstances = new Transaction(commandData.Application.ActiveUIDocument.Document, "SelectStartObject");
             txGetStartInstances.Start();
-            FilteredElementCollector collectorwall = new FilteredElementCollector(commandData.Application.ActiveUIDocument.Document);
-            collectorwall.OfCategory(BuiltInCategory.OST_Ceilings);
-            foreach (Element inst in collectorwall)
+            FilteredElementCollector ceilingCollector = new FilteredElementCollector(commandData.Application.ActiveUIDocument.Document);
+            ceilingCollector.OfCategory(BuiltInCategory.OST_Ceilings);
+            foreach (Element inst in ceilingCollector)
             {
                 // Collectors include type elements, so only placed instances count as the sample.
                 if (!(inst is ElementType))
@@ -633,25 +629,25 @@ namespace SystemFamilyGeneratorArranger
                 return Autodesk.Revit.UI.Result.Failed;
             }
 
-            int icount = 0;
+            int instanceParamCount = 0;
             foreach (Parameter p in startobject.Parameters)
             {
                 para_ins.Add(p);
-                icount = icount + 1;
+                instanceParamCount = instanceParamCount + 1;
             }
-            res = string.Format("{0} instance parameters added", icount);
+            res = string.Format("{0} instance parameters added", instanceParamCount);
             MessageManager.appendLogMessage(DataManagementUtils.S_currentVersion, "NA", MessageManager.s_succeededStr, "NA", res);
 
             // Every new type is duplicated from this type. The layered build-up and parameters
             // therefore start from the sample's type for every row.
             starttype = commandData.Application.ActiveUIDocument.Document.GetElement(startobject.GetTypeId()) as ElementType;
-            int icount2 = 0;
+            int typeParamCount = 0;
             foreach (Parameter p in starttype.Parameters)
             {
                 para_typ.Add(p);
-                icount2 = icount2 + 1;
+                typeParamCount = typeParamCount + 1;
             }
-            res = string.Format("{0} start type parameters added", icount2);
+            res = string.Format("{0} start type parameters added", typeParamCount);
             MessageManager.appendLogMessage(DataManagementUtils.S_currentVersion, "NA", MessageManager.s_succeededStr, "NA", res);
 
             txGetStartInstances.Commit();
@@ -679,25 +675,25 @@ namespace SystemFamilyGeneratorArranger
                     Transaction tx = new Transaction(commandData.Application.ActiveUIDocument.Document, "CreateType");
                     // Each record is duplicated from starttype, never from the type made by the
                     // previous record.
-                    DataRow row3 = allRecordsForOutName.ElementAt(jj);
+                    DataRow row = allRecordsForOutName.ElementAt(jj);
 
                     try
                     {
-                        string CorrectTypeName = row3[DataManagementUtils.TypeHeader] as string;
+                        string typeName = row[DataManagementUtils.TypeHeader] as string;
                         tx.Start();
-                        message = string.Format("Create Type {0}...", CorrectTypeName);
+                        message = string.Format("Create Type {0}...", typeName);
                         MessageManager.appendLogMessage(DataManagementUtils.S_currentVersion, "NA", MessageManager.s_succeededStr, "NA", message);
 
-                        newsystype = starttype.Duplicate(CorrectTypeName);
+                        newsystype = starttype.Duplicate(typeName);
 
                         tx.Commit();
                     }
                     catch (Exception ex)
                     {
                         // A row whose type cannot be duplicated, for example because the name
-                        // already exists, is skipped and logged. It does not reach ceilingtypes.
+                        // already exists, is skipped and logged. It does not reach createdTypes.
                         tx.RollBack();
-                        MessageManager.appendLogMessage(DataManagementUtils.S_currentVersion, (string)row3[DataManagementUtils.BIMObjectName], MessageManager.s_failedStr, "NA", "Type: " + (string)row3[DataManagementUtils.BIMObjectName] + " failed. \n " + ex.Message);
+                        MessageManager.appendLogMessage(DataManagementUtils.S_currentVersion, (string)row[DataManagementUtils.BIMObjectName], MessageManager.s_failedStr, "NA", "Type: " + (string)row[DataManagementUtils.BIMObjectName] + " failed. \n " + ex.Message);
                         continue;
                     }
 
@@ -709,7 +705,7 @@ namespace SystemFamilyGeneratorArranger
                     tx2.Start();
                     // Assumes columns is in the same order as the values of each row, since
                     // columns[i] names ItemArray[i].
-                    for (int i = 0; i < (row3.ItemArray.Count()); i++)
+                    for (int i = 0; i < (row.ItemArray.Count()); i++)
                     {
                         bool instparaok = false;
                         bool typeparaok = false;
@@ -734,7 +730,7 @@ namespace SystemFamilyGeneratorArranger
                             MessageManager.appendLogMessage(DataManagementUtils.S_currentVersion, keyword, MessageManager.s_ignoredStr, "NA", "GetRPNbyGLPN failed at the column, then use the column name ");
                             revitParaName = keyword;
                         }
-                        string pvalue = row3.ItemArray[i] as string;
+                        string pvalue = row.ItemArray[i] as string;
 
                         {
                             // Type parameters are tried first. Only the first parameter with a
@@ -816,7 +812,7 @@ namespace SystemFamilyGeneratorArranger
                     {
                         // Runs inside tx2, so the layers are committed together with the parameter
                         // values.
-                        string errCompoundStructure = SetCompoundStructure((Autodesk.Revit.DB.HostObjAttributes)newsystype, row3, tx2);
+                        string errCompoundStructure = SetCompoundStructure((Autodesk.Revit.DB.HostObjAttributes)newsystype, row, tx2);
                         if (!string.IsNullOrEmpty(errCompoundStructure))
                         {
                             compoundErrors += "\n" + errCompoundStructure;
@@ -824,7 +820,7 @@ namespace SystemFamilyGeneratorArranger
                     }
                     // The type is kept even when setting parameters or layers failed, so it is
                     // still saved below.
-                    ceilingtypes.Add(newsystype);
+                    createdTypes.Add(newsystype);
 
                     if (error_msg != string.Empty)
                     {
@@ -887,20 +883,20 @@ namespace SystemFamilyGeneratorArranger
 
                 #region collect the names of the created types
                 IList<string> typenames = new List<string>();
-                int iii = 0;
-                foreach (Autodesk.Revit.DB.ElementType t in ceilingtypes)
+                int typeNameCount = 0;
+                foreach (Autodesk.Revit.DB.ElementType t in createdTypes)
                 {
                     typenames.Add(t.Name);
-                    iii = iii + 1;
+                    typeNameCount = typeNameCount + 1;
                 }
-                res = string.Format("{0} wall type names added", iii);
+                res = string.Format("{0} wall type names added", typeNameCount);
                 MessageManager.appendLogMessage(DataManagementUtils.S_currentVersion, "NA", MessageManager.s_succeededStr, "NA", res);
                 #endregion
 
                 #region Save the document for each of the types
                 IList<string> filePaths = new List<string>();
-                int iii2 = 0;
-                foreach (Autodesk.Revit.DB.ElementType newsystype in ceilingtypes)
+                int fileCount = 0;
+                foreach (Autodesk.Revit.DB.ElementType newsystype in createdTypes)
                 {
                     // The same transaction object is reused once per type. Each pass switches the
                     // sample to the next generated type before saving.
@@ -913,14 +909,14 @@ namespace SystemFamilyGeneratorArranger
                     doc.SaveAs(typePath);
 
                     filePaths.Add(typePath);
-                    iii2 = iii2 + 1;
+                    fileCount = fileCount + 1;
                 }
-                res = string.Format("{0} files added", iii2);
+                res = string.Format("{0} files added", fileCount);
                 MessageManager.appendLogMessage(DataManagementUtils.S_currentVersion, "NA", MessageManager.s_succeededStr, "NA", res);
 
                 // The original file is activated first so that the output document is no longer
                 // active when it is closed.
-                commandData.Application.OpenAndActivateDocument(fullPath);
+                commandData.Application.OpenAndActivateDocument(rvtPath);
                 doc.Close(false);
                 #endregion
 
@@ -934,14 +930,14 @@ namespace SystemFamilyGeneratorArranger
                     FilteredElementCollector collector = new FilteredElementCollector(newdoc);
                     // Collects every type of the same class as the sample type, whatever its name.
                     ICollection<ElementId> typeelements = collector.OfClass(starttype.GetType()).ToElementIds();
-                    IList<ElementId> typeIdAvaliable = new List<ElementId>();
+                    IList<ElementId> typeIdsToDelete = new List<ElementId>();
 
                     FilteredElementCollector collectorinst = new FilteredElementCollector(newdoc);
-                    ICollection<ElementId> typeelements2 = collectorinst.OfClass(startobject.GetType()).ToElementIds();
+                    ICollection<ElementId> instanceIds = collectorinst.OfClass(startobject.GetType()).ToElementIds();
                     string sysUsedName = string.Empty;
                     // Only the name of the first instance found is used. Types with that name are
                     // not deleted.
-                    foreach (ElementId typeel in typeelements2)
+                    foreach (ElementId typeel in instanceIds)
                     {
                         sysUsedName = newdoc.GetElement(typeel).Name;
                         res = string.Format("{0} wall found", sysUsedName);
@@ -959,7 +955,7 @@ namespace SystemFamilyGeneratorArranger
                         {
                             if (typeinst.Name != sysUsedName)
                             {
-                                typeIdAvaliable.Add(typeel);
+                                typeIdsToDelete.Add(typeel);
                                 res = string.Format("type name: {0} will be deleted", typeinst.Name);
                                 MessageManager.appendLogMessage(DataManagementUtils.S_currentVersion, "NA", MessageManager.s_succeededStr, "NA", res);
                             }
@@ -967,13 +963,13 @@ namespace SystemFamilyGeneratorArranger
                     }
                     Transaction txDe = new Transaction(newdoc);
                     txDe.Start("DeleteTypesUnused");
-                    newdoc.Delete(typeIdAvaliable);
+                    newdoc.Delete(typeIdsToDelete);
                     txDe.Commit();
                 }
 
                 // The original file is made active again so that the output documents can be
                 // closed.
-                Autodesk.Revit.DB.Document newdoc2 = commandData.Application.OpenAndActivateDocument(fullPath).Document;
+                commandData.Application.OpenAndActivateDocument(rvtPath);
 
                 IList<string> restfilePaths = new List<string>();
                 foreach (Document ndoc in docs)
