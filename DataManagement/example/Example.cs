@@ -17,10 +17,10 @@ namespace DataManagementExample
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            ConfigueData.OutputFilesLocation = Example.Output;
-            ConfigueData.JournalFileNameFilePath = Example.Data("Records.csv");
-            ConfigueData.SelectedSetupName = "Sheets";
-            DataTable records = Utils.GetDataTabletFromCSVFile(ConfigueData.JournalFileNameFilePath);
+            ConfigureData.OutputFilesLocation = Example.Output;
+            ConfigureData.JournalFileNameFilePath = Example.Data("Records.csv");
+            ConfigureData.SelectedSetupName = "Sheets";
+            DataTable records = Utils.GetDataTableFromCSVFile(ConfigureData.JournalFileNameFilePath);
             string model = Example.Copy("Office.rvt", records.Rows[1][DataManagementUtils.BIMObjectName] + ".rvt");
             Result result = new DataManagement.FamilyUpdater.Command().Run(commandData.Application.Application, Example.Data("Office.rvt"), ref message, model,
                 new[] { records.Rows[1], records.Rows[0] }, Example.Data("families") + Path.DirectorySeparatorChar, records.Columns.Cast<DataColumn>().ToList());
@@ -38,7 +38,7 @@ namespace DataManagementExample
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             commandData.Application.Application.SharedParametersFilename = Example.Data("SharedParameters.txt");
-            DataTable records = Utils.GetDataTabletFromCSVFile(Example.Data("WallTypes.csv"));
+            DataTable records = Utils.GetDataTableFromCSVFile(Example.Data("WallTypes.csv"));
             Result result = new SystemFamilyGeneratorArranger.Command().Run(commandData, Example.Data("Walls.rvt"), ref message, Example.Copy("Walls.rvt", "Walls.rvt"),
                 records.Rows.Cast<DataRow>(), Example.Data("Materials.rvt"), records.Columns.Cast<DataColumn>().ToList());
             return Example.WriteLog(result);

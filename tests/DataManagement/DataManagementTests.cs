@@ -92,15 +92,15 @@ namespace Tests.DataManagement
                 "{'$type':'Family','Id':10,'Name':'Desk-A','FamilyCategory':'Furniture'},{'$type':'FamilySymbol','Id':11,'Name':'1200','FamilyId':10,'Category':'Furniture'}," +
                 "{'$type':'FamilyInstance','Id':12,'Name':'1200','Category':'Furniture','TypeId':11},{'$type':'Family','Id':20,'Name':'Lamp-A','FamilyCategory':'Lighting'}," +
                 "{'$type':'FamilySymbol','Id':21,'Name':'60W','FamilyId':20,'Category':'Lighting'},{'$type':'FamilyInstance','Id':22,'Name':'60W','Category':'Lighting','TypeId':21}]}");
-            ConfigueData.JournalFileNameFilePath = Path.Combine(dir, "Records.csv");
-            ConfigueData.OutputFilesLocation = dir;
-            ConfigueData.SelectedSetupName = "Sheets";
-            File.WriteAllText(ConfigueData.JournalFileNameFilePath, "GlasshouseGUID,SkeletonFileName,BIMObjectName,Desk,Lamp\ng-0,Office,Office,D-A,Lamp-A\ng-1,Office,Office-North,D-B,Lamp-B\n");
+            ConfigureData.JournalFileNameFilePath = Path.Combine(dir, "Records.csv");
+            ConfigureData.OutputFilesLocation = dir;
+            ConfigureData.SelectedSetupName = "Sheets";
+            File.WriteAllText(ConfigureData.JournalFileNameFilePath, "GlasshouseGUID,SkeletonFileName,BIMObjectName,Desk,Lamp\ng-0,Office,Office,D-A,Lamp-A\ng-1,Office,Office-North,D-B,Lamp-B\n");
             // Only the desks' IDs are mapped, the new one to one of its types.
             File.WriteAllText(Path.Combine(dir, DataManagementUtils.TypedataCsvFileName), "ID,Family,Category,Type\nD-A,Desk-A,Furniture,\nD-B,Desk-B,Furniture,1600\n");
             RunCase(data =>
             {
-                DataTable records = Utils.GetDataTabletFromCSVFile(ConfigueData.JournalFileNameFilePath);
+                DataTable records = Utils.GetDataTableFromCSVFile(ConfigureData.JournalFileNameFilePath);
                 string message = "";
                 return new global::DataManagement.FamilyUpdater.Command().Run(data.Application.Application, model, ref message, model,
                     new[] { records.Rows[1], records.Rows[0] }, Path.Combine(Dir, "data", "families") + Path.DirectorySeparatorChar, records.Columns.Cast<DataColumn>().ToList());
@@ -139,7 +139,7 @@ namespace Tests.DataManagement
             File.WriteAllText(records, "GlasshouseGUID,BIMObjectName,TypeHeader,MaterialSetName\nf-1,Floor-300,Floor 300,x|Tiles|10|4<br>CORE<br>x|Concrete|200|1<br>CORE<br>x|Plaster|15|4\n");
             RunCase(data =>
             {
-                DataTable table = Utils.GetDataTabletFromCSVFile(records);
+                DataTable table = Utils.GetDataTableFromCSVFile(records);
                 string message = "";
                 return new SystemFamilyGeneratorArranger.Command().Run(data, model, ref message, output, table.Rows.Cast<DataRow>(), "", table.Columns.Cast<DataColumn>().ToList());
             });
@@ -158,7 +158,7 @@ namespace Tests.DataManagement
         {
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "FamilyUpdater");
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
-            DataTable table = Utils.GetDataTabletFromCSVFile("https://localhost/RevitPlugInDefaultFiles/DefaultSyncProperties.csv");
+            DataTable table = Utils.GetDataTableFromCSVFile("https://localhost/RevitPlugInDefaultFiles/DefaultSyncProperties.csv");
             CollectionAssert.AreEqual(new[] { "Revit name", "Glasshouse name", "Sync" }, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToList());
         }
 
@@ -170,7 +170,7 @@ namespace Tests.DataManagement
             ApplicationSharedInfo.parameterValueList.Add("g2");
             try
             {
-                var table = Utils.GetDataTabletFromCSVFile(csv, false);
+                var table = Utils.GetDataTableFromCSVFile(csv, false);
                 Assert.AreEqual("GUID", table.Columns[0].ColumnName);
                 CollectionAssert.AreEqual(new[] { "a", "c" }, table.Rows.Cast<System.Data.DataRow>().Select(r => r["Name"]).ToList());
             }

@@ -74,19 +74,18 @@ namespace DataManagement
         }
 
         /// <summary>
-        /// Always returns true. A failure is only written to the log, and num keeps whatever value
+        /// Always returns true. A failure is only written to the log, and recordCount keeps whatever value
         /// ProcessInputFiles set before it threw.
         /// </summary>
-        public static Boolean Run_new(Autodesk.Revit.ApplicationServices.Application application, out int num)
+        public static Boolean Run_new(Autodesk.Revit.ApplicationServices.Application application, out int recordCount)
         {
             m_app = application;
-            num = 0;
-            string str = string.Format("\nlog messages for {0} start ...... \n", m_csvFileName);
-            MessageManager.MessageBuff.AppendLine(str);
+            recordCount = 0;
+            MessageManager.MessageBuff.AppendLine(string.Format("\nlog messages for {0} start ...... \n", m_csvFileName));
 
             try
             {
-                ProcessInputFiles(application, out num);
+                ProcessInputFiles(application, out recordCount);
             }
             catch (Exception ex)
             {
@@ -109,7 +108,7 @@ namespace DataManagement
         /// Fills the assigner with one hashtable of parameter values per type name, then applies
         /// them in a single transaction and closes the document in every case.
         /// </summary>
-        static bool Process_rfa(Autodesk.Revit.ApplicationServices.Application app, Document doc, IEnumerable<DataRow> allRecordsForOutName, ref int num)
+        static bool Process_rfa(Autodesk.Revit.ApplicationServices.Application app, Document doc, IEnumerable<DataRow> allRecordsForOutName, ref int recordCount)
         {
             FamilyParameterAssigner familyParaAssigner = new FamilyParameterAssigner(app, doc, m_inputFilePath, m_csvFileName);
             familyParaAssigner.m_parameterValues.Clear();
@@ -174,10 +173,10 @@ namespace DataManagement
                 }
                 else
                 {
-                    // When AddParameters fails, nothing is saved and num is set to 0 for the
+                    // When AddParameters fails, nothing is saved and recordCount is set to 0 for the
                     // caller.
                     transaction.RollBack();
-                    num = 0;
+                    recordCount = 0;
                     return false;
                 }
             }
@@ -194,14 +193,14 @@ namespace DataManagement
             return true;
         }
 
-        static bool ProcessInputFiles(Autodesk.Revit.ApplicationServices.Application application, out int num)
+        static bool ProcessInputFiles(Autodesk.Revit.ApplicationServices.Application application, out int recordCount)
         {
-            num = 0;
+            recordCount = 0;
 
             // The CSV is only read fresh when no parameter values are cached yet.
             bool requireRead = ApplicationSharedInfo.parameterValueList.Count == 0;
 
-            csvDataTable = Utils.GetDataTabletFromCSVFile(m_csvFileName, requireRead);
+            csvDataTable = Utils.GetDataTableFromCSVFile(m_csvFileName, requireRead);
 
             string inputFilePath = m_inputFilePath;
             // If the input path is a file rather than a folder, its parent folder is searched for
@@ -218,8 +217,8 @@ namespace DataManagement
 
             DirectoryInfo root = new DirectoryInfo(inputFilePath);
             // Only .rfa and .rvt files are taken, with a case-sensitive check on the extension.
-            // ConfigueData decides whether subfolders are searched.
-            var familyFileInfos = root.GetFiles("*.*", ConfigueData.TemplateSubfolderIncluded ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly).Where(s => s.FullName.EndsWith(".rfa") || s.FullName.EndsWith(".rvt")).ToList();
+            // ConfigureData decides whether subfolders are searched.
+            var familyFileInfos = root.GetFiles("*.*", ConfigureData.TemplateSubfolderIncluded ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly).Where(s => s.FullName.EndsWith(".rfa") || s.FullName.EndsWith(".rvt")).ToList();
 
             if (familyFileInfos.Count == 0)
             {
@@ -330,9 +329,9 @@ namespace DataManagement
 
                             if (result)
                             {
-                                // num counts records, including the added row 0, and only for .rvt
+                                // recordCount counts records, including the added row 0, and only for .rvt
                                 // runs that succeed.
-                                num += allRecordsForOutName.Count();
+                                recordCount += allRecordsForOutName.Count();
                             }
                         }
                         // RFA FILES
@@ -372,11 +371,9 @@ namespace DataManagement
                 }
             }
 
-            MessageManager.appendLogMessage("NA", "NA", MessageManager.s_succeededStr, "NA", string.Format("{0} records updated", num) + ".\n");
+            MessageManager.appendLogMessage("NA", "NA", MessageManager.s_succeededStr, "NA", string.Format("{0} records updated", recordCount) + ".\n");
 
-            bool ret;
-            ret = true;
-            return ret;
+            return true;
         }
         /// <summary>
         /// Counts matching rows only for templates in the top folder, even when subfolders are
@@ -385,11 +382,11 @@ namespace DataManagement
         /// </summary>
         public static int CountRecordNumber(Autodesk.Revit.ApplicationServices.Application app)
         {
-            int num = 0;
+            int recordCount = 0;
 
             bool requireRead = ApplicationSharedInfo.parameterValueList.Count == 0;
 
-            csvDataTable = Utils.GetDataTabletFromCSVFile(m_csvFileName, requireRead);
+            csvDataTable = Utils.GetDataTableFromCSVFile(m_csvFileName, requireRead);
 
             // As in ProcessInputFiles, an input path that is a template file counts its folder.
             DirectoryInfo root = new DirectoryInfo(Directory.Exists(m_inputFilePath) ? m_inputFilePath : Directory.GetParent(m_inputFilePath).FullName);
@@ -401,10 +398,10 @@ namespace DataManagement
             {
                 string condition = string.Format("{0} = '{1}' or {0} = '{2}'", DataManagementUtils.SkeletonFileName, Path.GetFileNameWithoutExtension(fileInfo.Name).Replace("'", "''"), fileInfo.Name.Replace("'", "''"));
                 DataRow[] allRecordsForCurrentFamilyFile = csvDataTable.Select(condition);
-                num += allRecordsForCurrentFamilyFile.Length;
+                recordCount += allRecordsForCurrentFamilyFile.Length;
             }
 
-            return num;
+            return recordCount;
         }
     }
 }

@@ -72,8 +72,8 @@ namespace DataManagement
         {
             if (string.IsNullOrWhiteSpace(ApiKey))
             {
-                var app = new SettingForm();
-                if (app.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                var form = new SettingForm();
+                if (form.ShowDialog() != System.Windows.Forms.DialogResult.OK)
                 {
                     throw new Exception("Please finish the Application Settings.");
                 }

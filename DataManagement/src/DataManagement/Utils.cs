@@ -31,7 +31,7 @@ namespace DataManagement
         /// <param name="filePath">CSV file path</param>
         /// <param name="noFilter">True if the filter (selected list by a person as a follow up to the data in the parameters csv file)shouldn't be applied while reading the values from csv</param>
         /// <returns></returns>
-        public static DataTable GetDataTabletFromCSVFile(string filePath, bool noFilter = true)
+        public static DataTable GetDataTableFromCSVFile(string filePath, bool noFilter = true)
         {
             DataTable csvData = new DataTable();
 
@@ -391,7 +391,7 @@ namespace DataManagement
 
                             //append new category, if the  def has been used before. The appended can't lower the category number
 
-                            bool Inserted = elementBinding.Categories.Insert(revitDoc.Settings.Categories.get_Item(b));
+                            elementBinding.Categories.Insert(revitDoc.Settings.Categories.get_Item(b));
 
                             //if the parameter is not in specified parameter group , the param (creation) will be failed.
                             //the Ral keyes for the family (shared parameters csv) may come from multiple groups, thus should support it!

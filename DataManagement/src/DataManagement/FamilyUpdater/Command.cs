@@ -41,12 +41,10 @@ namespace DataManagement.FamilyUpdater
         /// <summary>
         /// Opens the project at OutputPath, swaps families and sets global parameters in one
         /// transaction, saves, then exports sheets to DWG and prints them to one PDF. rvtPath is
-        /// stored but the document opened is always OutputPath.
+        /// not used: the document opened is always OutputPath.
         /// </summary>
         public Result Run(Autodesk.Revit.ApplicationServices.Application application, string rvtPath, ref string message, string OutputPath, IEnumerable<DataRow> allRecordsForOutName, string rfaFileLocation, List<DataColumn> columns)
         {
-            string inputPath = rvtPath;
-
             MessageManager.appendLogMessage("NA", "NA", "NA", "NA", string.Format("Open {0} ", OutputPath));
 
             m_outputLocation = OutputPath;
@@ -129,7 +127,7 @@ namespace DataManagement.FamilyUpdater
             {
                 int sheetCount = ExportSheets(doc);
 
-                int p2 = PrintSheetsPDF(doc);
+                PrintSheetsPDF(doc);
 
                 message = string.Format("{0} sheets exported to DWG.", sheetCount);
                 MessageManager.appendLogMessage(DataManagementUtils.S_currentVersion, "NA", MessageManager.s_succeededStr, "NA", message);
@@ -151,7 +149,7 @@ namespace DataManagement.FamilyUpdater
         /// </summary>
         public bool ExportDWG(Document document, Autodesk.Revit.DB.View view, string setupName)
         {
-            bool flag = false;
+            bool exported = false;
             IList<string> predefinedSetupNames = DWGExportOptions.GetPredefinedSetupNames(document);
             foreach (string name in predefinedSetupNames)
             {
@@ -160,11 +158,11 @@ namespace DataManagement.FamilyUpdater
                     DWGExportOptions options = DWGExportOptions.GetPredefinedOptions(document, name);
                     ICollection<Autodesk.Revit.DB.ElementId> ids = new List<Autodesk.Revit.DB.ElementId>();
                     ids.Add(view.Id);
-                    flag = document.Export(Path.GetDirectoryName(document.PathName), Path.GetFileNameWithoutExtension(document.PathName), ids, options);
+                    exported = document.Export(Path.GetDirectoryName(document.PathName), Path.GetFileNameWithoutExtension(document.PathName), ids, options);
                     break;
                 }
             }
-            return flag;
+            return exported;
         }
 
         /// <summary>
@@ -246,16 +244,16 @@ namespace DataManagement.FamilyUpdater
             
             // The dialog opens only when the configured setup name is not among the predefined
             // setups. The name is checked again after the dialog closes.
-            if (!predefinedSetupNames.Contains(ConfigueData.SelectedSetupName))
+            if (!predefinedSetupNames.Contains(ConfigureData.SelectedSetupName))
             {
                 SelectExportOptionForm seform = new SelectExportOptionForm(predefinedSetupNames);
                 seform.ShowDialog();
             }
-            if (predefinedSetupNames.Contains(ConfigueData.SelectedSetupName))
+            if (predefinedSetupNames.Contains(ConfigureData.SelectedSetupName))
             {
-                op = DWGExportOptions.GetPredefinedOptions(doc, ConfigueData.SelectedSetupName);
+                op = DWGExportOptions.GetPredefinedOptions(doc, ConfigureData.SelectedSetupName);
                 // The configuration is saved only when a predefined setup was found.
-                ConfigueData.SaveData();
+                ConfigureData.SaveData();
             }
             else
             {
@@ -265,7 +263,7 @@ namespace DataManagement.FamilyUpdater
                 op.SharedCoords = true;
             }
 
-            string exportPath = DataManagementUtils.GetLocalPath(ConfigueData.OutputFilesLocation);
+            string exportPath = DataManagementUtils.GetLocalPath(ConfigureData.OutputFilesLocation);
             if(!Directory.Exists(exportPath))
             {
                 Directory.CreateDirectory(exportPath);
@@ -302,9 +300,9 @@ namespace DataManagement.FamilyUpdater
             // The configured printer replaces this default driver only when the setting is not
             // empty.
             string printDriverName = "Microsoft Print to PDF";
-            if (!string.IsNullOrEmpty(ConfigueData.SelectedPrinter))
+            if (!string.IsNullOrEmpty(ConfigureData.SelectedPrinter))
             {
-                printDriverName = ConfigueData.SelectedPrinter;
+                printDriverName = ConfigureData.SelectedPrinter;
             }
             printManager.SelectNewPrintDriver(printDriverName);
 
@@ -322,7 +320,7 @@ namespace DataManagement.FamilyUpdater
             {
                 t.Start("Modify printer settings then print to PDF");
 
-                // 2. set current printset.
+                // set current printset.
                 printManager.PrintSetup.CurrentPrintSetting = printSetting;
 
                 // Sheets as [PrintRange]
@@ -380,10 +378,10 @@ namespace DataManagement.FamilyUpdater
         /// Returns the names of all Family elements in the document; the document parameter is the
         /// project, not a family document.
         /// </summary>
-        private List<string> FamiliesLoaded(Document familyDoc)
+        private List<string> FamiliesLoaded(Document doc)
         {
             List<string> loadedFamilyNames = new List<string>();
-            FilteredElementCollector filteredElementCollector = new FilteredElementCollector(familyDoc);
+            FilteredElementCollector filteredElementCollector = new FilteredElementCollector(doc);
             ElementFilter elementFilter = new ElementClassFilter(typeof(Family));
             filteredElementCollector.WherePasses(elementFilter);
             foreach (Element element in filteredElementCollector)
@@ -415,9 +413,9 @@ namespace DataManagement.FamilyUpdater
             bool needConvert = false;
             DataTable dtConvert = new DataTable();
 
-            var fileSearchPatten = "*.rfa";
+            var fileSearchPattern = "*.rfa";
             DirectoryInfo dirInfo = new DirectoryInfo(m_rfaLocation);
-            FileInfo[] files = dirInfo.GetFiles(fileSearchPatten, ConfigueData.RfaSubfolderIncluded ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
+            FileInfo[] files = dirInfo.GetFiles(fileSearchPattern, ConfigureData.RfaSubfolderIncluded ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
             if (files.Length == 0)
             {
                 MessageManager.MessageBuff.AppendLine("No family file exists in folder.\n");
@@ -425,12 +423,12 @@ namespace DataManagement.FamilyUpdater
 
             // The optional CSV beside the journal file maps IDs in the records to Family, Category
             // and Type names. When the file is missing, record values are used as names directly.
-            string csvPath = Path.Combine(Path.GetDirectoryName(ConfigueData.JournalFileNameFilePath), DataManagementUtils.TypedataCsvFileName);
+            string csvPath = Path.Combine(Path.GetDirectoryName(ConfigureData.JournalFileNameFilePath), DataManagementUtils.TypedataCsvFileName);
 
             if (File.Exists(csvPath))
             {
                 needConvert = true;
-                dtConvert = Utils.GetDataTabletFromCSVFile(csvPath, true);
+                dtConvert = Utils.GetDataTableFromCSVFile(csvPath, true);
             }
 
             try
@@ -449,10 +447,9 @@ namespace DataManagement.FamilyUpdater
                         string originFamilyName = recordOrigin[index].ToString();
                         if (needConvert)
                         {
-                            var originIdValue = originFamilyName;
                             // Single quotes are doubled for the DataTable filter syntax; ID A'B
                             // becomes the filter ID = 'A''B'.
-                            string filter = string.Format("{0} = '{1}'", "ID", originIdValue.Replace("'", "''"));
+                            string filter = string.Format("{0} = '{1}'", "ID", originFamilyName.Replace("'", "''"));
                             DataRow drConvert = dtConvert.Select(filter).FirstOrDefault();
                             if (drConvert != null)
                             {
@@ -468,8 +465,7 @@ namespace DataManagement.FamilyUpdater
                         string newFamilyFileName = recordNew[index].ToString();
                         if (needConvert)
                         {
-                            var newIdValue = newFamilyFileName;
-                            string filter = string.Format("{0} = '{1}'", "ID", newIdValue.Replace("'", "''"));
+                            string filter = string.Format("{0} = '{1}'", "ID", newFamilyFileName.Replace("'", "''"));
                             DataRow drConvert = dtConvert.Select(filter).FirstOrDefault();
                             if (drConvert != null)
                             {
@@ -492,7 +488,7 @@ namespace DataManagement.FamilyUpdater
                         // The file must be named exactly newFamilyFileName.rfa. Subfolders are
                         // searched only when RfaSubfolderIncluded is set, and the first match is
                         // used.
-                        FileInfo foundFileinfo = dirInfo.GetFiles(newFamilyFileName + ".rfa", ConfigueData.RfaSubfolderIncluded ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly).FirstOrDefault();
+                        FileInfo foundFileinfo = dirInfo.GetFiles(newFamilyFileName + ".rfa", ConfigureData.RfaSubfolderIncluded ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly).FirstOrDefault();
                         if (foundFileinfo == null || !File.Exists(foundFileinfo.FullName))
                         {
                             string fileNotExistMsg = string.Format("No such family file [{0}] exists in folder: {1}.\n", (newFamilyFileName + ".rfa"), dirInfo.FullName);
@@ -507,16 +503,16 @@ namespace DataManagement.FamilyUpdater
                         System.IO.File.Copy(foundFileinfo.FullName, pathName, true);
 
                         // reload family
-                        string msg1 = string.Empty;
-                        FamilyOptionalLoader1 opt = new FamilyOptionalLoader1();
+                        string msg = string.Empty;
+                        FamilyOptionalLoader opt = new FamilyOptionalLoader();
                         // Without a mapped type, the whole family is loaded with all types; with a
                         // type, only that symbol is loaded.
                         if (!needConvert || string.IsNullOrEmpty(familyTypeStr))
                         {
                             Family loadedfamily;
-                            if (doc.LoadFamily(pathName, (IFamilyLoadOptions)opt, out loadedfamily))
+                            if (doc.LoadFamily(pathName, opt, out loadedfamily))
                             {
-                                msg1 = newFamilyFileName + " was reloaded with all types!";
+                                msg = newFamilyFileName + " was reloaded with all types!";
                             }
 
                             // loadedfamily is checked even when LoadFamily returns false, and in
@@ -525,22 +521,22 @@ namespace DataManagement.FamilyUpdater
                             {
                                 loadedfamily.Name = newFamilyFileName;
 
-                                msg1 = string.Format("family: {0} is loaded", newFamilyFileName);
+                                msg = string.Format("family: {0} is loaded", newFamilyFileName);
                                 if (!String.IsNullOrEmpty(familyCategoryStr))
                                 {
                                     if (null != loadedfamily.FamilyCategory && 0 != string.Compare(loadedfamily.FamilyCategory.Name, familyCategoryStr, true))
                                     {
                                         // Only familyCategoryStr fills the text; the unused first
                                         // argument does not appear in it.
-                                        msg1 += string.Format(" but not the expected category {1}", newFamilyFileName, familyCategoryStr);
+                                        msg += string.Format(" but not the expected category {1}", newFamilyFileName, familyCategoryStr);
                                     }
                                 }
-                                MessageManager.appendLogMessage(DataManagementUtils.S_currentVersion, "NA", MessageManager.s_succeededStr, "NA", msg1);
+                                MessageManager.appendLogMessage(DataManagementUtils.S_currentVersion, "NA", MessageManager.s_succeededStr, "NA", msg);
                             }
                             else
                             {
-                                msg1 = string.Format("loading family: {0} failed", newFamilyFileName);
-                                MessageManager.appendLogMessage(DataManagementUtils.S_currentVersion, "NA", MessageManager.s_failedStr, "NA", msg1);
+                                msg = string.Format("loading family: {0} failed", newFamilyFileName);
+                                MessageManager.appendLogMessage(DataManagementUtils.S_currentVersion, "NA", MessageManager.s_failedStr, "NA", msg);
                                 
                             }
 
@@ -549,17 +545,17 @@ namespace DataManagement.FamilyUpdater
                         {
                             //overwrite the family type
                             FamilySymbol familySymbol;
-                            if (doc.LoadFamilySymbol(pathName, familyTypeStr, (IFamilyLoadOptions)opt, out familySymbol) && null != familySymbol)
+                            if (doc.LoadFamilySymbol(pathName, familyTypeStr, opt, out familySymbol) && null != familySymbol)
                             {
 
                                 familySymbol.Family.Name = newFamilyFileName;
-                                msg1 = string.Format("family: {0}, type: {1} is loaded", newFamilyFileName, familyTypeStr);
+                                msg = string.Format("family: {0}, type: {1} is loaded", newFamilyFileName, familyTypeStr);
                                 if (!String.IsNullOrEmpty(familyCategoryStr))
                                 {
                                     if (null != familySymbol.Family.FamilyCategory && 0 != string.Compare(familySymbol.Family.FamilyCategory.Name, familyCategoryStr, true))
                                     {
-                                        msg1 += string.Format(" but the category: {0} is not the expected category: {1}", familySymbol.Family.FamilyCategory.Name, familyCategoryStr);
-                                        MessageManager.appendLogMessage(DataManagementUtils.S_currentVersion, "NA", MessageManager.s_succeededStr, "NA", msg1);
+                                        msg += string.Format(" but the category: {0} is not the expected category: {1}", familySymbol.Family.FamilyCategory.Name, familyCategoryStr);
+                                        MessageManager.appendLogMessage(DataManagementUtils.S_currentVersion, "NA", MessageManager.s_succeededStr, "NA", msg);
                                     }
                                 }
 
@@ -567,8 +563,8 @@ namespace DataManagement.FamilyUpdater
                             }
                             else
                             {
-                                msg1 = string.Format("loading family: {0}, type: {1} failed", newFamilyFileName, familyTypeStr);
-                                MessageManager.appendLogMessage(DataManagementUtils.S_currentVersion, "NA", MessageManager.s_failedStr, "NA", msg1);
+                                msg = string.Format("loading family: {0}, type: {1} failed", newFamilyFileName, familyTypeStr);
+                                MessageManager.appendLogMessage(DataManagementUtils.S_currentVersion, "NA", MessageManager.s_failedStr, "NA", msg);
                                 
                             }
                         }
@@ -596,7 +592,7 @@ namespace DataManagement.FamilyUpdater
     /// <summary>
     /// Decides what happens when a loaded family already exists in the project.
     /// </summary>
-    public class FamilyOptionalLoader1 : IFamilyLoadOptions
+    public class FamilyOptionalLoader : IFamilyLoadOptions
     {
         public bool OnFamilyFound(
           bool familyInUse,

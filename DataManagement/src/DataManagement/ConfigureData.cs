@@ -3,7 +3,7 @@ namespace DataManagement
     /// <summary>
     /// The options of a run, kept in the user settings (Properties.Settings); SaveData stores them.
     /// </summary>
-    public static class ConfigueData
+    public static class ConfigureData
     {
         static Properties.Settings Settings => Properties.Settings.Default;
 
