@@ -87,7 +87,7 @@ namespace TagObjectsDialog
 
                 csvOrgFileName = Path.GetFileNameWithoutExtension(csvFilePath);
 
-                csvDataTable = GetDataTabletFromCSVFile_CSVHelper(csvFilePath);
+                csvDataTable = GetDataTableFromCSVFile_CSVHelper(csvFilePath);
 
                 gvCsvPreview.DataSource = csvDataTable;
 
@@ -159,7 +159,7 @@ namespace TagObjectsDialog
             return escaped.ToString();
         }
 
-        public static System.Data.DataTable GetDataTabletFromCSVFile_CSVHelper(string filePath)
+        public static System.Data.DataTable GetDataTableFromCSVFile_CSVHelper(string filePath)
         {
             var config = new CsvHelper.Configuration.CsvConfiguration(System.Globalization.CultureInfo.InvariantCulture)
             {
@@ -226,7 +226,7 @@ namespace TagObjectsDialog
 
 
 
-        private static System.Data.DataTable GetDataTabletFromCSVFile(string filePath)
+        private static System.Data.DataTable GetDataTableFromCSVFile(string filePath)
         {
             DataTable dt = new DataTable();
 

@@ -182,7 +182,7 @@ namespace TagObjectsDialog
                 label_welcome.Visible = false;
                 csvFileDirectory = Path.GetDirectoryName(csvFilePath);
                 csvOrgFileName = Path.GetFileNameWithoutExtension(csvFilePath);
-                csvDataTable = GetDataTabletFromCSVFile(csvFilePath);
+                csvDataTable = GetDataTableFromCSVFile(csvFilePath);
                 dataTableAddFakeRow(csvDataTable);
                 gvCsvPreview.DataSource = csvDataTable;
 
@@ -237,7 +237,7 @@ namespace TagObjectsDialog
         /// column count; missing fields stay null and extra ones are dropped. Any exception reaches
         /// the caller.
         /// </summary>
-        private static DataTable GetDataTabletFromCSVFile(string filePath)
+        private static DataTable GetDataTableFromCSVFile(string filePath)
         {
             DataTable csvData = new DataTable();
             ColumnHeaders.Clear();
