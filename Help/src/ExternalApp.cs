@@ -50,7 +50,6 @@ namespace Help
 
         private bool AddRibbonButtons(UIControlledApplication uiApplication)
         {
-            var revitapplication = uiApplication.ControlledApplication;
             try
             {
                 try
@@ -102,8 +101,6 @@ namespace Help
                 // Both icons are read from the exporter's folder, so the png must ship beside that
                 // assembly, not this one.
                 Uri uriimagesmall = new Uri(Path.GetDirectoryName(s_exporterAssemblyPath) +
-                    Path.DirectorySeparatorChar + "params_setting.png");
-                Uri uriimage = new Uri(Path.GetDirectoryName(s_exporterAssemblyPath) + 
                     Path.DirectorySeparatorChar + "params_setting.png");
                 btnSetting.Image = new BitmapImage(uriimagesmall);
                 btnSetting.LargeImage = new BitmapImage(uriimagesmall);

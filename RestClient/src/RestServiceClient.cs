@@ -78,7 +78,6 @@ namespace RestClient
         {
             HttpWebRequest request = WebRequest.Create(string.Format(mBaseUri, strRelativeUri)) as HttpWebRequest;
 
-            string newConversationId = Guid.NewGuid().ToString();
             request.Method = method;
             // The timeout is in milliseconds, so 6000 means six seconds. It covers both
             // GetRequestStream and GetResponse.
@@ -106,7 +105,6 @@ namespace RestClient
             // events are raised.
             if (data != null && data.Length != 0)
             {
-                string sDebugData = Encoding.UTF8.GetString(data);
                 request.ContentLength = data.Length;
                 // With buffering off, each Write goes to the connection as it happens, so progress
                 // tracks real sending rather than copying into memory. This needs ContentLength or
@@ -117,7 +115,6 @@ namespace RestClient
                 // KeepAlive off closes the connection after this request instead of returning it
                 // to the pool.
                 request.KeepAlive = false;
-                byte[] writeBuffer = new byte[buffer];
                 Stream writer = request.GetRequestStream();
                 contentlength = data.Length > buffer ? buffer : data.Length;
                 EventHandler<CustomEventArgs> progressChanged = RequestProgressChanged;
@@ -238,7 +235,6 @@ namespace RestClient
         {
             HttpWebRequest request = WebRequest.Create(string.Format(mBaseUri, strRelativeUri)) as HttpWebRequest;
 
-            string newConversationId = Guid.NewGuid().ToString();
             request.Method = method;
             if (headers != null && headers.Any())
             {
@@ -259,13 +255,11 @@ namespace RestClient
 
             if (data != null && data.Length != 0)
             {
-                string sDebugData = Encoding.UTF8.GetString(data);
                 request.ContentLength = data.Length;
                 request.AllowWriteStreamBuffering = false;
                 request.Timeout = 6000;
                 request.SendChunked = true;
                 request.KeepAlive = false;
-                byte[] writeBuffer = new byte[buffer];
                 Stream writer = request.GetRequestStream();
                 contentlength = data.Length > buffer ? buffer : data.Length;
                 EventHandler<CustomEventArgs> progressChanged = RequestProgressChanged;
