@@ -156,12 +156,8 @@ namespace FamilyExporter
                 // ######-3-###### Website
                 PushButton websiteButton = featuresPanel.AddItem(new PushButtonData("website", "Open Glasshouse\n App", s_assemblyPath, "FamilyExporter.Command.CommandWebAppsite")) as PushButton;
                 Uri websiteImageUri = new Uri(Path.GetDirectoryName(s_assemblyPath) + Path.DirectorySeparatorChar + "open_web_app.ico");
-                Uri websiteImageUriBig = new Uri(Path.GetDirectoryName(s_assemblyPath) + Path.DirectorySeparatorChar + "open_web_app.ico");
                 BitmapImage websiteImage = new BitmapImage(websiteImageUri);
-                BitmapImage websiteImageBig = new BitmapImage(websiteImageUriBig);
                 websiteButton.Image = websiteImage;
-                // The large image is also set from websiteImage; websiteImageBig is never assigned to
-                // the button.
                 websiteButton.LargeImage = websiteImage;
                 websiteButton.ToolTip = "Opens your current project on projectportal.example website in your preferred Browser";
 
