@@ -258,7 +258,6 @@ namespace RestClient
                 request.ContentLength = data.Length;
                 request.AllowWriteStreamBuffering = false;
                 request.Timeout = 6000;
-                request.SendChunked = true;
                 request.KeepAlive = false;
                 Stream writer = request.GetRequestStream();
                 contentlength = data.Length > buffer ? buffer : data.Length;
