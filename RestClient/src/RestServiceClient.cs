@@ -111,7 +111,6 @@ namespace RestClient
                 // SendChunked set before GetRequestStream.
                 request.AllowWriteStreamBuffering = false;
                 request.Timeout = timeout;
-                request.SendChunked = true;
                 // KeepAlive off closes the connection after this request instead of returning it
                 // to the pool.
                 request.KeepAlive = false;
